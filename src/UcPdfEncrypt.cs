@@ -246,7 +246,7 @@ namespace SeldaRen
                 doc2.AddPage(doc.Pages[i]);
 
             // Uses 128-bit encryption.
-            doc2.SecuritySettings.DocumentSecurityLevel = PdfDocumentSecurityLevel.Encrypted128Bit;
+            doc2.SecurityHandler.SetEncryption(PdfDefaultEncryption.V2With128Bits);
 
             string openPwd  = txtOpenPwd.Text;
             string ownerPwd = txtOwnerPwd.Text;
@@ -274,8 +274,8 @@ namespace SeldaRen
                 ? PdfReader.Open(_inputFile, PdfDocumentOpenMode.Modify)
                 : PdfReader.Open(_inputFile, pwd, PdfDocumentOpenMode.Modify);
 
-            // Setting the level to None makes the saved copy unencrypted.
-            doc.SecuritySettings.DocumentSecurityLevel = PdfDocumentSecurityLevel.None;
+            // Turning encryption off makes the saved copy unencrypted.
+            doc.SecurityHandler.SetEncryptionToNoneAndResetPasswords();
             doc.Save(_outputFile);
         }
     }

@@ -149,11 +149,11 @@ namespace SeldaRen
                     string text = showTotal ? $"{prefix}{currNum} / 共 {total}{suffix}" : $"{prefix}{currNum}{suffix}";
                     // Unicode encoding with embedding is what lets CJK prefix and suffix text
                     // render in the output file.
-                    var options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Always);
+                    var options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.TryComputeSubset);
                     XFont font;
                     // If the chosen font cannot be created, SimHei is tried once; a failure there
                     // propagates and ends up in the status label.
-                    try { font = new XFont(fontName, fontSize, XFontStyle.Regular, options); } catch { font = new XFont("SimHei", fontSize, XFontStyle.Regular, options); }
+                    try { font = new XFont(fontName, fontSize, XFontStyleEx.Regular, options); } catch { font = new XFont("SimHei", fontSize, XFontStyleEx.Regular, options); }
                     using (var gfx = XGraphics.FromPdfPage(page))
                     {
                         DrawText(gfx, page, font, text, margin, position);

@@ -271,12 +271,12 @@ namespace SeldaRen
         {
             try
             {
-                return new XFont(fontName, fontSize, XFontStyle.Bold);
+                return new XFont(fontName, fontSize, XFontStyleEx.Bold);
             }
             catch
             {
                 // Any failure to build the chosen font falls back to Arial at the same size.
-                return new XFont("Arial", fontSize, XFontStyle.Bold);
+                return new XFont("Arial", fontSize, XFontStyleEx.Bold);
             }
         }
 
