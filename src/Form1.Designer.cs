@@ -41,7 +41,7 @@ namespace SeldaRen
             System.Windows.Forms.TreeNode treeNode11 = new System.Windows.Forms.TreeNode("批量导出工作表");
             System.Windows.Forms.TreeNode treeNode12 = new System.Windows.Forms.TreeNode("保留删除指定列");
             System.Windows.Forms.TreeNode treeNode13 = new System.Windows.Forms.TreeNode("两个表对比");
-            System.Windows.Forms.TreeNode treeNode14 = new System.Windows.Forms.TreeNode("保留删除指定列");
+            System.Windows.Forms.TreeNode treeNode14 = new System.Windows.Forms.TreeNode("数据巡检");
             System.Windows.Forms.TreeNode treeNode15 = new System.Windows.Forms.TreeNode("Excel格式互转");
             System.Windows.Forms.TreeNode treeNode16 = new System.Windows.Forms.TreeNode("URL转图片");
             System.Windows.Forms.TreeNode treeNode17 = new System.Windows.Forms.TreeNode("批量替换（跨文件）");
@@ -311,7 +311,7 @@ namespace SeldaRen
             treeNode13.Name = "节点0";
             treeNode13.Text = "两个表对比";
             treeNode14.Name = "";
-            treeNode14.Text = "保留删除指定列";
+            treeNode14.Text = "数据巡检";
             treeNode15.Name = "节点0";
             treeNode15.Text = "Excel格式互转";
             treeNode16.Name = "节点0";

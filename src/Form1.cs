@@ -115,8 +115,7 @@ namespace SeldaRen
 
         /// <summary>
         /// Counts only two levels. A group is a root node that has children, and a tool is a child
-        /// with no children of its own. With the designer tree this gives 6 groups and 54 tools,
-        /// and the name 保留删除指定列 is counted twice because it appears twice.
+        /// with no children of its own. With the designer tree this gives 6 groups and 54 tools.
         /// </summary>
         public string ToolSummaryText
         {

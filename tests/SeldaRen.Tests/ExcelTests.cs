@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using Xunit;
+
+public class ExcelTests
+{
+    // Writes an .xlsx whose first sheet holds these rows of text.
+    public static string Xlsx(string dir, string name, params string[][] rows)
+    {
+        var wb = new XSSFWorkbook(); var sh = wb.CreateSheet("S");
+        for (int i = 0; i < rows.Length; i++) { var r = sh.CreateRow(i); for (int j = 0; j < rows[i].Length; j++) r.CreateCell(j).SetCellValue(rows[i][j]); }
+        var p = Path.Combine(dir, name);
+        using (var fs = File.Create(p)) wb.Write(fs);
+        return p;
+    }
+
+    // The first sheet of a saved workbook as "a,b|c,d", blank rows as "".
+    public static string Read(string path)
+    {
+        IWorkbook wb; using (var fs = File.OpenRead(path)) wb = WorkbookFactory.Create(fs);
+        var s = wb.GetSheetAt(0);
+        return string.Join("|", Enumerable.Range(0, s.LastRowNum + 1).Select(i => s.GetRow(i) == null ? "" : string.Join(",", s.GetRow(i).Cells)));
+    }
+
+    [Fact]
+    public void RemoveBlankRows_SavesOnlyTheDataRows()
+    {
+        var d = H.Data();
+        string inp = Xlsx(d, "in.xlsx", new[] { "name", "age" }, new[] { "a", "1" }, new[] { "", "" }, new[] { "b", "2" }, new[] { "", "" }, new[] { "c", "3" });
+        string outp = Path.Combine(d, "out.xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("一键去掉空白行"), () => tool != null),
+            (() => H.Btn(tool, "去除").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() => H.Btn(tool, "去除").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(outp); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
+        Assert.Equal("name,age|a,1|b,2|c,3", Read(outp));
+        Assert.True(H.Any("你还没有选择"), H.Messages);
+        Assert.True(H.Any("共删除 2 行"), H.Messages);
+    }
+}
