@@ -189,9 +189,9 @@ namespace SeldaRen
                     int w = (int)(pageSize.Width * scale);
                     int h = (int)(pageSize.Height * scale);
 
-                    // Rendering at exactly w by h keeps the bitmap at the chosen DPI, and the size
-                    // reported for the page is the same w by h.
-                    using (var img = doc.Render(i, (float)w, (float)h, true))
+                    // Rendering at the chosen DPI gives a bitmap of w by h, the size reported for
+                    // the page.
+                    using (var img = doc.Render(i, dpi, dpi, true))
                     {
                         // Page numbers start at 1 in the file name. Names depend only on the input
                         // name and page, so running again into the same folder overwrites the
