@@ -49,15 +49,12 @@ namespace SeldaRen
         }
 
         /// <summary>
-        /// The summary is read from the main window once the page is placed in it. The property is
-        /// looked up by name, so any host form with a ToolSummaryText property serves.
+        /// The summary is read from the main window once the page is placed in it.
         /// </summary>
         protected override void OnParentChanged(EventArgs e)
         {
             base.OnParentChanged(e);
-            Form form = FindForm();
-            var p = form?.GetType().GetProperty("ToolSummaryText");
-            if (p != null) lblSummary.Text = (string)p.GetValue(form);
+            if (FindForm() is Form1 main) lblSummary.Text = main.ToolSummaryText;
         }
     }
 }
