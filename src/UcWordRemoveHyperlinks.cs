@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -206,6 +207,77 @@ namespace SeldaRen
                 // disabled.
                 SetLoadingState(false);
             }
+        }
+
+        /// <summary>
+        /// Opens the file in a hidden Word instance, removes every hyperlink but keeps its text, and
+        /// saves over the original. Links inside the document's table of contents are left as they
+        /// are, so the contents still jump to their headings. Close and Quit run even if the work
+        /// throws, so no Word process is left behind.
+        /// </summary>
+        private void ProcessFile(string filePath, out int linkCount)
+        {
+            linkCount = 0;
+            Microsoft.Office.Interop.Word.Application wordApp = null;
+            Microsoft.Office.Interop.Word.Document doc = null;
+
+            try
+            {
+                wordApp = new Microsoft.Office.Interop.Word.Application();
+                wordApp.Visible = false;
+                wordApp.DisplayAlerts = Microsoft.Office.Interop.Word.WdAlertLevel.wdAlertsNone;
+
+                doc = wordApp.Documents.Open(filePath, ReadOnly: false, AddToRecentFiles: false);
+
+                // Walks from the last hyperlink to the first, so removing one never shifts the
+                // indexes still to be visited.
+                for (int i = doc.Hyperlinks.Count; i >= 1; i--)
+                {
+                    Microsoft.Office.Interop.Word.Hyperlink link = null;
+                    try
+                    {
+                        link = doc.Hyperlinks[i];
+                        if (!IsInTableOfContents(doc, link))
+                        {
+                            // Delete removes the link itself; its display text stays in the
+                            // document.
+                            link.Delete();
+                            linkCount++;
+                        }
+                    }
+                    finally
+                    {
+                        if (link != null) Marshal.ReleaseComObject(link);
+                    }
+                }
+
+                doc.Save();
+            }
+            finally
+            {
+                if (doc != null)
+                {
+                    ((Microsoft.Office.Interop.Word._Document)doc).Close();
+                    Marshal.ReleaseComObject(doc);
+                }
+                if (wordApp != null)
+                {
+                    ((Microsoft.Office.Interop.Word._Application)wordApp).Quit();
+                    Marshal.ReleaseComObject(wordApp);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tells whether the hyperlink lies inside one of the document's tables of contents.
+        /// </summary>
+        private bool IsInTableOfContents(Microsoft.Office.Interop.Word.Document doc, Microsoft.Office.Interop.Word.Hyperlink link)
+        {
+            foreach (Microsoft.Office.Interop.Word.TableOfContents toc in doc.TablesOfContents)
+            {
+                if (link.Range.InRange(toc.Range)) return true;
+            }
+            return false;
         }
 
         /// <summary>
