@@ -82,6 +82,8 @@ public static class H
     public static void App(int timeoutMs, params (Action act, Func<bool> until)[] steps)
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Data());
+        // Mono's file dialogs wait for a desktop folder that a bare machine doesn't have.
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
         RunApp(() => new SeldaRen.Form1(), timeoutMs, steps);
     }
 
