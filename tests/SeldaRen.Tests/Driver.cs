@@ -39,7 +39,7 @@ public static class H
     {
         foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
         {
-            if (f == Main || !f.Visible) continue;
+            if (f is SeldaRen.Form1 || !f.Visible) continue;
             var tn = f.GetType().Name;
             if (f.GetType().GetField("owner", BF)?.GetValue(f) is FolderBrowserDialog fbd)
             {
@@ -77,40 +77,36 @@ public static class H
         return panel.Controls.Count > 0 ? panel.Controls[0] : null;
     }
 
-    // Starts the program's main window in a fresh trial (its count kept in a new temporary folder) and runs the
-    // steps in it: each step's action runs once no dialog is open and the previous step's condition holds.
+    // Starts the program through its own entry point, in a fresh trial (its count kept in a new temporary folder),
+    // and runs the steps in its main window: each step's action runs once no dialog is open and the previous
+    // step's condition holds.
     public static void App(int timeoutMs, params (Action act, Func<bool> until)[] steps)
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Data());
         // Mono's file dialogs wait for a desktop folder that a bare machine doesn't have.
         Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-        RunApp(() => new SeldaRen.Form1(), timeoutMs, steps);
-    }
-
-    public static void RunApp(Func<Form> start, int timeoutMs, params (Action act, Func<bool> until)[] steps)
-    {
         Ui.Invoke(() =>
         {
-            Log.Clear(); Paths.Clear(); Folders.Clear(); Answers.Clear(); OnForm = null;
-            var main = start(); Main = main;
+            Log.Clear(); Paths.Clear(); Folders.Clear(); Answers.Clear(); OnForm = null; Main = null;
             var t = new System.Windows.Forms.Timer { Interval = 150 }; t.Tick += Tick; t.Start();
             var begin = DateTime.Now; int i = -1;
             var poll = new System.Windows.Forms.Timer { Interval = 200 };
             poll.Tick += (s, e) =>
             {
+                Main = Main ?? Application.OpenForms.OfType<SeldaRen.Form1>().FirstOrDefault(f => f.Visible);
                 bool over = (DateTime.Now - begin).TotalMilliseconds > timeoutMs;
                 if (over) Log.Add("[timeout]");
                 if (!over)
                 {
-                    if (Application.OpenForms.Count > 1) return;
+                    if (Main == null || Application.OpenForms.Count > 1) return;
                     if (i >= 0) { bool done; try { done = steps[i].until(); } catch (Exception ex) { Log.Add("[until threw] " + ex.Message); done = true; } if (!done) return; }
                     i++;
                     if (i < steps.Length) { try { steps[i].act(); } catch (Exception ex) { Log.Add("[step threw] " + ex); } return; }
                 }
-                poll.Stop(); t.Stop(); main.Close();
+                poll.Stop(); t.Stop(); Main?.Close();
             };
-            main.Shown += (s, e) => poll.Start();
-            Application.Run(main);
+            poll.Start();
+            typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
         });
     }
 }
