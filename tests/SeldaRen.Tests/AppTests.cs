@@ -24,4 +24,20 @@ public class AppTests
         Assert.Equal("数据巡检", status);
         Assert.True(H.Any("[Form FormAbout"), H.Messages);
     }
+
+    [Fact]
+    public void EveryToolNode_OpensItsOwnPage()
+    {
+        var wrong = new System.Collections.Generic.List<string>();
+        H.App(120000, (() =>
+        {
+            var tv = (TreeView)H.Get(H.Main, "treeView1");
+            foreach (TreeNode tool in tv.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).ToList())
+            {
+                var page = H.Open(tool.Text);
+                if (page == null || page is SeldaRen.UcHome) wrong.Add(tool.Text);
+            }
+        }, () => true));
+        Assert.Empty(wrong);
+    }
 }
