@@ -543,29 +543,30 @@ namespace SeldaRen
             int restored = 0, failed = 0;
             var newList = new List<string>();
 
-            // Undo walks the map in dictionary order, not list order, so after undo the file list
-            // can come back in a different order than before the rename.
-            foreach (var kvp in _undoMap)
+            // Undo walks the file list in its order, so every file stays in the list where it
+            // was; files the batch left alone are kept as they are.
+            foreach (string path in _files)
             {
+                if (!_undoMap.TryGetValue(path, out string original)) { newList.Add(path); continue; }
                 try
                 {
                     // A renamed file that was moved or deleted since the batch is counted as
                     // failed and kept under its new path.
-                    if (File.Exists(kvp.Key))
+                    if (File.Exists(path))
                     {
-                        File.Move(kvp.Key, kvp.Value);
-                        newList.Add(kvp.Value);
+                        File.Move(path, original);
+                        newList.Add(original);
                         restored++;
                     }
                     else
                     {
-                        newList.Add(kvp.Key);
+                        newList.Add(path);
                         failed++;
                     }
                 }
                 catch
                 {
-                    newList.Add(kvp.Key);
+                    newList.Add(path);
                     failed++;
                 }
             }

@@ -26,6 +26,8 @@ namespace SeldaRen
         private int _processedCount = 0;
         // 标记需要转换的单元格
         private readonly HashSet<Tuple<int, int>> _convertCells = new HashSet<Tuple<int, int>>();
+        // 已转为数字的单元格，保存时写成数字
+        private readonly HashSet<Tuple<int, int>> _numberCells = new HashSet<Tuple<int, int>>();
         private System.ComponentModel.IContainer components = null;
 
         public UcConvertNumberText()
@@ -164,6 +166,7 @@ namespace SeldaRen
                 // new table's indexes.
                 _processedCount = 0;
                 _convertCells.Clear();
+                _numberCells.Clear();
 
                 SetLoadingState(true);
                 lblInfo.Text = "⏳ 正在读取：" + Path.GetFileName(_sourceFilePath);
@@ -387,6 +390,7 @@ namespace SeldaRen
                         // invariant formatting so the decimal point is always a dot, whatever the
                         // user's locale.
                         _dataTable.Rows[row][col] = num % 1 == 0 ? ((long)num).ToString() : num.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        _numberCells.Add(cell);
                         _processedCount++;
                     }
                 }
@@ -395,11 +399,10 @@ namespace SeldaRen
                     double num;
                     if (double.TryParse(val, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out num))
                     {
-                        // This branch writes back the same canonical string as the text-to-number
-                        // branch, so for either direction a cell ends up holding a plain digit
-                        // string in the DataTable; the saved cell type is decided later by
-                        // SaveDataTableToExcel.
-                        _dataTable.Rows[row][col] = num % 1 == 0 ? ((long)num).ToString() : num.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        // Written back as plain digits with a dot, never an exponent, so 0.000012
+                        // gives "0.000012" rather than "1.2E-05"; the cell is saved as text.
+                        _dataTable.Rows[row][col] = num % 1 == 0 ? ((long)num).ToString() : num.ToString("0.##############################", System.Globalization.CultureInfo.InvariantCulture);
+                        _numberCells.Remove(cell);
                         _processedCount++;
                     }
                 }
@@ -481,9 +484,10 @@ namespace SeldaRen
                 {
                     string val = dt.Rows[r][c]?.ToString() ?? "";
                     ICell cell = row.CreateCell(c);
-                    // Every value is written as a string cell, including values produced by the
-                    // text-to-number direction, so the output file stores all cells as text.
-                    cell.SetCellValue(val);
+                    // Cells converted by the text-to-number direction are written as numbers;
+                    // every other value is written as a string cell.
+                    if (_numberCells.Contains(Tuple.Create(r, c))) cell.SetCellValue(double.Parse(val, System.Globalization.CultureInfo.InvariantCulture));
+                    else cell.SetCellValue(val);
                 }
             }
 

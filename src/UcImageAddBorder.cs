@@ -457,7 +457,7 @@ namespace SeldaRen
             var result = new Bitmap(src.Width, src.Height);
             using (var g = Graphics.FromImage(result))
             {
-                g.Clear(Color.Transparent);
+                g.Clear(bgColor);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 using (var path = new GraphicsPath())
                 {
@@ -472,7 +472,7 @@ namespace SeldaRen
                     path.AddArc(0, src.Height - diameter * 2, diameter * 2, diameter * 2, 90, 90);
                     path.CloseFigure();
                     // Only pixels inside the rounded path are copied. Outside the corners the
-                    // result keeps the transparent fill from the Clear call above.
+                    // result keeps the bgColor fill from the Clear call above.
                     g.SetClip(path);
                     g.DrawImage(src, 0, 0);
                 }

@@ -385,8 +385,12 @@ namespace SeldaRen
                     for (int j = 0; j < headerRow.LastCellNum; j++)
                     {
                         // Missing cells are stored as "" rather than DBNull, so later code can
-                        // call ToString and Trim safely.
-                        dataRow[j] = (row != null ? row.GetCell(j)?.ToString() : null) ?? "";
+                        // call ToString and Trim safely. A date-formatted number is stored as its
+                        // date in yyyy-MM-dd, since NPOI's own text for it follows the culture.
+                        ICell? cell = row?.GetCell(j);
+                        dataRow[j] = (cell != null && cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell)
+                            ? cell.DateCellValue?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)
+                            : cell?.ToString()) ?? "";
                     }
                     dataTable.Rows.Add(dataRow);
                 }
@@ -446,10 +450,12 @@ namespace SeldaRen
 
                     // The current culture is tried first, so an ambiguous value like "01/02/2024"
                     // follows the user's regional order. The invariant culture is used only as a
-                    // fallback.
+                    // fallback, and a compact value like "20240101" as yyyyMMdd last.
                     if (DateTime.TryParse(cellValue, System.Globalization.CultureInfo.CurrentCulture,
                         System.Globalization.DateTimeStyles.None, out DateTime dt) ||
                         DateTime.TryParse(cellValue, System.Globalization.CultureInfo.InvariantCulture,
+                        System.Globalization.DateTimeStyles.None, out dt) ||
+                        DateTime.TryParseExact(cellValue, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture,
                         System.Globalization.DateTimeStyles.None, out dt))
                     {
                         _formattedCells.Add(Tuple.Create(i, j));
@@ -529,6 +535,8 @@ namespace SeldaRen
                 if (DateTime.TryParse(cellValue, System.Globalization.CultureInfo.CurrentCulture,
                     System.Globalization.DateTimeStyles.None, out DateTime dt) ||
                     DateTime.TryParse(cellValue, System.Globalization.CultureInfo.InvariantCulture,
+                    System.Globalization.DateTimeStyles.None, out dt) ||
+                    DateTime.TryParseExact(cellValue, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture,
                     System.Globalization.DateTimeStyles.None, out dt))
                 {
                     // The cell keeps a string, so "2024.1.1" with "yyyy/MM/dd" becomes
