@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+public class WordToolTests
+{
+    [Fact]
+    public void WordTools_RunWithNoFileChosen_AskForOne()
+    {
+        const string WordFile = "请先选择有效的 Word 文件！";
+        var cases = new[]
+        {
+            ("清除修订痕迹和批注", "一键清除修订和批注", WordFile),
+            ("批量提取图片", "开始提取图片", WordFile),
+            ("Word表格提取到Excel", "开始提取", "请先选择有效的 .docx 文件！"),
+            ("合并Word文档", "开始合并文档", "请至少勾选一个 Word 文件！"),
+            ("删除空段落/多余空行", "开始删除空段落", WordFile),
+            ("清除页眉页脚和水印", "一键清除页眉页脚", WordFile),
+            ("批量统一图片大小", "开始统一图片大小", WordFile),
+            ("拆分Word文档", "开始拆分文档", WordFile),
+            ("清除超链接(保留文字)", "一键清除超链接", WordFile),
+            ("Word批量转PDF", "开始转换", "请先选择文件！"),
+        };
+        var shown = new Dictionary<string, string>();
+        string[] gridColumns = null; bool outputBox = false; int browseButtons = 0;
+        H.App(60000, (() =>
+        {
+            foreach (var (node, button, _) in cases)
+            {
+                var page = H.Open(node);
+                int logged = H.Log.Count;
+                H.Btn(page, button).PerformClick();
+                shown[node] = string.Join("\n", H.Log.Skip(logged));
+            }
+            // The Word to PDF page: a result grid, an output folder box and a browse button for input and output.
+            var controls = H.All(H.Open("Word批量转PDF")).ToList();
+            gridColumns = controls.OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText).ToArray();
+            outputBox = controls.OfType<TextBox>().Any(t => t.Name == "txtOutputPath");
+            browseButtons = controls.OfType<Button>().Count(b => b.Text == "浏览...");
+        }, () => true));
+        foreach (var (node, _, message) in cases)
+            Assert.True(shown.TryGetValue(node, out var got) && got.Contains(message), node + ": " + H.Messages);
+        Assert.Equal(new[] { "文件名", "状态", "消息" }, gridColumns);
+        Assert.True(outputBox);
+        Assert.Equal(2, browseButtons);
+    }
+}
