@@ -15,7 +15,8 @@ public class SystemInfoTests
         var lines = report.Split('\n').Select(l => l.Trim()).ToList();
         long memTotalKb = long.Parse(File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:")).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]);
         Assert.Contains(lines, l => l.StartsWith("系统：") && l.Length > "系统：".Length);
-        Assert.Equal(Environment.ProcessorCount, lines.Where(l => l.StartsWith("线程数：")).Sum(l => int.Parse(l.Substring("线程数：".Length))));
+        int processors = File.ReadLines("/proc/cpuinfo").Count(l => l.StartsWith("processor"));
+        Assert.Equal(processors, lines.Where(l => l.StartsWith("线程数：")).Sum(l => int.Parse(l.Substring("线程数：".Length))));
         Assert.Contains($"总容量：{memTotalKb / 1024 / 1024} GB", lines);
         Assert.DoesNotContain("❌", report);
     }
