@@ -1,0 +1,207 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+public class ImageTests
+{
+    // Draws a picture of the given size and saves it as JPEG (.jpg) or PNG (any other name).
+    public static string Picture(string dir, string name, int width, int height, Action<Graphics> draw)
+    {
+        var path = Path.Combine(dir, name);
+        using (var bmp = new Bitmap(width, height))
+        {
+            using (var g = Graphics.FromImage(bmp)) draw(g);
+            bmp.Save(path, name.EndsWith(".jpg") ? ImageFormat.Jpeg : ImageFormat.Png);
+        }
+        return path;
+    }
+
+    // A saved image read back into memory, the file left closed.
+    public static Bitmap Load(string path) { using (var img = Image.FromFile(path)) return new Bitmap(img); }
+
+    static bool Near(Color c, Color want, int tolerance) => Math.Abs(c.R - want.R) <= tolerance && Math.Abs(c.G - want.G) <= tolerance && Math.Abs(c.B - want.B) <= tolerance;
+    static string Status(Control page) => ((Control)H.Get(page, "lblStatus")).Text;
+    static string Folder(Control page) => ((Control)H.Get(page, "txtInput")).Text;
+
+    // Steps that choose the folder through the page's own button and its folder dialog.
+    static (Action, Func<bool>) ChooseFolder(Func<Control> page, string dir) =>
+        (() => { H.Folders.Enqueue(dir); H.Btn(page(), "选择文件夹").PerformClick(); }, () => Folder(page()) == dir);
+
+    // Steps that press the page's start button and wait for its worker to report the end of the run.
+    static (Action, Func<bool>) Run(Func<Control> page, string button) =>
+        (() => H.Btn(page(), button).PerformClick(), () => Status(page()).StartsWith("完成"));
+
+    [Fact]
+    public void WhiteBackground_WhitensNearWhiteInside_KeepsTheRest_AndSkipsItsOutputsOnARerun()
+    {
+        var d = H.Data();
+        Picture(d, "a.png", 100, 100, g =>
+        {
+            g.Clear(Color.FromArgb(245, 250, 241));
+            g.FillRectangle(Brushes.Red, 40, 40, 20, 20);
+            g.FillRectangle(new SolidBrush(Color.FromArgb(200, 255, 255)), 70, 20, 10, 10);
+        });
+        File.WriteAllText(Path.Combine(d, "notes.txt"), "not an image");
+        Control page = null; string first = null;
+        H.App(90000,
+            (() => page = H.Open("图片转白底图"), () => page != null),
+            ChooseFolder(() => page, d),
+            Run(() => page, "开始转白底"),
+            (() => { first = Status(page); H.Btn(page, "开始转白底").PerformClick(); }, () => Status(page).StartsWith("完成")));
+        Assert.Equal("完成：成功 1，跳过 0，失败 0", first);
+        Assert.Equal("完成：成功 0，跳过 2，失败 0", Status(page));
+        Assert.Equal(new[] { "a.png", "notes.txt", "白底_a.jpg" }, Directory.GetFiles(d).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        using (var bmp = Load(Path.Combine(d, "白底_a.jpg")))
+        {
+            Assert.True(Near(bmp.GetPixel(25, 25), Color.White, 2), "near-white inside: " + bmp.GetPixel(25, 25));
+            Assert.True(Near(bmp.GetPixel(50, 50), Color.Red, 20), "object: " + bmp.GetPixel(50, 50));
+            Assert.True(Near(bmp.GetPixel(75, 25), Color.FromArgb(200, 255, 255), 12), "below threshold: " + bmp.GetPixel(75, 25));
+            Assert.True(Near(bmp.GetPixel(2, 2), Color.FromArgb(245, 250, 241), 4), "5-pixel border kept: " + bmp.GetPixel(2, 2));
+        }
+    }
+
+    [Fact]
+    public void Watermark_PutsTheShopNameInTheBottomRightCorner()
+    {
+        var d = H.Data();
+        var blue = Color.FromArgb(20, 40, 120);
+        Picture(d, "a.png", 400, 300, g => g.Clear(blue));
+        Control page = null;
+        H.App(90000,
+            (() => page = H.Open("图片批量加水印"), () => page != null),
+            ChooseFolder(() => page, d),
+            Run(() => page, "开始加水印"));
+        Assert.Equal("完成：成功 1，跳过 0，失败 0", Status(page));
+        using (var bmp = Load(Path.Combine(d, "水印_a.jpg")))
+        {
+            Assert.Equal(new Size(400, 300), bmp.Size);
+            var marked = Enumerable.Range(200, 200).SelectMany(x => Enumerable.Range(150, 150).Select(y => bmp.GetPixel(x, y))).Count(c => c.R > 80);
+            var elsewhere = Enumerable.Range(0, 200).SelectMany(x => Enumerable.Range(0, 150).Select(y => bmp.GetPixel(x, y))).Count(c => !Near(c, blue, 8));
+            Assert.True(marked > 200, "light text pixels in the corner: " + marked);
+            Assert.Equal(0, elsewhere);
+        }
+    }
+
+    [Fact]
+    public void BatchRename_NumbersTheImagesWithThePrefix_AndLeavesOtherFiles()
+    {
+        var d = H.Data();
+        Picture(d, "a.png", 30, 20, g => g.Clear(Color.Green));
+        Picture(d, "b.jpg", 40, 10, g => g.Clear(Color.Blue));
+        File.WriteAllText(Path.Combine(d, "notes.txt"), "not an image");
+        Control page = null;
+        H.App(90000,
+            (() => page = H.Open("图片批量重命名"), () => page != null),
+            ChooseFolder(() => page, d),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(page, "开始重命名").PerformClick(); }, () => Status(page).StartsWith("完成")));
+        Assert.True(H.Any("确认重命名"), H.Messages);
+        Assert.Equal("完成：成功 2，跳过 0，失败 0", Status(page));
+        var names = Directory.GetFiles(d).Select(Path.GetFileName).ToList();
+        Assert.Equal(new[] { "IMG_001", "IMG_002", "notes" }, names.Select(Path.GetFileNameWithoutExtension).OrderBy(n => n));
+        using (var png = Load(Path.Combine(d, names.Single(n => n.EndsWith(".png"))))) Assert.Equal(new Size(30, 20), png.Size);
+        using (var jpg = Load(Path.Combine(d, names.Single(n => n.StartsWith("IMG") && n.EndsWith(".jpg"))))) Assert.Equal(new Size(40, 10), jpg.Size);
+    }
+
+    [Fact]
+    public void Compress_BringsALargeImageNearTheTargetSize_AndLeavesOneAlreadyUnderIt()
+    {
+        var d = H.Data();
+        var random = new Random(1);
+        Picture(d, "big.png", 1200, 900, g =>
+        {
+            for (int i = 0; i < 40000; i++)
+                using (var brush = new SolidBrush(Color.FromArgb(random.Next(256), random.Next(256), random.Next(256))))
+                    g.FillRectangle(brush, random.Next(1200), random.Next(900), 6, 6);
+        });
+        Picture(d, "small.jpg", 100, 100, g => g.Clear(Color.Orange));
+        Control page = null;
+        H.App(120000,
+            (() => page = H.Open("图片批量压缩"), () => page != null),
+            ChooseFolder(() => page, d),
+            Run(() => page, "开始压缩"));
+        Assert.Equal("完成：成功 1，已达标 1，跳过 0，失败 0", Status(page));
+        Assert.False(File.Exists(Path.Combine(d, "压缩_small.jpg")));
+        var output = Path.Combine(d, "压缩_big.jpg");
+        long target = 200 * 1024;
+        // The search keeps the quality whose size comes closest to the target, a little over it or under it.
+        Assert.InRange(new FileInfo(output).Length, target * 8 / 10, target * 12 / 10);
+        using (var bmp = Load(output)) Assert.Equal(new Size(1200, 900), bmp.Size);
+    }
+
+    [Fact]
+    public void ResizeCrop_GivesEachImageTheChosenSize_FittedOrFilled_AndAsksForAFolderFirst()
+    {
+        var fit = H.Data(); var fill = H.Data();
+        foreach (var dir in new[] { fit, fill })
+            foreach (var (name, width, height) in new[] { ("wide.png", 300, 150), ("tall.png", 120, 240), ("square.jpg", 200, 200) })
+                Picture(dir, name, width, height, g =>
+                {
+                    g.Clear(Color.Blue);
+                    g.FillRectangle(Brushes.Red, width / 3, height / 3, width / 3, height / 3);
+                });
+        Control page = null;
+        H.App(120000,
+            (() => page = H.Open("图片批量裁剪缩放"), () => page != null),
+            (() => H.Btn(page, "开始处理").PerformClick(), () => true),
+            (() => { ((NumericUpDown)H.Get(page, "numWidth")).Value = 100; ((NumericUpDown)H.Get(page, "numHeight")).Value = 100; }, () => true),
+            ChooseFolder(() => page, fit),
+            Run(() => page, "开始处理"),
+            (() => ((ComboBox)H.Get(page, "cmbMode")).SelectedIndex = 1, () => true),
+            ChooseFolder(() => page, fill),
+            Run(() => page, "开始处理"));
+        Assert.True(H.Any("请先选择图片文件夹"), H.Messages);
+        Assert.Equal("完成：成功 3，跳过 0，失败 0", Status(page));
+        foreach (var (dir, filled) in new[] { (fit, false), (fill, true) })
+            foreach (var name in new[] { "wide", "tall", "square" })
+                using (var bmp = Load(Path.Combine(dir, "缩放_" + name + ".jpg")))
+                {
+                    Assert.Equal(new Size(100, 100), bmp.Size);
+                    Assert.True(Near(bmp.GetPixel(50, 50), Color.Red, 30), name + " centre: " + bmp.GetPixel(50, 50));
+                    // A corner is blank only when a picture of another shape is fitted whole.
+                    var corner = filled || name == "square" ? Color.Blue : Color.White;
+                    Assert.True(Near(bmp.GetPixel(1, 1), corner, 30), name + (filled ? " filled" : " fitted") + " corner: " + bmp.GetPixel(1, 1));
+                }
+    }
+
+    [Fact]
+    public void IconExtractor_ListsTheIconOfAnIcoAndOfAnExe_AndExportsItAsPng()
+    {
+        var d = H.Data();
+        var ico = Path.Combine(d, "two.ico");
+        using (var bmp = new Bitmap(32, 32))
+        {
+            using (var g = Graphics.FromImage(bmp)) { g.Clear(Color.Red); g.FillRectangle(Brushes.Blue, 16, 0, 16, 32); }
+            using (var icon = Icon.FromHandle(bmp.GetHicon())) using (var fs = File.Create(ico)) icon.Save(fs);
+        }
+        var source = Path.Combine(d, "app.cs"); var exe = Path.Combine(d, "app.exe");
+        File.WriteAllText(source, "class App { static void Main() { } }");
+        using (var mcs = Process.Start(new ProcessStartInfo("mcs", $"-out:\"{exe}\" -win32icon:\"{ico}\" \"{source}\"") { UseShellExecute = false }))
+            mcs.WaitForExit();
+        var png = Path.Combine(d, "out.png");
+        Control page = null; string fromIco = null, fromExe = null;
+        H.App(90000,
+            (() => page = H.Open("图标提取"), () => page != null),
+            (() =>
+            {
+                var list = (ListView)H.Get(page, "lvIcons");
+                H.Paths.Enqueue(ico); H.Btn(page, "选择文件").PerformClick();
+                fromIco = string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text)) + " " + Status(page).Trim();
+                H.Paths.Enqueue(exe); H.Btn(page, "选择文件").PerformClick();
+                fromExe = string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text)) + " " + Status(page).Trim();
+            }, () => true),
+            (() => { H.Paths.Enqueue(png); H.Btn(page, "导出 PNG").PerformClick(); }, () => File.Exists(png)));
+        Assert.Equal("32×32 ✅ 找到 1 个图标", fromIco);
+        Assert.Equal("32×32 ✅ 找到 1 个图标", fromExe);
+        using (var bmp = Load(png))
+        {
+            Assert.Equal(new Size(32, 32), bmp.Size);
+            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(4, 16).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(28, 16).ToArgb());
+        }
+    }
+}
