@@ -134,6 +134,64 @@ public class ImageTests
     }
 
     [Fact]
+    public void Compress_LimitsTheLongEdge_AndTurnsTransparentPngIntoWhiteJpg()
+    {
+        var edge = H.Data(); var convert = H.Data();
+        Picture(edge, "wide.png", 2400, 1200, g => g.Clear(Color.Teal));
+        Picture(edge, "tall.png", 600, 1200, g => g.Clear(Color.Teal));
+        Picture(edge, "within.png", 500, 300, g => g.Clear(Color.Teal));
+        Picture(convert, "clear.png", 64, 64, g => g.FillRectangle(Brushes.Red, 16, 16, 32, 32));
+        Picture(convert, "small.jpg", 50, 50, g => g.Clear(Color.Orange));
+        Control page = null; string limited = null;
+        H.App(120000,
+            (() => page = H.Open("图片批量压缩"), () => page != null),
+            (() => { ((ComboBox)H.Get(page, "cmbMode")).SelectedIndex = 1; ((NumericUpDown)H.Get(page, "numMaxDim")).Value = 800; }, () => true),
+            ChooseFolder(() => page, edge),
+            Run(() => page, "开始压缩"),
+            (() => { limited = Status(page); ((ComboBox)H.Get(page, "cmbMode")).SelectedIndex = 2; }, () => true),
+            ChooseFolder(() => page, convert),
+            Run(() => page, "开始压缩"));
+        Assert.Equal("完成：成功 2，已达标 1，跳过 0，失败 0", limited);
+        using (var wide = Load(Path.Combine(edge, "压缩_wide.jpg"))) Assert.Equal(new Size(800, 400), wide.Size);
+        using (var tall = Load(Path.Combine(edge, "压缩_tall.jpg"))) Assert.Equal(new Size(400, 800), tall.Size);
+        Assert.False(File.Exists(Path.Combine(edge, "压缩_within.jpg")));
+        Assert.Equal("完成：成功 1，已达标 1，跳过 0，失败 0", Status(page));
+        using (var clear = Load(Path.Combine(convert, "压缩_clear.jpg")))
+        {
+            Assert.True(Near(clear.GetPixel(5, 5), Color.White, 3), "transparent became " + clear.GetPixel(5, 5));
+            Assert.True(Near(clear.GetPixel(32, 32), Color.Red, 20), "centre " + clear.GetPixel(32, 32));
+        }
+        Assert.False(File.Exists(Path.Combine(convert, "压缩_small.jpg")));
+    }
+
+    [Fact]
+    public void Watermark_WithALogo_ScalesItToAQuarterOfTheWidth_AtTheChosenCorner()
+    {
+        var d = H.Data(); var logo = Path.Combine(H.Data(), "logo.png");
+        Picture(d, "a.png", 400, 300, g => g.Clear(Color.Gray));
+        Picture(Path.GetDirectoryName(logo), "logo.png", 200, 100, g => g.Clear(Color.Red));
+        Control page = null;
+        H.App(90000,
+            (() => page = H.Open("图片批量加水印"), () => page != null),
+            (() =>
+            {
+                ((ComboBox)H.Get(page, "cmbType")).SelectedIndex = 1;
+                ((ComboBox)H.Get(page, "cmbPosition")).SelectedItem = "左上角";
+                ((NumericUpDown)H.Get(page, "numOpacity")).Value = 100;
+                H.Paths.Enqueue(logo); H.Btn(page, "选择Logo").PerformClick();
+            }, () => true),
+            ChooseFolder(() => page, d),
+            Run(() => page, "开始加水印"));
+        Assert.Equal("完成：成功 1，跳过 0，失败 0", Status(page));
+        using (var bmp = Load(Path.Combine(d, "水印_a.jpg")))
+        {
+            // 200×100 on a 400-pixel-wide image: 100×50 at the 20-pixel margin.
+            foreach (var (x, y, want) in new[] { (25, 25, Color.Red), (115, 65, Color.Red), (125, 40, Color.Gray), (60, 75, Color.Gray), (300, 200, Color.Gray) })
+                Assert.True(Near(bmp.GetPixel(x, y), want, 20), $"({x},{y}) is {bmp.GetPixel(x, y)}");
+        }
+    }
+
+    [Fact]
     public void ResizeCrop_GivesEachImageTheChosenSize_FittedOrFilled_AndAsksForAFolderFirst()
     {
         var fit = H.Data(); var fill = H.Data();
