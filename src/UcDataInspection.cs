@@ -21,6 +21,8 @@ namespace SeldaRen {
 
         // 记录每个单元格的问题（key: (行,列) value: 问题类型）
         private readonly Dictionary<Tuple<int,int>, string> _cellIssues = new Dictionary<Tuple<int,int>, string>();
+        // (行,列) of the cells that were text in the file, since the table holds every value as text.
+        private HashSet<Tuple<int,int>> _textCells = new HashSet<Tuple<int,int>>();
 
         private Label lblInfo;
         private Label lblDesc;
@@ -177,13 +179,17 @@ namespace SeldaRen {
                 // LastRowNum is inclusive. Rows missing from the sheet still add an all-empty
                 // DataRow, so table row i always maps to sheet row i+1. Saving and highlighting
                 // rely on that mapping.
+                var textCells = new HashSet<Tuple<int,int>>();
                 for (int i = 1; i <= sheet.LastRowNum; i++) {
                     IRow row = sheet.GetRow(i);
                     DataRow dr = dt.NewRow();
-                    for (int j = 0; j < headerRow.LastCellNum; j++)
+                    for (int j = 0; j < headerRow.LastCellNum; j++) {
                         dr[j] = row?.GetCell(j)?.ToString() ?? "";
+                        if (row?.GetCell(j)?.CellType == CellType.String) textCells.Add(Tuple.Create(i - 1, j));
+                    }
                     dt.Rows.Add(dr);
                 }
+                _textCells = textCells;
             }
             return dt;
         }
@@ -256,7 +262,7 @@ namespace SeldaRen {
                         _cellIssues[key] = "重复值";
                         duplicateCount++;
                     }
-                    else if (chkRuleTextNum.Checked && !string.IsNullOrWhiteSpace(val) && System.Text.RegularExpressions.Regex.IsMatch(val, @"^\d+$")) {
+                    else if (chkRuleTextNum.Checked && !string.IsNullOrWhiteSpace(val) && _textCells.Contains(key) && System.Text.RegularExpressions.Regex.IsMatch(val, @"^\d+$")) {
                         _cellIssues[key] = "文本型数字";
                         textNumCount++;
                     }

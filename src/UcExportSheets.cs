@@ -459,9 +459,10 @@ namespace SeldaRen
                     // 保存
                     string safeName = string.Join("_", sheetName.Split(Path.GetInvalidFileNameChars()));
                     // The output name is the source base name, then an underscore, then the sheet
-                    // name. For example sheet "Data" of "report.xls" gives "report_Data.xlsx".
+                    // name, with the source's own extension, which matches the format newWb was
+                    // made in. For example sheet "Data" of "report.xls" gives "report_Data.xls".
                     // File.Create overwrites an existing file without asking.
-                    string outPath = Path.Combine(txtFolder.Text, fileNameNoExt + "_" + safeName + ".xlsx");
+                    string outPath = Path.Combine(txtFolder.Text, fileNameNoExt + "_" + safeName + Path.GetExtension(_sourceFilePath));
 
                     using (FileStream outFs = File.Create(outPath))
                     {
@@ -509,7 +510,7 @@ namespace SeldaRen
                     dst.SetCellValue(src.BooleanCellValue);
                     break;
                 case CellType.Formula:
-                    dst.SetCellValue(src.CellFormula);
+                    dst.SetCellFormula(src.CellFormula);
                     break;
                 default:
                     dst.SetCellValue(src.ToString());

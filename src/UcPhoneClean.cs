@@ -243,7 +243,7 @@ namespace SeldaRen
                 {
                     // GetRow returns null for rows that were never written. These rows are still
                     // listed so that every sheet row appears in the preview.
-                    result.Rows.Add(i + 1, "(空行)", "", "", "❌ 空行");
+                    result.Rows.Add(i + 1, "(空行)", "", "", chkMark.Checked ? "❌ 空行" : "");
                     continue;
                 }
 
@@ -306,10 +306,14 @@ namespace SeldaRen
                 // Masking happens only when a cleaned number survived, so invalid and duplicate
                 // rows always have an empty masked column.
                 string maskedPhone = (!string.IsNullOrEmpty(cleanPhone) && chkMask.Checked) ? MaskPhone(cleanPhone) : string.Empty;
+                // With 标记异常行 unticked, ❌ and ⚠ rows get no status, so they are neither
+                // marked nor coloured; they still count as abnormal, being not ✓.
+                if (!chkMark.Checked && !status.Contains("✓")) status = string.Empty;
 
                 // i + 1 converts the zero-based sheet index into the row number Excel displays.
                 // For example, the first data row, i = 1, is shown as row 2.
-                result.Rows.Add(i + 1, rawStr, cleanPhone, maskedPhone, status);
+                // With 输出清洗后号码 unticked, the cleaned column stays empty, as the masked one does.
+                result.Rows.Add(i + 1, rawStr, chkClean.Checked ? cleanPhone : string.Empty, maskedPhone, status);
             }
 
             workbook.Close();

@@ -382,9 +382,14 @@ namespace SeldaRen
             }
             if (urlColIdx < 0) throw new Exception("未找到URL列");
 
-            // "替换原列" (index 0) draws over the URL column itself. "插入到右侧" anchors on the next
-            // column, but no column is inserted there; that column is only widened below.
+            // "替换原列" (index 0) draws over the URL column itself. "插入到右侧" inserts an empty
+            // column right of the URL column, moving every cell from there one column right, and
+            // draws in it. Formulas that point at moved cells are not rewritten.
             int targetColIdx = positionIdx == 0 ? urlColIdx : urlColIdx + 1;
+            if (positionIdx == 1)
+                foreach (IRow sr in sheet)
+                    for (int c = sr.LastCellNum - 1; c >= targetColIdx; c--)
+                        if (sr.GetCell(c) != null) { sr.CopyCell(c, c + 1); sr.RemoveCell(sr.GetCell(c)); }
 
             // Column width is measured in 1/256 of a character width, so 256 * 40 makes the column
             // about 40 characters wide.
