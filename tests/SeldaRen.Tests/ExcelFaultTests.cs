@@ -136,12 +136,20 @@ public class ExcelFaultTests
         string inp = ExcelTests.Xlsx(d, "in.xlsx", new[] { "phone" }, new[] { "138 0013 8000" }, new[] { "12345" });
         string off = Path.Combine(d, "off.xlsx"), on = Path.Combine(d, "on.xlsx");
         Control tool = null;
-        Action run = () => { ((ComboBox)H.Get(tool, "cmbCol")).SelectedIndex = 0; H.Btn(tool, "开始处理").PerformClick(); H.Answers.Enqueue(null); H.Answers.Enqueue("No"); };
+        // Sets both options, processes the phone column and exports, answering "done" and then "no" to opening the folder.
+        Action<bool, string> processAndExport = (ticked, path) =>
+        {
+            ((CheckBox)H.Get(tool, "chkClean")).Checked = ticked; ((CheckBox)H.Get(tool, "chkMark")).Checked = ticked;
+            ((ComboBox)H.Get(tool, "cmbCol")).SelectedIndex = 0;
+            H.Btn(tool, "开始处理").PerformClick();
+            H.Paths.Enqueue(path); H.Answers.Enqueue(null); H.Answers.Enqueue("No");
+            H.Btn(tool, "导出Excel").PerformClick();
+        };
         H.App(90000,
             (() => tool = H.Open("手机号清洗/脱敏"), () => tool != null),
             (() => { H.Paths.Enqueue(inp); H.Btn(tool, "浏览").PerformClick(); }, () => true),
-            (() => { ((CheckBox)H.Get(tool, "chkClean")).Checked = false; ((CheckBox)H.Get(tool, "chkMark")).Checked = false; run(); H.Paths.Enqueue(off); H.Btn(tool, "导出Excel").PerformClick(); }, () => File.Exists(off)),
-            (() => { ((CheckBox)H.Get(tool, "chkClean")).Checked = true; ((CheckBox)H.Get(tool, "chkMark")).Checked = true; run(); H.Paths.Enqueue(on); H.Btn(tool, "导出Excel").PerformClick(); }, () => File.Exists(on)));
+            (() => processAndExport(false, off), () => File.Exists(off)),
+            (() => processAndExport(true, on), () => File.Exists(on)));
 
         Assert.Equal("行号,原始号码,清洗后号码,脱敏号码,状态|2,138 0013 8000,,138****8000,✓ 正常|3,12345,,,", ExcelTests.Read(off));
         Assert.Equal("行号,原始号码,清洗后号码,脱敏号码,状态|2,138 0013 8000,13800138000,138****8000,✓ 正常|3,12345,,,❌ 位数不足", ExcelTests.Read(on));
