@@ -74,7 +74,7 @@ public class PdfStampTests
             (() => { ((TextBox)H.Get(tool, "txtOpenPwd")).Text = "open123"; ((TextBox)H.Get(tool, "txtOwnerPwd")).Text = "owner456"; Press(tool, "btnStart"); }, () => File.Exists(encrypted)),
             (() => { ((RadioButton)H.Get(tool, "rbDecrypt")).Checked = true; H.Paths.Enqueue(encrypted); Press(tool, "btnBrowseInput"); }, () => true),
             (() => { ((TextBox)H.Get(tool, "txtOldPwd")).Text = "owner456"; Press(tool, "btnStart"); }, () => File.Exists(decrypted)),
-            (() => { decryptedBeforeWrongPassword = PdfPigDocument.Open(decrypted).NumberOfPages == 3; File.Delete(decrypted); ((TextBox)H.Get(tool, "txtOldPwd")).Text = "wrong"; Press(tool, "btnStart"); }, () => true));
+            (() => { using (var opened = PdfPigDocument.Open(decrypted)) decryptedBeforeWrongPassword = opened.NumberOfPages == 3 && !opened.IsEncrypted; File.Delete(decrypted); ((TextBox)H.Get(tool, "txtOldPwd")).Text = "wrong"; Press(tool, "btnStart"); }, () => true));
         Assert.Throws<UglyToad.PdfPig.Exceptions.PdfDocumentEncryptedException>(() => PdfPigDocument.Open(encrypted));
         using (var opened = PdfPigDocument.Open(encrypted, new UglyToad.PdfPig.ParsingOptions { Password = "open123" })) Assert.Equal(3, opened.NumberOfPages);
         Assert.True(decryptedBeforeWrongPassword, H.Messages);
