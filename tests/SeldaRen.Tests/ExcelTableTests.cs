@@ -198,6 +198,28 @@ public class ExcelTableTests
         Assert.True(H.Any("确定要对 2 个文件执行替换吗"), H.Messages);
     }
 
+    // With the regex box ticked the find text is a pattern and the replacement may use its groups.
+    [Fact]
+    public void BatchReplace_RegexMode_ReplacesWithGroupReferences()
+    {
+        var d = H.Data(); var inDir = Directory.CreateDirectory(Path.Combine(d, "in")).FullName;
+        string tag = Path.GetFileName(d);
+        Book(Path.Combine(inDir, tag + ".xlsx"), ("S", new[] { Row("电话"), Row("13812345678"), Row("无") }));
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("批量替换（跨文件）"), () => tool != null),
+            (() => { H.Folders.Enqueue(inDir); H.Btn(tool, "选择路径").PerformClick(); }, () => Field<CheckedListBox>(tool, "clbColumns").Items.Count == 1),
+            (() =>
+            {
+                Field<TextBox>(tool, "txtFind").Text = @"(\d{3})\d{4}(\d{4})"; Field<TextBox>(tool, "txtReplace").Text = "$1****$2";
+                H.All(tool).OfType<CheckBox>().First(c => c.Text == "使用正则表达式").Checked = true;
+                H.Btn(tool, "预览替换效果").PerformClick();
+            }, () => Field<Button>(tool, "btnReplace").Enabled),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => Field<Button>(tool, "btnSave").Enabled),
+            (() => { H.Folders.Enqueue(d); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("文件已保存")));
+        Assert.Equal("电话|138****5678|无", ExcelTests.Read(Path.Combine(d, "替换后_" + tag + ".xlsx")));
+    }
+
     [Fact]
     public void ExtractImages_SavesEachPicture_NamedByTheChosenColumn()
     {

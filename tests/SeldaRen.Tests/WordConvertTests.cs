@@ -87,6 +87,27 @@ public class WordConvertTests
         Assert.True(H.Any("成功：1  失败：0"), H.Messages);
     }
 
+    // An output already there is kept unless 覆盖同名文件 is ticked; a file that is not a Word document is reported
+    // as failed and the batch goes on.
+    [Fact]
+    public void WordToMarkdown_KeepsExistingOutputsUnlessOverwriting_AndReportsABadFile()
+    {
+        var d = H.Data(); Docx(Path.Combine(d, "文档.docx"), Png());
+        File.WriteAllText(Path.Combine(d, "坏.docx"), "not a Word file");
+        string md = Path.Combine(d, "文档.md"); File.WriteAllText(md, "旧");
+        Control tool = null; string kept = null;
+        H.App(90000,
+            (() => tool = H.Open("Word批量转Markdown/txt"), () => tool != null),
+            (() => { H.Folders.Enqueue(d); Field<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始转换").PerformClick(), () => H.Any("转换完成")),
+            (() => { kept = File.ReadAllText(md); Field<System.Windows.Forms.CheckBox>(tool, "chkOverwrite").Checked = true; H.Btn(tool, "开始转换").PerformClick(); },
+             () => H.Log.Where(l => l.Contains("转换完成")).Count() == 2));
+        Assert.Equal("旧", kept);
+        Assert.Equal("# 标题", File.ReadAllLines(md)[0]);
+        Assert.Equal("标题", File.ReadAllLines(Path.Combine(d, "文档.txt"))[0]);
+        Assert.Equal(2, H.Log.Where(l => l.Contains("成功：1  失败：1")).Count());
+    }
+
     [Fact]
     public void WordToHtml_WritesCleanHtmlOfEachElement_AndShowsTheFailureForANonWordFile()
     {
