@@ -1,0 +1,130 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using static ExcelTests;
+
+public class ExcelCleanTests
+{
+    // Opens a tool through the tree, loads the input with 选择 Excel 文件, lets the case set the page's options, then
+    // presses the find button, the process button (answering its confirmation with Yes) and 另存为新文件.
+    // Returns the saved file.
+    static string Clean(string node, string input, Action<Control> options, string find, string process)
+    {
+        string output = Path.Combine(Path.GetDirectoryName(input), "out-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open(node), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() => { options(tool); H.Btn(tool, find).PerformClick(); }, () => true),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, process).PerformClick(); }, () => true),
+            (() => { H.Paths.Enqueue(output); H.Btn(tool, "另存为新文件").PerformClick(); }, () => H.Any("保存成功")));
+        Assert.True(File.Exists(output), H.Messages);
+        return output;
+    }
+
+    static void Check(Control tool, int column, bool on) => ((CheckedListBox)H.Get(tool, "chkColumns")).SetItemChecked(column, on);
+
+    [Fact]
+    public void RemoveDuplicates_KeepsTheFirstOfEachRepeatedRow()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "city" }, new[] { "张三", "北京" }, new[] { "李四", "上海" }, new[] { "张三", "北京" }, new[] { "张三", "上海" });
+        string output = Clean("去重工具", input, tool => { }, "查找重复", "执行去重");
+        Assert.Equal("name,city|张三,北京|李四,上海|张三,上海", Read(output));
+        Assert.True(H.Any("共删除 1 行"), H.Messages);
+    }
+
+    [Fact]
+    public void RemoveDuplicates_KeepLast_OnOneKeyColumn()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "city" }, new[] { "张三", "北京" }, new[] { "李四", "上海" }, new[] { "张三", "上海" }, new[] { "李四", "广州" });
+        string output = Clean("去重工具", input, tool => { Check(tool, 1, false); ((ComboBox)H.Get(tool, "cboKeep")).SelectedIndex = 1; }, "查找重复", "执行去重");
+        Assert.Equal("name,city|张三,上海|李四,广州", Read(output));
+    }
+
+    [Fact]
+    public void HandleEmptyValues_FillsBlanksWithTheGivenText()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "city" }, new[] { "张三", "" }, new[] { " ", "上海" }, new[] { "王五", "北京" });
+        string output = Clean("空值处理", input, tool => { }, "查找空值", "执行处理");
+        Assert.Equal("name,city|张三,未知|未知,上海|王五,北京", Read(output));
+        Assert.True(H.Any("共处理 2 处空值"), H.Messages);
+    }
+
+    [Fact]
+    public void HandleEmptyValues_FillDown_FillUp_AndDeleteRows_OnlyInTheCheckedColumn()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "city" }, new[] { "a", "北京" }, new[] { "b", "" }, new[] { "", "上海" }, new[] { "d", "" });
+        Func<int, string> mode = index => Read(Clean("空值处理", input, tool => { Check(tool, 0, false); ((ComboBox)H.Get(tool, "cboFillMode")).SelectedIndex = index; }, "查找空值", "执行处理"));
+        Assert.Equal("name,city|a,北京|b,北京|,上海|d,上海", mode(1));
+        Assert.Equal("name,city|a,北京|b,上海|,上海|d,", mode(2));
+        Assert.Equal("name,city|a,北京|,上海", mode(3));
+    }
+
+    [Fact]
+    public void TrimSpaces_TrimsOnlyTheEndsOfCheckedColumns()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "code", "note" }, new[] { "  张三 ", " 001\t", "  keep  " }, new[] { "李 四", "002", " x" });
+        string output = Clean("清除首尾空格", input, tool => Check(tool, 2, false), "查找空格", "执行清除");
+        Assert.Equal("name,code,note|张三,001,  keep  |李 四,002, x", Read(output));
+        Assert.True(H.Any("共清除 2 个单元格"), H.Messages);
+    }
+
+    [Fact]
+    public void RemoveInvisibleChars_RemovesZeroWidthNoBreakTabAndLineBreaks()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "note" }, new[] { "张\u200B三", "x\ty" }, new[] { "李\u00A0四", "p\nq" }, new[] { "王\t五\n", "ok" }, new[] { "赵 六", "z" });
+        string output = Clean("删除不可见字符", input, tool => Check(tool, 1, false), "查找不可见字符", "执行清除");
+        Assert.Equal("name,note|张三,x\ty|李四,p\nq|王五,ok|赵 六,z", Read(output));
+        Assert.True(H.Any("共清除 3 个单元格"), H.Messages);
+    }
+
+    [Fact]
+    public void CleanExtraSpaces_SqueezesRunsAndTrimsEnds()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "note" }, new[] { "张   三", "x   y" }, new[] { "  李四  ", "z" }, new[] { "a \t b", "w" }, new[] { "王 五", "v" });
+        string output = Clean("清除多余空格", input, tool => Check(tool, 1, false), "查找多余空格", "执行清除");
+        Assert.Equal("name,note|张 三,x   y|李四,z|a b,w|王 五,v", Read(output));
+        Assert.True(H.Any("共清除 3 个单元格"), H.Messages);
+    }
+
+    [Fact]
+    public void MergeFiles_MatchesColumnsByName_AndAddsTheSourceFile()
+    {
+        string data = H.Data();
+        string first = Xlsx(data, "a.xlsx", new[] { "name", "age" }, new[] { "张三", "20" });
+        string second = Xlsx(data, "b.xlsx", new[] { "age", "name", "city" }, new[] { "30", "李四", "上海" });
+        string output = Path.Combine(data, "merged.xlsx");
+        Control tool = null;
+        Func<int> files = () => ((IList)H.Get(tool, "_selectedFiles")).Count;
+        H.App(90000,
+            (() => tool = H.Open("合并Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(first); H.Btn(tool, "选择文件").PerformClick(); }, () => files() == 1),
+            (() => { H.Paths.Enqueue(second); H.Btn(tool, "添加").PerformClick(); }, () => files() == 2),
+            (() => H.Btn(tool, "预览合并").PerformClick(), () => H.Get(tool, "_mergedTable") != null),
+            (() => H.Btn(tool, "执行合并").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(output); H.Btn(tool, "另存为新文件").PerformClick(); }, () => H.Any("保存成功")));
+        Assert.Equal("name,age,_来源文件|张三,20,a.xlsx|李四,30,b.xlsx", Read(output));
+    }
+
+    [Fact]
+    public void SplitFile_WritesOneFilePerValue_IntoTheChosenFolder()
+    {
+        string data = H.Data();
+        string input = Xlsx(data, "in.xlsx", new[] { "name", "city" }, new[] { "张三", "北京" }, new[] { "李四", "上海" }, new[] { "王五", " 北京 " }, new[] { "赵六", "A/B" });
+        string folder = Path.Combine(data, "parts"); Directory.CreateDirectory(folder);
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("拆分Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择文件").PerformClick(); }, () => H.Get(tool, "_sourceTable") != null),
+            (() => { H.Folders.Enqueue(folder); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
+            (() => { ((ComboBox)H.Get(tool, "cboSplitColumn")).SelectedIndex = 1; H.Btn(tool, "预览拆分").PerformClick(); }, () => true),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行拆分").PerformClick(); }, () => H.Any("拆分成功")));
+        Assert.Equal(3, Directory.GetFiles(folder).Length);
+        Assert.Equal("name,city|张三,北京|王五,北京", Read(Path.Combine(folder, "in_city_北京.xlsx")));
+        Assert.Equal("name,city|李四,上海", Read(Path.Combine(folder, "in_city_上海.xlsx")));
+        Assert.Equal("name,city|赵六,A/B", Read(Path.Combine(folder, "in_city_A_B.xlsx")));
+    }
+}
