@@ -110,6 +110,34 @@ public class ExcelCleanTests
     }
 
     [Fact]
+    public void MergeFiles_StrictMode_CopiesSameColumnsByPosition_AndRefusesAnotherOrder()
+    {
+        string data = H.Data();
+        string first = Xlsx(data, "a.xlsx", new[] { "name", "age" }, new[] { "张三", "20" });
+        string second = Xlsx(data, "b.xlsx", new[] { "name", "age" }, new[] { "李四", "30" });
+        string swapped = Xlsx(data, "c.xlsx", new[] { "age", "name" }, new[] { "40", "王五" });
+        string output = Path.Combine(data, "merged.xlsx");
+        Control tool = null;
+        Func<int> files = () => ((IList)H.Get(tool, "_selectedFiles")).Count;
+        H.App(90000,
+            (() => tool = H.Open("合并Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(first); H.Btn(tool, "选择文件").PerformClick(); }, () => files() == 1),
+            (() => { H.Paths.Enqueue(second); H.Btn(tool, "添加").PerformClick(); }, () => files() == 2),
+            (() =>
+            {
+                ((ComboBox)H.Get(tool, "cboMergeMode")).SelectedIndex = 1;
+                ((CheckBox)H.Get(tool, "chkAddSource")).Checked = false;
+                H.Btn(tool, "预览合并").PerformClick();
+            }, () => H.Get(tool, "_mergedTable") != null),
+            (() => H.Btn(tool, "执行合并").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(output); H.Btn(tool, "另存为新文件").PerformClick(); }, () => H.Any("保存成功")),
+            (() => { H.Paths.Enqueue(swapped); H.Btn(tool, "添加").PerformClick(); }, () => files() == 3),
+            (() => H.Btn(tool, "预览合并").PerformClick(), () => H.Any("合并失败")));
+        Assert.Equal("name,age|张三,20|李四,30", Read(output));
+        Assert.True(H.Any("c.xlsx」的列结构与第一个文件不一致"), H.Messages);
+    }
+
+    [Fact]
     public void SplitFile_WritesOneFilePerValue_IntoTheChosenFolder()
     {
         string data = H.Data();
