@@ -37,6 +37,12 @@ public static class H
 
     static void Tick(object s, EventArgs e)
     {
+        // A tick that throws never ticks again under Mono: log the error instead.
+        try { Answer(); } catch (Exception ex) { Log.Add("[tick threw] " + ex.Message); }
+    }
+
+    static void Answer()
+    {
         foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
         {
             if (f is SeldaRen.Form1 || !f.Visible) continue;
@@ -106,7 +112,14 @@ public static class H
                 poll.Stop(); t.Stop(); Main?.Close();
             };
             poll.Start();
-            typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
+            // Under Mono the Windows Forms timers now and then stop ticking; a thread-pool watchdog then
+            // closes the program's windows through its message queue, so that a stuck case fails instead of hanging.
+            using (new System.Threading.Timer(_ => Main?.BeginInvoke((Action)(() =>
+            {
+                Log.Add("[watchdog]"); Console.Error.WriteLine("[watchdog] " + string.Join(" / ", Log));
+                foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList()) f.Close();
+            })), null, timeoutMs + 20000, 10000))
+                typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
         });
     }
 }
