@@ -73,6 +73,16 @@ public static class H
         }
     }
 
+    // Ends the program's run. Mono posts the quit message to the main window, where it is lost once that window's handle
+    // is gone; with no main window in the thread's context it goes to a window that stays. Asked again on each tick
+    // until the run ends, since a quit taken by a nested loop (the program's DoEvents, a dialog) ends only that loop.
+    static void Quit()
+    {
+        var thread = typeof(Application).GetNestedType("MWFThread", BindingFlags.NonPublic).GetProperty("Current", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+        if (Get(thread, "Context") is ApplicationContext context) context.MainForm = null;
+        Application.ExitThread();
+    }
+
     // Selects a tree node of the main window and returns the page it shows.
     public static Control Open(string node)
     {
@@ -95,10 +105,12 @@ public static class H
         {
             Log.Clear(); Paths.Clear(); Folders.Clear(); Answers.Clear(); OnForm = null; Main = null;
             var t = new System.Windows.Forms.Timer { Interval = 150 }; t.Tick += Tick; t.Start();
-            var begin = DateTime.Now; int i = -1;
+            var begin = DateTime.Now; int i = -1; bool ended = false;
+            var anchor = new Control(); anchor.CreateControl();
             var poll = new System.Windows.Forms.Timer { Interval = 200 };
             poll.Tick += (s, e) =>
             {
+                if (ended) { Quit(); return; }
                 Main = Main ?? Application.OpenForms.OfType<SeldaRen.Form1>().FirstOrDefault(f => f.Visible);
                 bool over = (DateTime.Now - begin).TotalMilliseconds > timeoutMs;
                 if (over) Log.Add("[timeout]");
@@ -109,17 +121,18 @@ public static class H
                     i++;
                     if (i < steps.Length) { try { steps[i].act(); } catch (Exception ex) { Log.Add("[step threw] " + ex); } return; }
                 }
-                poll.Stop(); t.Stop(); Main?.Close();
+                ended = true; Quit();
             };
             poll.Start();
-            // Under Mono the Windows Forms timers now and then stop ticking; a thread-pool watchdog then
-            // closes the program's windows through its message queue, so that a stuck case fails instead of hanging.
-            using (new System.Threading.Timer(_ => Main?.BeginInvoke((Action)(() =>
+            // Should the Windows Forms timers stop ticking, a thread-pool watchdog ends the run through the
+            // message queue, so that a stuck case fails instead of hanging.
+            using (new System.Threading.Timer(_ => { try { anchor.BeginInvoke((Action)(() =>
             {
                 Log.Add("[watchdog]"); Console.Error.WriteLine("[watchdog] " + string.Join(" / ", Log));
-                foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList()) f.Close();
-            })), null, timeoutMs + 20000, 10000))
+                Quit();
+            })); } catch (InvalidOperationException) { } }, null, timeoutMs + 20000, 10000))
                 typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
+            poll.Stop(); t.Stop(); anchor.Dispose();
         });
     }
 }
