@@ -78,9 +78,15 @@ public static class H
     // until the run ends, since a quit taken by a nested loop (the program's DoEvents, a dialog) ends only that loop.
     static void Quit()
     {
-        var thread = typeof(Application).GetNestedType("MWFThread", BindingFlags.NonPublic).GetProperty("Current", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
-        if (Get(thread, "Context") is ApplicationContext context) context.MainForm = null;
+        if (Context() is ApplicationContext context) context.MainForm = null;
         Application.ExitThread();
+    }
+
+    // The context of the message loop that runs now: a dialog's own while it is shown modally.
+    static ApplicationContext Context()
+    {
+        var thread = typeof(Application).GetNestedType("MWFThread", BindingFlags.NonPublic).GetProperty("Current", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+        return (ApplicationContext)Get(thread, "Context");
     }
 
     // Selects a tree node of the main window and returns the page it shows.
@@ -116,7 +122,8 @@ public static class H
                 if (over) Log.Add("[timeout]");
                 if (!over)
                 {
-                    if (Main == null || Application.OpenForms.Count > 1) return;
+                    // A dialog closed in a tick is still on the stack until its loop returns: wait for the main loop.
+                    if (Main == null || Application.OpenForms.Count > 1 || Context()?.MainForm != Main) return;
                     if (i >= 0) { bool done; try { done = steps[i].until(); } catch (Exception ex) { Log.Add("[until threw] " + ex.Message); done = true; } if (!done) return; }
                     i++;
                     if (i < steps.Length) { try { steps[i].act(); } catch (Exception ex) { Log.Add("[step threw] " + ex); } return; }
