@@ -112,7 +112,6 @@ public static class H
             Log.Clear(); Paths.Clear(); Folders.Clear(); Answers.Clear(); OnForm = null; Main = null;
             var t = new System.Windows.Forms.Timer { Interval = 150 }; t.Tick += Tick; t.Start();
             var begin = DateTime.Now; int i = -1; bool ended = false;
-            var anchor = new Control(); anchor.CreateControl();
             var poll = new System.Windows.Forms.Timer { Interval = 200 };
             poll.Tick += (s, e) =>
             {
@@ -131,15 +130,8 @@ public static class H
                 ended = true; Quit();
             };
             poll.Start();
-            // Should the Windows Forms timers stop ticking, a thread-pool watchdog ends the run through the
-            // message queue, so that a stuck case fails instead of hanging.
-            using (new System.Threading.Timer(_ => { try { anchor.BeginInvoke((Action)(() =>
-            {
-                Log.Add("[watchdog]"); Console.Error.WriteLine("[watchdog] " + string.Join(" / ", Log));
-                Quit();
-            })); } catch (InvalidOperationException) { } }, null, timeoutMs + 20000, 10000))
-                typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
-            poll.Stop(); t.Stop(); anchor.Dispose();
+            typeof(SeldaRen.Form1).Assembly.EntryPoint.Invoke(null, null);
+            poll.Stop(); t.Stop();
         });
     }
 }
