@@ -22,6 +22,7 @@ public static class H
     public static Func<Form, bool> OnForm;                     // a case's own handler for other forms; else they are logged and closed
     const BindingFlags BF = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
+    public static T Get<T>(object o, string n) => (T)Get(o, n);
     public static object Get(object o, string n) { var f = o.GetType().GetField(n, BF); return f != null ? f.GetValue(o) : o.GetType().GetProperty(n, BF).GetValue(o); }
     public static void Set(object o, string n, object v) { var f = o.GetType().GetField(n, BF); if (f != null) f.SetValue(o, v); else o.GetType().GetProperty(n, BF).SetValue(o, v); }
     public static object Call(object o, string n, params object[] a) => o.GetType().GetMethod(n, BF).Invoke(o, a);

@@ -36,7 +36,6 @@ public class ExcelFaultTests
         return p;
     }
 
-    static IWorkbook Open(string path) { using (var fs = File.OpenRead(path)) return WorkbookFactory.Create(fs); }
 
     [Fact]
     public void ExportSheets_CopiesFormulasAsFormulas_AndSavesInTheSourceFormat()
@@ -55,7 +54,7 @@ public class ExcelFaultTests
             (() => { H.Paths.Enqueue(xls); ((Button)H.Get(tool, "btnSelect")).PerformClick(); }, () => loaded("old.xls")),
             (() => H.Btn(tool, "导出为 Excel").PerformClick(), () => exported(2)));
 
-        var fromXlsx = Open(Path.Combine(d, "book_Data.xlsx")).GetSheetAt(0).GetRow(1).GetCell(2);
+        var fromXlsx = ExcelTests.Open(Path.Combine(d, "book_Data.xlsx")).GetSheetAt(0).GetRow(1).GetCell(2);
         Assert.Equal(CellType.Formula, fromXlsx.CellType);
         Assert.Equal("B2*2", fromXlsx.CellFormula);
         Assert.True(File.Exists(Path.Combine(d, "old_Data.xls")) && !File.Exists(Path.Combine(d, "old_Data.xlsx")), H.Messages);
@@ -76,7 +75,7 @@ public class ExcelFaultTests
             (() => H.Btn(tool, "开始巡检").PerformClick(), () => true),
             (() => { H.Paths.Enqueue(outp); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
 
-        var sheet = Open(outp).GetSheetAt(0);
+        var sheet = ExcelTests.Open(outp).GetSheetAt(0);
         var yellow = Enumerable.Range(1, 2).SelectMany(i => sheet.GetRow(i).Cells)
             .Where(c => c.CellStyle.FillForegroundColor == IndexedColors.LightYellow.Index).Select(c => c.Address.ToString());
         Assert.Equal(new[] { "A2" }, yellow);
@@ -118,7 +117,7 @@ public class ExcelFaultTests
         }
         finally { server.Close(); }
 
-        var sheet = (XSSFSheet)Open(outp).GetSheetAt(0);
+        var sheet = (XSSFSheet)ExcelTests.Open(outp).GetSheetAt(0);
         var pictures = sheet.GetDrawingPatriarch().GetShapes().OfType<XSSFPicture>().ToList();
         Assert.True(pictures.Count == 2, H.Messages);
         Assert.All(pictures, p => Assert.Equal(1, p.ClientAnchor.Col1));

@@ -11,44 +11,28 @@ using Xunit;
 
 public class ExcelTableTests
 {
-    // Writes an .xlsx with one sheet per (name, rows) pair, all cells text.
-    static string Book(string path, params (string sheet, string[][] rows)[] sheets)
-    {
-        var wb = new XSSFWorkbook();
-        foreach (var (sheet, rows) in sheets)
-        {
-            var sh = wb.CreateSheet(sheet);
-            for (int i = 0; i < rows.Length; i++) { var r = sh.CreateRow(i); for (int j = 0; j < rows[i].Length; j++) r.CreateCell(j).SetCellValue(rows[i][j]); }
-        }
-        using (var fs = File.Create(path)) wb.Write(fs);
-        return path;
-    }
-
     // Every sheet of a saved workbook as "name=a,b|c,d", joined by " / ".
     static string Sheets(string path)
     {
-        IWorkbook wb; using (var fs = File.OpenRead(path)) wb = WorkbookFactory.Create(fs);
-        return string.Join(" / ", Enumerable.Range(0, wb.NumberOfSheets).Select(n => wb.GetSheetAt(n)).Select(s => s.SheetName + "=" +
-            string.Join("|", Enumerable.Range(0, s.LastRowNum + 1).Select(i => s.GetRow(i) == null ? "" : string.Join(",", s.GetRow(i).Cells)))));
+        var wb = ExcelTests.Open(path);
+        return string.Join(" / ", Enumerable.Range(0, wb.NumberOfSheets).Select(n => wb.GetSheetAt(n)).Select(s => s.SheetName + "=" + ExcelTests.Rows(s)));
     }
 
     static string[] Row(params string[] cells) => cells;
-
-    static T Field<T>(Control page, string name) => (T)H.Get(page, name);
 
     [Fact]
     public void SelectColumns_KeepsTheTickedColumns_InTheChosenFolder()
     {
         var d = H.Data(); var outDir = Directory.CreateDirectory(Path.Combine(d, "out")).FullName;
-        string inp = Book(Path.Combine(d, "名单.xlsx"), ("S", new[] { Row("姓名", "年龄", "城市"), Row("张三", "30", "北京"), Row("李四", "40", "上海") }));
+        string inp = ExcelTests.Book(Path.Combine(d, "名单.xlsx"), ("S", new[] { Row("姓名", "年龄", "城市"), Row("张三", "30", "北京"), Row("李四", "40", "上海") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("保留删除指定列"), () => tool != null),
-            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择样本文件").PerformClick(); }, () => Field<CheckedListBox>(tool, "chkColumns").Items.Count == 3),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择样本文件").PerformClick(); }, () => H.Get<CheckedListBox>(tool, "chkColumns").Items.Count == 3),
             (() =>
             {
-                Field<CheckedListBox>(tool, "chkColumns").SetItemChecked(1, false);
-                H.Paths.Enqueue(inp); Field<Button>(tool, "btnAddFiles").PerformClick();
+                H.Get<CheckedListBox>(tool, "chkColumns").SetItemChecked(1, false);
+                H.Paths.Enqueue(inp); H.Get<Button>(tool, "btnAddFiles").PerformClick();
             }, () => true),
             (() => { H.Folders.Enqueue(outDir); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
             (() => H.Btn(tool, "执行处理").PerformClick(), () => H.Any("处理完成")));
@@ -63,20 +47,20 @@ public class ExcelTableTests
     public void SelectColumns_RemoveMode_MatchesColumnsByNameInOtherLayouts()
     {
         var d = H.Data();
-        string sample = Book(Path.Combine(d, "样本.xlsx"), ("S", new[] { Row("姓名", "年龄", "城市") }));
-        string reordered = Book(Path.Combine(d, "乙.xlsx"), ("S", new[] { Row("城市", "年龄", "姓名"), Row("北京", "30", "张三") }));
-        string partial = Book(Path.Combine(d, "丙.xlsx"), ("S", new[] { Row("电话", "姓名"), Row("123", "李四") }));
-        string none = Book(Path.Combine(d, "丁.xlsx"), ("S", new[] { Row("x", "y"), Row("1", "2") }));
+        string sample = ExcelTests.Book(Path.Combine(d, "样本.xlsx"), ("S", new[] { Row("姓名", "年龄", "城市") }));
+        string reordered = ExcelTests.Book(Path.Combine(d, "乙.xlsx"), ("S", new[] { Row("城市", "年龄", "姓名"), Row("北京", "30", "张三") }));
+        string partial = ExcelTests.Book(Path.Combine(d, "丙.xlsx"), ("S", new[] { Row("电话", "姓名"), Row("123", "李四") }));
+        string none = ExcelTests.Book(Path.Combine(d, "丁.xlsx"), ("S", new[] { Row("x", "y"), Row("1", "2") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("保留删除指定列"), () => tool != null),
-            (() => { H.Paths.Enqueue(sample); H.Btn(tool, "选择样本文件").PerformClick(); }, () => Field<CheckedListBox>(tool, "chkColumns").Items.Count == 3),
+            (() => { H.Paths.Enqueue(sample); H.Btn(tool, "选择样本文件").PerformClick(); }, () => H.Get<CheckedListBox>(tool, "chkColumns").Items.Count == 3),
             (() =>
             {
-                var columns = Field<CheckedListBox>(tool, "chkColumns");
+                var columns = H.Get<CheckedListBox>(tool, "chkColumns");
                 for (int i = 0; i < 3; i++) columns.SetItemChecked(i, i == 1);
-                Field<RadioButton>(tool, "rbRemove").Checked = true;
-                H.Folders.Enqueue(d); Field<Button>(tool, "btnAddFolder").PerformClick();
+                H.Get<RadioButton>(tool, "rbRemove").Checked = true;
+                H.Folders.Enqueue(d); H.Get<Button>(tool, "btnAddFolder").PerformClick();
             }, () => true),
             (() => H.Btn(tool, "执行处理").PerformClick(), () => H.Any("处理完成")));
         Assert.Equal("姓名,城市|张三,北京", ExcelTests.Read(Path.Combine(d, "乙_已筛选.xlsx")));
@@ -89,14 +73,14 @@ public class ExcelTableTests
     public void CompareTables_SavesRowsOnlyInA_OnlyInB_AndThoseThatDiffer()
     {
         var d = H.Data(); string outp = Path.Combine(d, "结果.xlsx");
-        string a = Book(Path.Combine(d, "旧.xlsx"), ("S", new[] { Row("编号", "姓名", "分数"), Row("1", "甲", "90"), Row("2", "乙", "80"), Row("3", "丙", "70") }));
-        string b = Book(Path.Combine(d, "新.xlsx"), ("S", new[] { Row("编号", "姓名", "分数"), Row("2", "乙", "80"), Row("3", "丙", "75"), Row("4", "丁", "60") }));
+        string a = ExcelTests.Book(Path.Combine(d, "旧.xlsx"), ("S", new[] { Row("编号", "姓名", "分数"), Row("1", "甲", "90"), Row("2", "乙", "80"), Row("3", "丙", "70") }));
+        string b = ExcelTests.Book(Path.Combine(d, "新.xlsx"), ("S", new[] { Row("编号", "姓名", "分数"), Row("2", "乙", "80"), Row("3", "丙", "75"), Row("4", "丁", "60") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("两个表对比"), () => tool != null),
-            (() => { H.Paths.Enqueue(a); H.Btn(tool, "选择文件A").PerformClick(); }, () => Field<ComboBox>(tool, "cmbKeyA").SelectedIndex == 0),
-            (() => { H.Paths.Enqueue(b); H.Btn(tool, "选择文件B").PerformClick(); }, () => Field<ComboBox>(tool, "cmbKeyB").SelectedIndex == 0),
-            (() => H.Btn(tool, "开始对比").PerformClick(), () => Field<Button>(tool, "btnSave").Enabled),
+            (() => { H.Paths.Enqueue(a); H.Btn(tool, "选择文件A").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyA").SelectedIndex == 0),
+            (() => { H.Paths.Enqueue(b); H.Btn(tool, "选择文件B").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyB").SelectedIndex == 0),
+            (() => H.Btn(tool, "开始对比").PerformClick(), () => H.Get<Button>(tool, "btnSave").Enabled),
             (() => { H.Paths.Enqueue(outp); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("结果已保存")));
         Assert.Equal("仅在A中=编号,姓名,分数|1,甲,90 / 仅在B中=编号,姓名,分数|4,丁,60 / 有差异=匹配键,A_编号,B_编号,A_姓名,B_姓名,A_分数,B_分数|3,3,3,丙,丙,70,75", Sheets(outp));
     }
@@ -107,20 +91,20 @@ public class ExcelTableTests
     public void CompareTables_MatchesTrimmedKeysOfChosenColumns_ComparingOnlyTickedColumns()
     {
         var d = H.Data(); string outp = Path.Combine(d, "结果.xlsx");
-        string a = Book(Path.Combine(d, "旧.xlsx"), ("S", new[] { Row("编号", "姓名", "备注"), Row(" 1", "甲", "x"), Row("", "空", "y"), Row("2", "乙", "z") }));
-        string b = Book(Path.Combine(d, "新.xlsx"), ("S", new[] { Row("姓名", "工号", "备注"), Row("甲", "1 ", "改了"), Row("乙乙", "2", "z"), Row("无", "", "q") }));
+        string a = ExcelTests.Book(Path.Combine(d, "旧.xlsx"), ("S", new[] { Row("编号", "姓名", "备注"), Row(" 1", "甲", "x"), Row("", "空", "y"), Row("2", "乙", "z") }));
+        string b = ExcelTests.Book(Path.Combine(d, "新.xlsx"), ("S", new[] { Row("姓名", "工号", "备注"), Row("甲", "1 ", "改了"), Row("乙乙", "2", "z"), Row("无", "", "q") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("两个表对比"), () => tool != null),
-            (() => { H.Paths.Enqueue(a); H.Btn(tool, "选择文件A").PerformClick(); }, () => Field<ComboBox>(tool, "cmbKeyA").SelectedIndex == 0),
-            (() => { H.Paths.Enqueue(b); H.Btn(tool, "选择文件B").PerformClick(); }, () => Field<ComboBox>(tool, "cmbKeyB").SelectedIndex == 0),
+            (() => { H.Paths.Enqueue(a); H.Btn(tool, "选择文件A").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyA").SelectedIndex == 0),
+            (() => { H.Paths.Enqueue(b); H.Btn(tool, "选择文件B").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyB").SelectedIndex == 0),
             (() =>
             {
-                Field<ComboBox>(tool, "cmbKeyB").SelectedIndex = 1;
-                var columns = Field<CheckedListBox>(tool, "clbCompareCols");
+                H.Get<ComboBox>(tool, "cmbKeyB").SelectedIndex = 1;
+                var columns = H.Get<CheckedListBox>(tool, "clbCompareCols");
                 columns.SetItemChecked(0, false); columns.SetItemChecked(2, false);
                 H.Btn(tool, "开始对比").PerformClick();
-            }, () => Field<Button>(tool, "btnSave").Enabled),
+            }, () => H.Get<Button>(tool, "btnSave").Enabled),
             (() => { H.Paths.Enqueue(outp); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("结果已保存")));
         Assert.Equal("仅在A中=编号,姓名,备注 / 仅在B中=姓名,工号,备注 / 有差异=匹配键,A_姓名,B_姓名|2,乙,乙乙", Sheets(outp));
     }
@@ -129,12 +113,12 @@ public class ExcelTableTests
     public void ExcelConvert_ToCsv_WritesOneFilePerSheet()
     {
         var d = H.Data();
-        string inp = Book(Path.Combine(d, "表.xlsx"), ("甲", new[] { Row("姓名", "城市"), Row("张三", "北京") }), ("乙", new[] { Row("a", "", "c") }));
+        string inp = ExcelTests.Book(Path.Combine(d, "表.xlsx"), ("甲", new[] { Row("姓名", "城市"), Row("张三", "北京") }), ("乙", new[] { Row("a", "", "c") }));
         Control tool = null; string log = null;
         H.App(90000,
             (() => tool = H.Open("Excel格式互转"), () => tool != null),
             (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择文件").PerformClick(); }, () => true),
-            (() => { H.Btn(tool, "开始转换").PerformClick(); log = Field<TextBox>(tool, "txtLog").Text; }, () => true));
+            (() => { H.Btn(tool, "开始转换").PerformClick(); log = H.Get<TextBox>(tool, "txtLog").Text; }, () => true));
         Assert.EndsWith("✅ 完成！", log);
         Assert.Equal(new[] { "姓名,城市", "张三,北京" }, File.ReadAllLines(Path.Combine(d, "表_甲.csv"), Encoding.UTF8));
         Assert.Equal(new[] { "a,,c" }, File.ReadAllLines(Path.Combine(d, "表_乙.csv"), Encoding.UTF8));
@@ -146,7 +130,7 @@ public class ExcelTableTests
     public void ExcelConvert_OtherModes_WriteJsonTsvSheetWorkbooksAndReadCsvInEitherEncoding()
     {
         var d = H.Data();
-        string inp = Book(Path.Combine(d, "表.xlsx"), ("甲", new[] { Row("名", "说\"明\""), Row("张三", "a\\b") }), ("乙", new[] { Row("x", "y") }));
+        string inp = ExcelTests.Book(Path.Combine(d, "表.xlsx"), ("甲", new[] { Row("名", "说\"明\""), Row("张三", "a\\b") }), ("乙", new[] { Row("x", "y") }));
         string utf8 = Path.Combine(d, "u.csv"), gb = Path.Combine(d, "g.csv");
         File.WriteAllBytes(utf8, new UTF8Encoding(false).GetBytes("姓名,城市\r\n张三,北京\r\n"));
         File.WriteAllBytes(gb, Encoding.GetEncoding("GB2312").GetBytes("姓名,城市\r\n张三,北京\r\n"));
@@ -154,8 +138,8 @@ public class ExcelTableTests
         Action run(string file, int mode) => () =>
         {
             H.Paths.Enqueue(file); H.Btn(tool, "选择文件").PerformClick();
-            Field<ComboBox>(tool, "cmbMode").SelectedIndex = mode;
-            H.Btn(tool, "开始转换").PerformClick(); logs.Add(Field<TextBox>(tool, "txtLog").Text);
+            H.Get<ComboBox>(tool, "cmbMode").SelectedIndex = mode;
+            H.Btn(tool, "开始转换").PerformClick(); logs.Add(H.Get<TextBox>(tool, "txtLog").Text);
         };
         H.App(90000,
             (() => tool = H.Open("Excel格式互转"), () => tool != null),
@@ -177,20 +161,20 @@ public class ExcelTableTests
         var d = H.Data(); var inDir = Directory.CreateDirectory(Path.Combine(d, "in")).FullName; var outDir = Directory.CreateDirectory(Path.Combine(d, "out")).FullName;
         // The page keeps its results in the shared temp folder under the input's name, so the names are unique.
         string tag = Path.GetFileName(d);
-        Book(Path.Combine(inDir, tag + "甲.xlsx"), ("S", new[] { Row("地址", "备注"), Row("北京市北京", "北京"), Row("上海市", "") }));
-        Book(Path.Combine(inDir, tag + "乙.xlsx"), ("S", new[] { Row("备注", "地址"), Row("北京", "南京北京路") }));
+        ExcelTests.Book(Path.Combine(inDir, tag + "甲.xlsx"), ("S", new[] { Row("地址", "备注"), Row("北京市北京", "北京"), Row("上海市", "") }));
+        ExcelTests.Book(Path.Combine(inDir, tag + "乙.xlsx"), ("S", new[] { Row("备注", "地址"), Row("北京", "南京北京路") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("批量替换（跨文件）"), () => tool != null),
-            (() => { H.Folders.Enqueue(inDir); H.Btn(tool, "选择路径").PerformClick(); }, () => Field<CheckedListBox>(tool, "clbColumns").Items.Count == 2),
+            (() => { H.Folders.Enqueue(inDir); H.Btn(tool, "选择路径").PerformClick(); }, () => H.Get<CheckedListBox>(tool, "clbColumns").Items.Count == 2),
             (() =>
             {
-                Field<TextBox>(tool, "txtFind").Text = "北京"; Field<TextBox>(tool, "txtReplace").Text = "BJ";
-                var columns = Field<CheckedListBox>(tool, "clbColumns");
+                H.Get<TextBox>(tool, "txtFind").Text = "北京"; H.Get<TextBox>(tool, "txtReplace").Text = "BJ";
+                var columns = H.Get<CheckedListBox>(tool, "clbColumns");
                 columns.SetItemChecked(columns.Items.IndexOf("备注"), false);
                 H.Btn(tool, "预览替换效果").PerformClick();
-            }, () => Field<Button>(tool, "btnReplace").Enabled),
-            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => Field<Button>(tool, "btnSave").Enabled),
+            }, () => H.Get<Button>(tool, "btnReplace").Enabled),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => H.Get<Button>(tool, "btnSave").Enabled),
             (() => { H.Folders.Enqueue(outDir); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("文件已保存")));
         Assert.Equal("地址,备注|BJ市BJ,北京|上海市,", ExcelTests.Read(Path.Combine(outDir, "替换后_" + tag + "甲.xlsx")));
         Assert.Equal("备注,地址|北京,南京BJ路", ExcelTests.Read(Path.Combine(outDir, "替换后_" + tag + "乙.xlsx")));
@@ -204,18 +188,18 @@ public class ExcelTableTests
     {
         var d = H.Data(); var inDir = Directory.CreateDirectory(Path.Combine(d, "in")).FullName;
         string tag = Path.GetFileName(d);
-        Book(Path.Combine(inDir, tag + ".xlsx"), ("S", new[] { Row("电话"), Row("13812345678"), Row("无") }));
+        ExcelTests.Book(Path.Combine(inDir, tag + ".xlsx"), ("S", new[] { Row("电话"), Row("13812345678"), Row("无") }));
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("批量替换（跨文件）"), () => tool != null),
-            (() => { H.Folders.Enqueue(inDir); H.Btn(tool, "选择路径").PerformClick(); }, () => Field<CheckedListBox>(tool, "clbColumns").Items.Count == 1),
+            (() => { H.Folders.Enqueue(inDir); H.Btn(tool, "选择路径").PerformClick(); }, () => H.Get<CheckedListBox>(tool, "clbColumns").Items.Count == 1),
             (() =>
             {
-                Field<TextBox>(tool, "txtFind").Text = @"(\d{3})\d{4}(\d{4})"; Field<TextBox>(tool, "txtReplace").Text = "$1****$2";
+                H.Get<TextBox>(tool, "txtFind").Text = @"(\d{3})\d{4}(\d{4})"; H.Get<TextBox>(tool, "txtReplace").Text = "$1****$2";
                 H.All(tool).OfType<CheckBox>().First(c => c.Text == "使用正则表达式").Checked = true;
                 H.Btn(tool, "预览替换效果").PerformClick();
-            }, () => Field<Button>(tool, "btnReplace").Enabled),
-            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => Field<Button>(tool, "btnSave").Enabled),
+            }, () => H.Get<Button>(tool, "btnReplace").Enabled),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => H.Get<Button>(tool, "btnSave").Enabled),
             (() => { H.Folders.Enqueue(d); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("文件已保存")));
         Assert.Equal("电话|138****5678|无", ExcelTests.Read(Path.Combine(d, "替换后_" + tag + ".xlsx")));
     }
@@ -241,12 +225,12 @@ public class ExcelTableTests
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("提取图片"), () => tool != null),
-            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => Field<ComboBox>(tool, "cmbNameColumn").Items.Count == 2),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbNameColumn").Items.Count == 2),
             (() =>
             {
-                Field<ComboBox>(tool, "cmbNameColumn").SelectedIndex = 1;
+                H.Get<ComboBox>(tool, "cmbNameColumn").SelectedIndex = 1;
                 H.Btn(tool, "开始提取图片").PerformClick();
-            }, () => Field<Label>(tool, "lblInfo").Text.Contains("提取完成") || H.Any("提取失败")));
+            }, () => H.Get<Label>(tool, "lblInfo").Text.Contains("提取完成") || H.Any("提取失败")));
         var outDir = Path.Combine(d, "提取图片_照片");
         var files = new[] { "张三.png", "A_B.png", "张三_2.png" };
         Assert.Equal(files.OrderBy(f => f), Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(f => f));

@@ -9,22 +9,27 @@ using Xunit;
 public class ExcelTests
 {
     // Writes an .xlsx whose first sheet holds these rows of text.
-    public static string Xlsx(string dir, string name, params string[][] rows)
+    public static string Xlsx(string dir, string name, params string[][] rows) => Book(Path.Combine(dir, name), ("S", rows));
+
+    // Writes an .xlsx with one sheet per (name, rows) pair, all cells text.
+    public static string Book(string path, params (string sheet, string[][] rows)[] sheets)
     {
-        var wb = new XSSFWorkbook(); var sh = wb.CreateSheet("S");
-        for (int i = 0; i < rows.Length; i++) { var r = sh.CreateRow(i); for (int j = 0; j < rows[i].Length; j++) r.CreateCell(j).SetCellValue(rows[i][j]); }
-        var p = Path.Combine(dir, name);
-        using (var fs = File.Create(p)) wb.Write(fs);
-        return p;
+        var wb = new XSSFWorkbook();
+        foreach (var (sheet, rows) in sheets)
+        {
+            var sh = wb.CreateSheet(sheet);
+            for (int i = 0; i < rows.Length; i++) { var r = sh.CreateRow(i); for (int j = 0; j < rows[i].Length; j++) r.CreateCell(j).SetCellValue(rows[i][j]); }
+        }
+        using (var fs = File.Create(path)) wb.Write(fs);
+        return path;
     }
 
     // The first sheet of a saved workbook as "a,b|c,d", blank rows as "".
-    public static string Read(string path)
-    {
-        IWorkbook wb; using (var fs = File.OpenRead(path)) wb = WorkbookFactory.Create(fs);
-        var s = wb.GetSheetAt(0);
-        return string.Join("|", Enumerable.Range(0, s.LastRowNum + 1).Select(i => s.GetRow(i) == null ? "" : string.Join(",", s.GetRow(i).Cells)));
-    }
+    public static string Read(string path) => Rows(Open(path).GetSheetAt(0));
+
+    public static IWorkbook Open(string path) { using (var fs = File.OpenRead(path)) return WorkbookFactory.Create(fs); }
+
+    public static string Rows(ISheet s) => string.Join("|", Enumerable.Range(0, s.LastRowNum + 1).Select(i => s.GetRow(i) == null ? "" : string.Join(",", s.GetRow(i).Cells)));
 
     [Fact]
     public void RemoveBlankRows_SavesOnlyTheDataRows()

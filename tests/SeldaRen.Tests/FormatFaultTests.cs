@@ -65,7 +65,7 @@ public class FormatFaultTests
             (() => convert(0), () => true),
             (() => convert(1), () => true),
             (() => { H.Paths.Enqueue(outp); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
-        IWorkbook saved; using (var fs = File.OpenRead(outp)) saved = WorkbookFactory.Create(fs);
+        IWorkbook saved = ExcelTests.Open(outp);
         var cells = saved.GetSheetAt(0).GetRow(1);
         Assert.Equal(CellType.Numeric, cells.GetCell(0).CellType);
         Assert.Equal(12, cells.GetCell(0).NumericCellValue);

@@ -26,11 +26,6 @@ public class PdfStampTests
 
     static void Press(Control page, string buttonField) => ((Button)H.Get(page, buttonField)).PerformClick();
 
-    static string[] PageTexts(string path)
-    {
-        using (var document = PdfPigDocument.Open(path)) return document.GetPages().Select(p => p.Text).ToArray();
-    }
-
     [Fact]
     public void Watermark_TextIsOnEveryPage()
     {
@@ -42,7 +37,7 @@ public class PdfStampTests
             (() => { H.Paths.Enqueue(inp); Press(tool, "btnBrowseInput"); }, () => true),
             (() => Press(tool, "btnStart"), () => File.Exists(outp)));
         Assert.True(H.Any("水印添加完成"), H.Messages);
-        var texts = PageTexts(outp);
+        var texts = PdfTests.PageTexts(outp);
         Assert.Equal(3, texts.Length);
         Assert.All(texts, t => Assert.Contains("机密文件", t));
     }
@@ -57,7 +52,7 @@ public class PdfStampTests
             (() => { Pdf(inp, (612, 792), (612, 792), (612, 792)); tool = H.Open("PDF加页码页脚"); }, () => tool != null),
             (() => { H.Paths.Enqueue(inp); Press(tool, "btnSelectInput"); }, () => true),
             (() => { H.Paths.Enqueue(outp); Press(tool, "btnStart"); }, () => H.Any("页码添加完成")));
-        var texts = PageTexts(outp);
+        var texts = PdfTests.PageTexts(outp);
         Assert.Equal(new[] { "第1 / 共 3", "第2 / 共 3", "第3 / 共 3" }, texts);
         Assert.True(new FileInfo(outp).Length < 1024 * 1024, "page-numbered PDF is " + new FileInfo(outp).Length + " bytes");
     }

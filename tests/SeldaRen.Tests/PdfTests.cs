@@ -26,7 +26,9 @@ public class PdfTests
     }
 
     // The text of each page of a PDF, as "a|b".
-    static string Read(string path) { using var doc = PdfDocument.Open(path); return string.Join("|", doc.GetPages().Select(p => p.Text)); }
+    static string Read(string path) => string.Join("|", PageTexts(path));
+
+    public static string[] PageTexts(string path) { using var doc = PdfDocument.Open(path); return doc.GetPages().Select(p => p.Text).ToArray(); }
 
     [Fact]
     public void Merge_JoinsTheFilesInTheListOrder()

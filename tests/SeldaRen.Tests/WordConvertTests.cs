@@ -70,8 +70,6 @@ public class WordConvertTests
         }
     }
 
-    static T Field<T>(Control page, string name) => (T)H.Get(page, name);
-
     [Fact]
     public void WordToMarkdown_WritesMarkdownAndText_ForEachDocxOfTheFolder()
     {
@@ -79,7 +77,7 @@ public class WordConvertTests
         Control tool = null;
         H.App(90000,
             (() => tool = H.Open("Word批量转Markdown/txt"), () => tool != null),
-            (() => { H.Folders.Enqueue(d); Field<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
+            (() => { H.Folders.Enqueue(d); H.Get<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
             (() => { H.Answers.Enqueue("OK"); H.Btn(tool, "开始转换").PerformClick(); }, () => H.Any("转换完成")));
         Assert.Equal(new[] { "# 标题", "", "第一段", "", "普通**加粗**", "", "- 一", "- 二", "", "| 甲 | 乙 |", "| --- | --- |", "| 丙 | 丁 |", "", "", "" },
             File.ReadAllLines(Path.Combine(d, "文档.md")));
@@ -98,9 +96,9 @@ public class WordConvertTests
         Control tool = null; string kept = null;
         H.App(90000,
             (() => tool = H.Open("Word批量转Markdown/txt"), () => tool != null),
-            (() => { H.Folders.Enqueue(d); Field<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
+            (() => { H.Folders.Enqueue(d); H.Get<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
             (() => H.Btn(tool, "开始转换").PerformClick(), () => H.Any("转换完成")),
-            (() => { kept = File.ReadAllText(md); Field<System.Windows.Forms.CheckBox>(tool, "chkOverwrite").Checked = true; H.Btn(tool, "开始转换").PerformClick(); },
+            (() => { kept = File.ReadAllText(md); H.Get<System.Windows.Forms.CheckBox>(tool, "chkOverwrite").Checked = true; H.Btn(tool, "开始转换").PerformClick(); },
              () => H.Log.Where(l => l.Contains("转换完成")).Count() == 2));
         Assert.Equal("旧", kept);
         Assert.Equal("# 标题", File.ReadAllLines(md)[0]);
@@ -115,13 +113,13 @@ public class WordConvertTests
         string docx = Docx(Path.Combine(d, "文档.docx"), png), html = Path.Combine(d, "文档.html");
         string bad = Path.Combine(d, "假.docx"); File.WriteAllText(bad, "not a Word file");
         Control tool = null; string done = null, failed = null, failedStatus = null;
-        Func<string> info = () => Field<Label>(tool, "lblInfo").Text;
+        Func<string> info = () => H.Get<Label>(tool, "lblInfo").Text;
         H.App(90000,
             (() => tool = H.Open("Word转干净HTML"), () => tool != null),
             (() => { H.Paths.Enqueue(docx); H.Btn(tool, "选择文件").PerformClick(); H.Btn(tool, "开始转换").PerformClick(); },
              () => (done = info()).Contains("完成") || done.Contains("失败")),
             (() => { H.Paths.Enqueue(bad); H.Btn(tool, "选择文件").PerformClick(); H.Btn(tool, "开始转换").PerformClick(); },
-             () => (failed = info()).Contains("失败") && (failedStatus = Field<Label>(tool, "lblStatus").Text) != null));
+             () => (failed = info()).Contains("失败") && (failedStatus = H.Get<Label>(tool, "lblStatus").Text) != null));
         Assert.Equal("✅ 转换完成！", done);
         string text = File.ReadAllText(html);
         Assert.Equal("<h1>标题</h1><p>第一段</p><p>普通<strong>加粗</strong></p><ul><li>一</li><li>二</li></ul>" +
