@@ -15,8 +15,9 @@ using Xunit;
 public class ExcelFaultTests
 {
     // Writes a workbook (.xls or .xlsx by its extension) whose first sheet "Data" holds these rows; a double is
-    // written as a number, a string starting with "=" as a formula, any other string as text.
-    static string Book(string dir, string name, params object[][] rows)
+    // written as a number, a string starting with "=" as a formula (with its result stored, as Excel saves it),
+    // any other string as text.
+    internal static string Book(string dir, string name, params object[][] rows)
     {
         IWorkbook wb = name.EndsWith(".xls") ? (IWorkbook)new HSSFWorkbook() : new XSSFWorkbook();
         var sh = wb.CreateSheet("Data");
@@ -31,6 +32,7 @@ public class ExcelFaultTests
                 else c.SetCellValue((string)rows[i][j]);
             }
         }
+        wb.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
         var p = Path.Combine(dir, name);
         using (var fs = File.Create(p)) wb.Write(fs);
         return p;
