@@ -219,6 +219,7 @@ namespace SeldaRen
                 // 启动 Excel
                 excelApp = new Microsoft.Office.Interop.Excel.Application();
                 excelApp.Visible = false;
+                excelApp.DisplayAlerts = false;
                 wb = excelApp.Workbooks.Add();
 
                 // 每表格一个 Sheet：先尽量删除默认 Sheet
@@ -354,7 +355,7 @@ namespace SeldaRen
             {
                 if (wb != null)
                 {
-                    wb.Close(Type.Missing, Type.Missing, Type.Missing);
+                    wb.Close(false, Type.Missing, Type.Missing);
                     Marshal.ReleaseComObject(wb);
                 }
                 if (excelApp != null)

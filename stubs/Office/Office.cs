@@ -272,6 +272,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface Application
     {
         bool Visible { get; set; }
+        bool DisplayAlerts { get; set; }
         Workbooks Workbooks { get; }
         void Quit();
     }
