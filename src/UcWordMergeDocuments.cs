@@ -382,8 +382,10 @@ namespace SeldaRen
                     txtSource.Text = dlg.SelectedPath;
                     LoadFileList(dlg.SelectedPath);
                     // Picking a source folder always resets the output path into that folder,
-                    // replacing any output chosen before.
+                    // replacing any output chosen before. A result of an earlier merge there is
+                    // the output, not a source, so it leaves the list.
                     txtOutput.Text = Path.Combine(dlg.SelectedPath, "合并结果.docx");
+                    chkListFiles.Items.Remove(txtOutput.Text);
                     lblInfo.Text = string.Format("✅ 已加载 {0} 个 Word 文件，请勾选要合并的", chkListFiles.Items.Count);
                     lblInfo.ForeColor = Color.FromArgb(16, 124, 65);
                 }
@@ -396,11 +398,12 @@ namespace SeldaRen
             List<string> files = new List<string>();
             // The "*.doc*" pattern also matches other extensions that start with .doc, and the
             // extension check keeps only .doc and .docx. ToLower makes that check
-            // case-insensitive.
+            // case-insensitive. Word's hidden owner file of an open document ("~$" name) is
+            // no document and is left out.
             foreach (string f in Directory.GetFiles(folder, "*.doc*"))
             {
                 string ext = Path.GetExtension(f).ToLower();
-                if (ext == ".doc" || ext == ".docx") files.Add(f);
+                if ((ext == ".doc" || ext == ".docx") && !Path.GetFileName(f).StartsWith("~$")) files.Add(f);
             }
             // Sorting by full path gives a default order by file name, since all files share one
             // folder. Every file starts checked.

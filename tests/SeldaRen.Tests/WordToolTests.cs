@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -44,5 +45,20 @@ public class WordToolTests
         Assert.Equal(new[] { "文件名", "状态", "消息" }, gridColumns);
         Assert.True(outputBox);
         Assert.Equal(2, browseButtons);
+    }
+
+    // Word's hidden owner file of an open document (~$名.docx) and the earlier merge result in the folder are not
+    // offered as sources.
+    [Fact]
+    public void WordMerge_ListsNeitherWordLockFilesNorTheEarlierMergeResult()
+    {
+        var d = H.Data();
+        foreach (var n in new[] { "甲.docx", "乙.doc", "~$甲.docx", "合并结果.docx" }) File.WriteAllText(Path.Combine(d, n), "x");
+        Control tool = null; string[] listed = null;
+        H.App(60000,
+            (() => tool = H.Open("合并Word文档"), () => tool != null),
+            (() => { H.Folders.Enqueue(d); H.Get<Button>(tool, "btnBrowseSource").PerformClick(); },
+             () => (listed = H.Get<CheckedListBox>(tool, "chkListFiles").Items.Cast<string>().Select(Path.GetFileName).ToArray()).Length > 0));
+        Assert.Equal(new[] { "乙.doc", "甲.docx" }, listed.OrderBy(n => n, System.StringComparer.Ordinal).ToArray());
     }
 }
