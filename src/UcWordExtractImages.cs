@@ -356,13 +356,6 @@ namespace SeldaRen
                 return;
             }
 
-            // The folder is created here, on the UI thread, before the worker starts, so every
-            // save has a target directory.
-            if (!Directory.Exists(txtOutput.Text))
-            {
-                Directory.CreateDirectory(txtOutput.Text);
-            }
-
             SetLoadingState(true);
             lblInfo.Text = "⏳ 正在提取图片...";
             lblInfo.ForeColor = Color.FromArgb(220, 80, 60);
@@ -371,6 +364,13 @@ namespace SeldaRen
 
             try
             {
+                // The folder is created here, on the UI thread, before the worker starts, so every
+                // save has a target directory. A folder that can't be created is reported below.
+                if (!Directory.Exists(txtOutput.Text))
+                {
+                    Directory.CreateDirectory(txtOutput.Text);
+                }
+
                 // ExtractImages fills the captured local through its out parameter. It is read
                 // only after the await.
                 await Task.Run(() =>

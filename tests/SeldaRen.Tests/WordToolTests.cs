@@ -61,4 +61,19 @@ public class WordToolTests
              () => (listed = H.Get<CheckedListBox>(tool, "chkListFiles").Items.Cast<string>().Select(Path.GetFileName).ToArray()).Length > 0));
         Assert.Equal(new[] { "乙.doc", "甲.docx" }, listed.OrderBy(n => n, System.StringComparer.Ordinal).ToArray());
     }
+
+    // An output folder name taken by a plain file is reported as the tool's own failure, and the tool stays usable.
+    [Fact]
+    public void WordExtractImages_OutputFolderNameTakenByAFile_ShowsTheFailure()
+    {
+        var d = H.Data(); string src = Path.Combine(d, "报告.docx");
+        File.WriteAllText(src, "x"); File.WriteAllText(Path.Combine(d, "报告_图片"), "x");
+        Control tool = null;
+        H.App(60000,
+            (() => tool = H.Open("批量提取图片"), () => tool != null),
+            (() => { H.Paths.Enqueue(src); H.Get<Button>(tool, "btnBrowse").PerformClick(); }, () => true),
+            (() => H.Get<Button>(tool, "btnExecute").PerformClick(), () => H.Log.Count > 1));
+        Assert.True(H.Any("提取失败"), H.Messages);
+        Assert.True(H.Get<Button>(tool, "btnExecute").Enabled);
+    }
 }
