@@ -226,12 +226,9 @@ namespace SeldaRen
                 {
                     if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        // On Windows the "*.doc" pattern also matches ".docx" names, because a
-                        // three-letter extension pattern matches longer extensions. The
-                        // case-insensitive Distinct keeps each path once.
+                        // Only .docx files are listed: the exporter reads Open XML packages, which
+                        // a legacy binary .doc is not.
                         _selectedFiles = System.IO.Directory.GetFiles(fbd.SelectedPath, "*.docx")
-                            .Concat(System.IO.Directory.GetFiles(fbd.SelectedPath, "*.doc"))
-                            .Distinct(StringComparer.OrdinalIgnoreCase)
                             .ToList();
                         txtInputPath.Text = fbd.SelectedPath;
                         // Choosing a new input always resets the output folder to the input
@@ -245,7 +242,7 @@ namespace SeldaRen
             }
             else
             {
-                using (var ofd = new System.Windows.Forms.OpenFileDialog { Filter = "Word 文件|*.docx;*.doc", Multiselect = true })
+                using (var ofd = new System.Windows.Forms.OpenFileDialog { Filter = "Word 文件|*.docx", Multiselect = true })
                 {
                     if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {

@@ -106,6 +106,22 @@ public class WordConvertTests
         Assert.Equal(2, H.Log.Where(l => l.Contains("成功：1  失败：1")).Count());
     }
 
+    // A legacy .doc, which the exporter can't read, is not offered: a folder holding one .docx and one .doc converts
+    // the .docx alone and reports no failure.
+    [Fact]
+    public void WordToMarkdown_OffersOnlyDocxFilesOfTheFolder()
+    {
+        var d = H.Data(); Docx(Path.Combine(d, "文档.docx"), Png());
+        File.WriteAllText(Path.Combine(d, "旧.doc"), "legacy Word file");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("Word批量转Markdown/txt"), () => tool != null),
+            (() => { H.Folders.Enqueue(d); H.Get<Button>(tool, "btnBrowseInput").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始转换").PerformClick(), () => H.Any("转换完成")));
+        Assert.True(H.Any("成功：1  失败：0"), H.Messages);
+        Assert.False(File.Exists(Path.Combine(d, "旧.md")));
+    }
+
     [Fact]
     public void WordToHtml_WritesCleanHtmlOfEachElement_AndShowsTheFailureForANonWordFile()
     {
