@@ -471,7 +471,7 @@ namespace SeldaRen
                         splitPoints.Add(new SplitPart
                         {
                             Index = 1, Title = "全文",
-                            Start = 1, End = doc.Content.End - 1
+                            Start = 0, End = doc.Content.End - 1
                         });
                     }
 
@@ -491,7 +491,7 @@ namespace SeldaRen
                             // These clamp the stored offsets into the document's current bounds.
                             // End is kept no smaller than Start, so the Range call never gets an
                             // inverted span.
-                            if (startChar < 1) startChar = 1;
+                            if (startChar < 0) startChar = 0;
                             if (endChar > doc.Content.End) endChar = doc.Content.End - 1;
                             if (endChar < startChar) endChar = startChar;
 
@@ -623,10 +623,10 @@ namespace SeldaRen
             public int Index { get; set; }
             public string Title { get; set; }
             /// <summary>
-            /// Offsets default to 1, the lowest start the range clamp allows.
+            /// Offsets default to 0, the lowest start the range clamp allows.
             /// </summary>
-            public int Start { get; set; } = 1;
-            public int End { get; set; } = 1;
+            public int Start { get; set; } = 0;
+            public int End { get; set; } = 0;
         }
 
         protected override void Dispose(bool disposing)
