@@ -353,7 +353,7 @@ namespace SeldaRen
                     {
                         // Cell values are taken as their displayed string, so numbers and dates
                         // are stored and later saved back as text.
-                        dataRow[j] = excelRow?.GetCell(j)?.ToString() ?? "";
+                        dataRow[j] = CellText.Of(excelRow?.GetCell(j)) ?? "";
                     }
                     dt.Rows.Add(dataRow);
                 }
@@ -416,14 +416,16 @@ namespace SeldaRen
             }
 
             // Resetting the source makes the grid rebuild its rows, clearing highlights from any
-            // earlier search before the new ones are applied.
+            // earlier search before the new ones are applied. A sort the user chose by clicking a
+            // header stays on the table's default view, so it is cleared first.
+            _dataTable.DefaultView.Sort = "";
             dgv.DataSource = null;
             dgv.DataSource = _dataTable;
 
             foreach (var cell in _dirtyCells)
             {
                 // Grid row and column positions equal table positions here because the grid is
-                // bound straight to the table with no sorting applied before this point.
+                // bound straight to the table and its sort was cleared above.
                 dgv.Rows[cell.Item1].Cells[cell.Item2].Style.BackColor = Color.FromArgb(255, 255, 200);
             }
 
