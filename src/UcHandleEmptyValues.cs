@@ -235,7 +235,7 @@ namespace SeldaRen
                     {
                         // Every cell is stored as trimmed text. A missing row or cell becomes "",
                         // so a whitespace-only cell ends up empty and is later found as blank.
-                        dr[j] = row?.GetCell(j)?.ToString()?.Trim() ?? "";
+                        dr[j] = CellText.Of(row?.GetCell(j))?.Trim() ?? "";
                     }
                     dt.Rows.Add(dr);
                 }
@@ -297,10 +297,12 @@ namespace SeldaRen
             }
 
             // 标黄显示
+            // A sort the user chose by clicking a header is cleared, so grid rows follow table rows.
+            _dataTable.DefaultView.Sort = "";
             for (int i = 0; i < dgv.Rows.Count; i++)
             {
                 // The row index is used directly as a DataTable index. This relies on the grid's
-                // row order matching the table's row order.
+                // row order matching the table's row order, which the cleared sort gives.
                 dgv.Rows[i].DefaultCellStyle.BackColor = _emptyRowIndices.Contains(i) ? Color.FromArgb(255, 255, 200) : Color.White;
             }
 
