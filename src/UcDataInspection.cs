@@ -184,7 +184,7 @@ namespace SeldaRen {
                     IRow row = sheet.GetRow(i);
                     DataRow dr = dt.NewRow();
                     for (int j = 0; j < headerRow.LastCellNum; j++) {
-                        dr[j] = row?.GetCell(j)?.ToString() ?? "";
+                        dr[j] = CellText.Of(row?.GetCell(j)) ?? "";
                         if (row?.GetCell(j)?.CellType == CellType.String) textCells.Add(Tuple.Create(i - 1, j));
                     }
                     dt.Rows.Add(dr);
@@ -281,14 +281,16 @@ namespace SeldaRen {
 
             // Clearing and resetting the DataSource rebuilds the grid rows, which drops the
             // previous cell colors. The new colors must be applied after this step, never before
-            // it.
+            // it. A sort the user chose by clicking a header stays on the table's default view, so
+            // it is cleared first.
+            _dataTable.DefaultView.Sort = "";
             dgv.DataSource = null;
             dgv.DataSource = _dataTable;
 
             foreach (var kv in _cellIssues) {
                 // The dictionary key holds DataTable row and column positions. These match grid
-                // row and column indexes only while the grid shows rows and columns in table
-                // order.
+                // row and column indexes because the grid shows rows and columns in table order
+                // once the sort is cleared.
                 var cell = dgv.Rows[kv.Key.Item1].Cells[kv.Key.Item2];
                 switch (kv.Value) {
                     case "空值": cell.Style.BackColor = Color.FromArgb(255, 200, 200); break;
