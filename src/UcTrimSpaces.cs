@@ -362,7 +362,7 @@ namespace SeldaRen
                         // Every cell is stored as its string form, so all columns are text. A
                         // missing row or cell becomes "", which keeps each data row exactly as
                         // wide as the header.
-                        dataRow[j] = row?.GetCell(j)?.ToString() ?? "";
+                        dataRow[j] = CellText.Of(row?.GetCell(j)) ?? "";
                     }
                     table.Rows.Add(dataRow);
                 }
@@ -426,14 +426,16 @@ namespace SeldaRen
 
             // Setting the source to null and back forces the grid to rebuild its rows. That also
             // clears any earlier highlight styles, so the yellow marking must be applied after
-            // this rebind.
+            // this rebind. A sort the user chose by clicking a header stays on the table's default
+            // view, so it is cleared first.
+            _dataTable.DefaultView.Sort = "";
             dgv.DataSource = null;
             dgv.DataSource = _dataTable;
 
             foreach (var cell in _trimmedCells)
             {
-                // Highlighting relies on grid row r matching table row r. That holds only while
-                // the grid shows the table unsorted, right after a rebind.
+                // Highlighting relies on grid row r matching table row r. That holds because the
+                // grid shows the table unsorted, right after the sort is cleared and it is rebound.
                 dgv.Rows[cell.Item1].Cells[cell.Item2].Style.BackColor = Color.FromArgb(255, 255, 200);
             }
 
