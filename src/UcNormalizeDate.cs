@@ -390,7 +390,7 @@ namespace SeldaRen
                         ICell? cell = row?.GetCell(j);
                         dataRow[j] = (cell != null && cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell)
                             ? cell.DateCellValue?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)
-                            : cell?.ToString()) ?? "";
+                            : CellText.Of(cell)) ?? "";
                     }
                     dataTable.Rows.Add(dataRow);
                 }
@@ -465,14 +465,17 @@ namespace SeldaRen
             }
 
             // Clearing and rebinding rebuilds the grid rows, which drops the highlighting from a
-            // previous preview. The colours must be applied after this, or they would be lost.
+            // previous preview. The colours must be applied after this, or they would be lost. A
+            // sort the user chose by clicking a header stays on the table's default view, so it is
+            // cleared first.
+            _dataTable.DefaultView.Sort = "";
             dgv.DataSource = null;
             dgv.DataSource = _dataTable;
 
             foreach (var cell in _formattedCells)
             {
                 // Table indexes are used directly as grid indexes. This holds because the grid is
-                // bound unsorted to the same table.
+                // bound to the same table with its sort cleared.
                 dgv.Rows[cell.Item1].Cells[cell.Item2].Style.BackColor = Color.FromArgb(255, 255, 200);
             }
 
@@ -540,8 +543,9 @@ namespace SeldaRen
                     System.Globalization.DateTimeStyles.None, out dt))
                 {
                     // The cell keeps a string, so "2024.1.1" with "yyyy/MM/dd" becomes
-                    // "2024/01/01". Any time part is dropped by these patterns.
-                    _dataTable.Rows[rowIdx][colIdx] = dt.ToString(targetFormat);
+                    // "2024/01/01" whatever the regional date separator. Any time part is dropped
+                    // by these patterns.
+                    _dataTable.Rows[rowIdx][colIdx] = dt.ToString(targetFormat, System.Globalization.CultureInfo.InvariantCulture);
                     _processedCount++;
                 }
             }
