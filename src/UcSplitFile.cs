@@ -336,6 +336,8 @@ namespace SeldaRen
                 }
                 catch (Exception ex)
                 {
+                    // The old table no longer belongs to _sourceFilePath, so it is dropped.
+                    _sourceTable = null;
                     MessageBox.Show($"读取失败：{ex.Message}", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     lblInfo.Text = "❌ 读取失败";
                     lblInfo.ForeColor = Color.FromArgb(200, 0, 0);
@@ -391,7 +393,7 @@ namespace SeldaRen
                     var row = sheet.GetRow(r);
                     var dataRow = dt.NewRow();
                     for (int c = 0; c < headerRow.LastCellNum; c++)
-                        dataRow[c] = row?.GetCell(c)?.ToString()?.Trim() ?? "";
+                        dataRow[c] = CellText.Of(row?.GetCell(c))?.Trim() ?? "";
                     dt.Rows.Add(dataRow);
                 }
             }
@@ -520,10 +522,10 @@ namespace SeldaRen
             foreach (var kv in _splitPreview)
             {
                 string value = kv.Key;
-                // Each character that is invalid in a file name becomes an underscore, so the
-                // value a/b gives a_b in the file name.
+                // Each character that is invalid in a file name becomes an underscore, in the value
+                // and in the column name, so the value a/b gives a_b in the file name.
                 string safeValue = string.Join("_", value.Split(Path.GetInvalidFileNameChars()));
-                string fileName = fileBase + "_" + _splitColumn + "_" + safeValue + ".xlsx";
+                string fileName = fileBase + "_" + string.Join("_", _splitColumn.Split(Path.GetInvalidFileNameChars())) + "_" + safeValue + ".xlsx";
                 // File.Create overwrites a file of the same name. Two values that sanitize to the
                 // same name leave only the last one written.
                 string fullPath = Path.Combine(txtFolder.Text, fileName);
