@@ -248,7 +248,7 @@ namespace SeldaRen
                 }
 
                 ICell cell = row.GetCell(colIndex);
-                string rawStr = cell?.ToString()?.Trim() ?? string.Empty;
+                string rawStr = CellText.Of(cell)?.Trim() ?? string.Empty;
 
                 string cleanPhone, status;
                 bool isValid = IsValidPhone(rawStr, out cleanPhone);
