@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -23,6 +25,27 @@ public class ExcelCleanTests
             (() => { H.Paths.Enqueue(output); H.Btn(tool, "另存为新文件").PerformClick(); }, () => H.Any("保存成功")));
         Assert.True(File.Exists(output), H.Messages);
         return output;
+    }
+
+    // Opens a tool through the tree, loads the input with the button named load, sorts the grid by its first column
+    // descending as a header click does, presses the find button and returns the values of the grid cells then marked
+    // yellow, on their own or through their row.
+    internal static string Marked(string node, string input, string load, string find)
+    {
+        Control tool = null; string marked = null;
+        var yellow = Color.FromArgb(255, 255, 200);
+        H.App(90000,
+            (() => tool = H.Open(node), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, load).PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() =>
+            {
+                var dgv = H.Get<DataGridView>(tool, "dgv");
+                dgv.Sort(dgv.Columns[0], ListSortDirection.Descending);
+                H.Btn(tool, find).PerformClick();
+                marked = string.Join(",", dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>())
+                    .Where(c => c.Style.BackColor == yellow || c.OwningRow.DefaultCellStyle.BackColor == yellow).Select(c => c.Value));
+            }, () => true));
+        return marked;
     }
 
     static void Check(Control tool, int column, bool on) => ((CheckedListBox)H.Get(tool, "chkColumns")).SetItemChecked(column, on);
@@ -64,12 +87,28 @@ public class ExcelCleanTests
     }
 
     [Fact]
+    public void HandleEmptyValues_MarksTheBlankRowsOfASortedGrid_AndFillsFormulasThatGiveBlank()
+    {
+        var d = H.Data();
+        Assert.Equal("a,", Marked("空值处理", Xlsx(d, "in.xlsx", new[] { "name", "city" }, new[] { "a", "" }, new[] { "b", "x" }, new[] { "c", "y" }), "选择 Excel 文件", "查找空值"));
+        string input = ExcelFaultTests.Book(d, "f.xlsx", new object[] { "name", "city" }, new object[] { "a", "=\"\"" });
+        Assert.Equal("name,city|a,未知", Read(Clean("空值处理", input, tool => { }, "查找空值", "执行处理")));
+    }
+
+    [Fact]
     public void TrimSpaces_TrimsOnlyTheEndsOfCheckedColumns()
     {
         string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "code", "note" }, new[] { "  张三 ", " 001\t", "  keep  " }, new[] { "李 四", "002", " x" });
         string output = Clean("清除首尾空格", input, tool => Check(tool, 2, false), "查找空格", "执行清除");
         Assert.Equal("name,code,note|张三,001,  keep  |李 四,002, x", Read(output));
         Assert.True(H.Any("共清除 2 个单元格"), H.Messages);
+    }
+
+    [Fact]
+    public void TrimSpaces_ReadsTheResultsOfFormulaCells()
+    {
+        string input = ExcelFaultTests.Book(H.Data(), "in.xlsx", new object[] { "name", "n", "double" }, new object[] { " a ", 3.0, "=B2*2" });
+        Assert.Equal("name,n,double|a,3,6", Read(Clean("清除首尾空格", input, tool => { }, "查找空格", "执行清除")));
     }
 
     [Fact]
@@ -88,6 +127,15 @@ public class ExcelCleanTests
         string output = Clean("清除多余空格", input, tool => Check(tool, 1, false), "查找多余空格", "执行清除");
         Assert.Equal("name,note|张 三,x   y|李四,z|a b,w|王 五,v", Read(output));
         Assert.True(H.Any("共清除 3 个单元格"), H.Messages);
+    }
+
+    [Fact]
+    public void CleanExtraSpaces_MarksTheFoundCellsOfASortedGrid_AndReadsTheResultsOfFormulaCells()
+    {
+        var d = H.Data();
+        Assert.Equal("a  b", Marked("清除多余空格", Xlsx(d, "in.xlsx", new[] { "name" }, new[] { "a  b" }, new[] { "c" }, new[] { "d" }), "选择 Excel 文件", "查找多余空格"));
+        string input = ExcelFaultTests.Book(d, "f.xlsx", new object[] { "name", "n", "double" }, new object[] { "a  b", 3.0, "=B2*2" });
+        Assert.Equal("name,n,double|a b,3,6", Read(Clean("清除多余空格", input, tool => { }, "查找多余空格", "执行清除")));
     }
 
     [Fact]
@@ -154,5 +202,41 @@ public class ExcelCleanTests
         Assert.Equal("name,city|张三,北京|王五,北京", Read(Path.Combine(folder, "in_city_北京.xlsx")));
         Assert.Equal("name,city|李四,上海", Read(Path.Combine(folder, "in_city_上海.xlsx")));
         Assert.Equal("name,city|赵六,A/B", Read(Path.Combine(folder, "in_city_A_B.xlsx")));
+    }
+
+    [Fact]
+    public void SplitFile_NamesFilesByTheColumnWithoutInvalidCharacters_AndGroupsFormulaResults()
+    {
+        string data = H.Data();
+        string input = ExcelFaultTests.Book(data, "in.xlsx", new object[] { "name", "n", "n/2" }, new object[] { "a", 3.0, "=B2*2" }, new object[] { "b", 3.0, "=B3*2" });
+        string folder = Path.Combine(data, "parts"); Directory.CreateDirectory(folder);
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("拆分Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择文件").PerformClick(); }, () => H.Get(tool, "_sourceTable") != null),
+            (() => { H.Folders.Enqueue(folder); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
+            (() => { ((ComboBox)H.Get(tool, "cboSplitColumn")).SelectedIndex = 2; H.Btn(tool, "预览拆分").PerformClick(); }, () => true),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行拆分").PerformClick(); }, () => H.Any("拆分成功") || H.Any("拆分失败")));
+        Assert.Equal(new[] { "in_n_2_6.xlsx" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        Assert.Equal("name,n,n/2|a,3,6|b,3,6", Read(Path.Combine(folder, "in_n_2_6.xlsx")));
+    }
+
+    [Fact]
+    public void SplitFile_AfterAFileFailsToLoad_WritesNothingUnderItsName()
+    {
+        string data = H.Data();
+        string input = Xlsx(data, "in.xlsx", new[] { "name", "city" }, new[] { "张三", "北京" });
+        string broken = Path.Combine(data, "broken.xlsx"); File.WriteAllText(broken, "not a workbook");
+        string folder = Path.Combine(data, "parts"); Directory.CreateDirectory(folder);
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("拆分Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择文件").PerformClick(); }, () => H.Get(tool, "_sourceTable") != null),
+            (() => { H.Paths.Enqueue(broken); H.Btn(tool, "选择文件").PerformClick(); }, () => H.Any("读取失败")),
+            (() => { H.Folders.Enqueue(folder); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "预览拆分").PerformClick(), () => true),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行拆分").PerformClick(); }, () => true));
+        Assert.Empty(Directory.GetFiles(folder));
+        Assert.True(H.Any("请先选择 Excel 文件"), H.Messages);
     }
 }

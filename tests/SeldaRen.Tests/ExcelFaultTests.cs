@@ -85,6 +85,22 @@ public class ExcelFaultTests
     }
 
     [Fact]
+    public void DataInspection_MarksTheIssuesOfASortedGrid_AndReadsTheResultsOfFormulaCells()
+    {
+        var d = H.Data();
+        Assert.Equal("1", ExcelCleanTests.Marked("数据巡检", ExcelTests.Xlsx(d, "in.xlsx", new[] { "code" }, new[] { "1" }, new[] { "x" }, new[] { "y" }), "选择", "开始巡检"));
+        string inp = Book(d, "f.xlsx", new object[] { "n", "double" }, new object[] { 3.0, "=A2*2" });
+        string outp = Path.Combine(d, "out.xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("数据巡检"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() => H.Btn(tool, "开始巡检").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(outp); H.Answers.Enqueue("Yes"); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
+        Assert.Equal("n,double|3,6", ExcelTests.Read(outp));
+    }
+
+    [Fact]
     public void UrlToImages_EmbedsThePictures_InAColumnInsertedRightOfTheUrls()
     {
         var d = H.Data();
@@ -154,5 +170,24 @@ public class ExcelFaultTests
 
         Assert.Equal("行号,原始号码,清洗后号码,脱敏号码,状态|2,138 0013 8000,,138****8000,✓ 正常|3,12345,,,", ExcelTests.Read(off));
         Assert.Equal("行号,原始号码,清洗后号码,脱敏号码,状态|2,138 0013 8000,13800138000,138****8000,✓ 正常|3,12345,,,❌ 位数不足", ExcelTests.Read(on));
+    }
+
+    [Fact]
+    public void PhoneClean_ReadsTheNumberAFormulaCellGives()
+    {
+        var d = H.Data();
+        string inp = Book(d, "in.xlsx", new object[] { "phone", "raw" }, new object[] { "=B2", 13800138000.0 }), outp = Path.Combine(d, "out.xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("手机号清洗/脱敏"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() =>
+            {
+                ((ComboBox)H.Get(tool, "cmbCol")).SelectedIndex = 0;
+                H.Btn(tool, "开始处理").PerformClick();
+                H.Paths.Enqueue(outp); H.Answers.Enqueue(null); H.Answers.Enqueue("No");
+                H.Btn(tool, "导出Excel").PerformClick();
+            }, () => File.Exists(outp)));
+        Assert.Equal("行号,原始号码,清洗后号码,脱敏号码,状态|2,13800138000,13800138000,138****8000,✓ 正常", ExcelTests.Read(outp));
     }
 }

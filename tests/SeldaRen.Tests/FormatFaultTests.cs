@@ -40,6 +40,21 @@ public class FormatFaultTests
     }
 
     [Fact]
+    public void NormalizeDate_ReadsTheDatesFormulaCellsGive()
+    {
+        var d = H.Data();
+        string inp = ExcelFaultTests.Book(d, "in.xlsx", new object[] { "日期" }, new object[] { "=\"2024/1/5\"" }), outp = Path.Combine(d, "out.xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("日期统一格式化"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); }, () => H.Get(tool, "_dataTable") != null && ((Button)H.Get(tool, "btnSave")).Enabled),
+            (() => H.Btn(tool, "预览").PerformClick(), () => true),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行").PerformClick(); }, () => true),
+            (() => { H.Paths.Enqueue(outp); H.Answers.Enqueue("Yes"); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
+        Assert.Equal("日期|2024-01-05", ExcelTests.Read(outp));
+    }
+
+    [Fact]
     public void ConvertNumberText_SavesNumbersAsNumbersAndTextWithoutExponent()
     {
         var d = H.Data();
