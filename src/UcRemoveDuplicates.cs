@@ -294,7 +294,7 @@ namespace SeldaRen
                     IRow dataRow = sheet.GetRow(r);
                     DataRow newRow = dt.NewRow();
                     for (int c = 0; c < headerRow.LastCellNum; c++)
-                        newRow[c] = dataRow?.GetCell(c)?.ToString()?.Trim() ?? "";
+                        newRow[c] = CellText.Of(dataRow?.GetCell(c))?.Trim() ?? "";
                     dt.Rows.Add(newRow);
                 }
             }
@@ -344,6 +344,8 @@ namespace SeldaRen
             }
 
             // 标注橙色
+            // A header click sorts the grid; clearing that sort puts grid row i back on table row i.
+            _dataTable.DefaultView.Sort = "";
             foreach (DataGridViewRow dr in dgv.Rows)
                 dr.DefaultCellStyle.BackColor = _duplicateRowIndices.Contains(dr.Index) ? Color.FromArgb(255, 240, 210) : Color.White;
 
@@ -362,6 +364,7 @@ namespace SeldaRen
         {
             if (_dataTable == null) { MessageBox.Show("请先选择 Excel 文件！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
             if (_duplicateRowIndices.Count == 0) { MessageBox.Show("请先点击「查找重复」按钮检测重复行！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
+            if (chkColumns.CheckedItems.Count == 0) { MessageBox.Show("请至少勾选一列作为去重依据！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
 
             string keepMode = cboKeep.SelectedIndex == 0 ? "首次出现" : "末次出现";
             DialogResult r = MessageBox.Show($"确认删除 {_duplicateRowIndices.Count} 行重复数据？\n（保留策略：{keepMode}）", "确认去重", MessageBoxButtons.YesNo, MessageBoxIcon.Question);

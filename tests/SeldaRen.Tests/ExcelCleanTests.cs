@@ -44,6 +44,47 @@ public class ExcelCleanTests
         Assert.Equal("name,city|张三,上海|李四,广州", Read(output));
     }
 
+    // Unticking every key column after Find leaves no key: Remove refuses instead of keeping one row of all.
+    [Fact]
+    public void RemoveDuplicates_WithNoKeyColumnTicked_RemovesNothing()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "city" }, new[] { "张三", "北京" }, new[] { "李四", "上海" }, new[] { "张三", "北京" });
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("去重工具"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() => H.Btn(tool, "查找重复").PerformClick(), () => true),
+            (() => { Check(tool, 0, false); Check(tool, 1, false); H.Answers.Enqueue("Yes"); H.Btn(tool, "执行去重").PerformClick(); }, () => true));
+        Assert.Equal(3, H.Get<System.Data.DataTable>(tool, "_dataTable").Rows.Count);
+        Assert.True(H.Any("请至少勾选一列"), H.Messages);
+    }
+
+    [Fact]
+    public void RemoveDuplicates_ComparesAndSavesTheResultsOfFormulas()
+    {
+        string input = ExcelFaultTests.Book(H.Data(), "in.xlsx", new object[] { "name", "n", "double" }, new object[] { "a", 3.0, "=B2*2" }, new object[] { "a", 3.0, "=B3*2" });
+        string output = Clean("去重工具", input, tool => { }, "查找重复", "执行去重");
+        Assert.Equal("name,n,double|a,3,6", Read(output));
+    }
+
+    [Fact]
+    public void RemoveDuplicates_MarksTheRepeatedRow_AfterTheUserSortedTheGrid()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "n" }, new[] { "x", "1" }, new[] { "y", "2" }, new[] { "x", "3" });
+        Control tool = null; string[] marked = null;
+        H.App(90000,
+            (() => tool = H.Open("去重工具"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() =>
+            {
+                var dgv = H.Get<DataGridView>(tool, "dgv");
+                dgv.Sort(dgv.Columns[1], System.ComponentModel.ListSortDirection.Descending);
+                Check(tool, 1, false); H.Btn(tool, "查找重复").PerformClick();
+                marked = dgv.Rows.Cast<DataGridViewRow>().Where(r => r.DefaultCellStyle.BackColor != System.Drawing.Color.White).Select(r => r.Cells[1].Value.ToString()).ToArray();
+            }, () => true));
+        Assert.Equal(new[] { "3" }, marked);
+    }
+
     [Fact]
     public void HandleEmptyValues_FillsBlanksWithTheGivenText()
     {
