@@ -342,9 +342,10 @@ namespace SeldaRen
                     DataRow dataRow = dt.NewRow();
 
                     // A missing row gives a row of empty strings, and cells to the right of the
-                    // header width are dropped. Every value is kept as its display text.
+                    // header width are dropped. Every value is kept as its display text, a formula
+                    // as its result.
                     for (int c = 0; c < headerRow.LastCellNum; c++)
-                        dataRow[c] = row?.GetCell(c)?.ToString() ?? "";
+                        dataRow[c] = CellText.Of(row?.GetCell(c)) ?? "";
 
                     dt.Rows.Add(dataRow);
                 }
@@ -411,12 +412,14 @@ namespace SeldaRen
             }
 
             // Unbinding and then rebinding rebuilds the grid rows, which drops the highlight
-            // colours of an earlier search before the new ones are painted.
+            // colours of an earlier search before the new ones are painted. A header click sorts
+            // the default view, which keeps its sort across rebinding, so the sort is cleared first.
+            _dataTable.DefaultView.Sort = "";
             dgv.DataSource = null;
             dgv.DataSource = _dataTable;
 
             // Paints by index, so this relies on grid row r showing table row r, which holds in
-            // the load order the table was bound with.
+            // the load order now that no sort is applied.
             foreach (var cell in _dirtyCells)
             {
                 dgv.Rows[cell.Item1].Cells[cell.Item2].Style.BackColor = Color.FromArgb(255, 255, 200);

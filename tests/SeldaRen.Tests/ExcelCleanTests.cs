@@ -123,6 +123,32 @@ public class ExcelCleanTests
     }
 
     [Fact]
+    public void RemoveInvisibleChars_SavesTheResultsOfFormulas()
+    {
+        string input = ExcelFaultTests.Book(H.Data(), "in.xlsx", new object[] { "name", "n", "double" }, new object[] { "张\u200B三", 3.0, "=B2*2" });
+        string output = Clean("删除不可见字符", input, tool => { }, "查找不可见字符", "执行清除");
+        Assert.Equal("name,n,double|张三,3,6", Read(output));
+    }
+
+    [Fact]
+    public void RemoveInvisibleChars_MarksTheDirtyCell_AfterTheUserSortedTheGrid()
+    {
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "n" }, new[] { "张\u200B三", "1" }, new[] { "李四", "2" }, new[] { "王五", "3" });
+        Control tool = null; string[] marked = null;
+        H.App(90000,
+            (() => tool = H.Open("删除不可见字符"), () => tool != null),
+            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() =>
+            {
+                var dgv = H.Get<DataGridView>(tool, "dgv");
+                dgv.Sort(dgv.Columns[1], System.ComponentModel.ListSortDirection.Descending);
+                H.Btn(tool, "查找不可见字符").PerformClick();
+                marked = dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Where(c => !c.Style.BackColor.IsEmpty).Select(c => c.Value.ToString()).ToArray();
+            }, () => true));
+        Assert.Equal(new[] { "张\u200B三" }, marked);
+    }
+
+    [Fact]
     public void CleanExtraSpaces_SqueezesRunsAndTrimsEnds()
     {
         string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "note" }, new[] { "张   三", "x   y" }, new[] { "  李四  ", "z" }, new[] { "a \t b", "w" }, new[] { "王 五", "v" });
