@@ -421,9 +421,9 @@ namespace SeldaRen
                     for (int i = 0; i < matched.Count; i++)
                     {
                         ICell cell = srcRow.GetCell(matched[i].Item2);
-                        // Every value is written as its ToString text. For example, a number cell
-                        // holding 12 becomes the text "12".
-                        if (cell != null) newRow.CreateCell(i).SetCellValue(cell.ToString());
+                        // Every value is written as its ToString text, a formula as its result. For
+                        // example, a number cell holding 12 becomes the text "12".
+                        if (cell != null) newRow.CreateCell(i).SetCellValue(CellText.Of(cell));
                     }
                 }
 

@@ -70,6 +70,20 @@ public class ExcelTableTests
     }
 
     [Fact]
+    public void SelectColumns_KeepsTheResultsOfFormulas()
+    {
+        var d = H.Data();
+        string inp = ExcelFaultTests.Book(d, "表.xlsx", new object[] { "n", "double" }, new object[] { 3.0, "=A2*2" });
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("保留删除指定列"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择样本文件").PerformClick(); }, () => H.Get<CheckedListBox>(tool, "chkColumns").Items.Count == 2),
+            (() => { H.Paths.Enqueue(inp); H.Get<Button>(tool, "btnAddFiles").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "执行处理").PerformClick(), () => H.Any("处理完成")));
+        Assert.Equal("n,double|3,6", ExcelTests.Read(Path.Combine(d, "表_已筛选.xlsx")));
+    }
+
+    [Fact]
     public void CompareTables_SavesRowsOnlyInA_OnlyInB_AndThoseThatDiffer()
     {
         var d = H.Data(); string outp = Path.Combine(d, "结果.xlsx");
