@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using NPOI.SS.UserModel;
@@ -111,11 +113,11 @@ namespace SeldaRen
                         // skipped entirely rather than written as blank lines.
                         if (row == null) continue;
                         // Missing cells inside the row's range are written as empty fields, so
-                        // column positions stay aligned. Values are written raw, so a comma inside
-                        // a cell shifts the columns in the CSV.
+                        // column positions stay aligned. A value holding a comma, quote or line
+                        // break is quoted by CsvField, so it stays one field.
                         for (int c = 0; c < row.LastCellNum; c++)
                         {
-                            sw.Write(row.GetCell(c)?.ToString() ?? "");
+                            sw.Write(CsvField(CellText.Of(row.GetCell(c)) ?? ""));
                             if (c < row.LastCellNum - 1) sw.Write(",");
                         }
                         sw.WriteLine();
@@ -146,7 +148,7 @@ namespace SeldaRen
                     // runs 0..LastCellNum-1 and an empty row yields [].
                     for (int c = 0; c < row.LastCellNum; c++)
                     {
-                        sb.Append("\"" + EscapeJson(row.GetCell(c)?.ToString() ?? "") + "\"");
+                        sb.Append("\"" + EscapeJson(CellText.Of(row.GetCell(c)) ?? "") + "\"");
                         if (c < row.LastCellNum - 1) sb.Append(",");
                     }
                     sb.Append("]");
@@ -181,7 +183,7 @@ namespace SeldaRen
                         if (row == null) continue;
                         for (int c = 0; c < row.LastCellNum; c++)
                         {
-                            sw.Write(row.GetCell(c)?.ToString() ?? "");
+                            sw.Write(CellText.Of(row.GetCell(c)) ?? "");
                             if (c < row.LastCellNum - 1) sw.Write("\t");
                         }
                         sw.WriteLine();
@@ -208,10 +210,10 @@ namespace SeldaRen
                     IRow row = sheet.GetRow(r);
                     if (row == null) continue;
                     // The new row keeps the source row index, so blank rows in the source stay as
-                    // gaps. Cell values are copied as display text only, with no styles, formulas
-                    // or numeric types.
+                    // gaps. Cell values are copied as display text only (a formula as its result),
+                    // with no styles, formulas or numeric types.
                     IRow nr = newSheet.CreateRow(r);
-                    for (int c = 0; c < row.LastCellNum; c++) nr.CreateCell(c).SetCellValue(row.GetCell(c)?.ToString() ?? "");
+                    for (int c = 0; c < row.LastCellNum; c++) nr.CreateCell(c).SetCellValue(CellText.Of(row.GetCell(c)) ?? "");
                 }
                 string fp = Path.Combine(dir, name + "_" + sheet.SheetName + (isXlsx ? ".xlsx" : ".xls"));
                 using (FileStream fs = new FileStream(fp, FileMode.Create, FileAccess.Write)) { newWb.Write(fs); }
@@ -230,13 +232,15 @@ namespace SeldaRen
             string[] lines = File.ReadAllLines(path, enc);
             NPOI.XSSF.UserModel.XSSFWorkbook wb = new NPOI.XSSF.UserModel.XSSFWorkbook();
             ISheet sheet = wb.CreateSheet("Sheet1");
-            for (int r = 0; r < lines.Length; r++)
+            for (int r = 0, l = 0; l < lines.Length; r++, l++)
             {
                 IRow row = sheet.CreateRow(r);
-                // The line is split on every comma with no quote handling, so a row with 3 commas
-                // becomes 4 cells. An empty line gives a single empty cell.
-                string[] cols = lines[r].Split(',');
-                for (int c = 0; c < cols.Length; c++) row.CreateCell(c).SetCellValue(cols[c]);
+                // A quoted field may hold a line break, so while a line's quotes are unbalanced
+                // the next line belongs to it. An empty line gives a single empty cell.
+                string line = lines[l];
+                while (line.Count(ch => ch == '"') % 2 == 1 && l + 1 < lines.Length) line += "\n" + lines[++l];
+                List<string> cols = SplitCsvLine(line);
+                for (int c = 0; c < cols.Count; c++) row.CreateCell(c).SetCellValue(cols[c]);
             }
             string outPath = Path.Combine(dir, name + ".xlsx");
             using (FileStream fs = new FileStream(outPath, FileMode.Create, FileAccess.Write)) { wb.Write(fs); }
@@ -280,6 +284,30 @@ namespace SeldaRen
                 return Encoding.UTF8; // 大部分情况
             }
             catch { return Encoding.GetEncoding("GB2312"); }
+        }
+
+        // Standard CSV quoting: a field holding a comma, quote or line break goes in double quotes
+        // with its quotes doubled, so a"b,c becomes "a""b,c".
+        private string CsvField(string s)
+        {
+            return s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? s : "\"" + s.Replace("\"", "\"\"") + "\"";
+        }
+
+        // Splits a CSV record on commas outside double quotes and undoes the quoting CsvField adds.
+        private List<string> SplitCsvLine(string line)
+        {
+            List<string> cols = new List<string>();
+            StringBuilder field = new StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                if (line[i] == '"' && quoted && i + 1 < line.Length && line[i + 1] == '"') { field.Append('"'); i++; }
+                else if (line[i] == '"') quoted = !quoted;
+                else if (line[i] == ',' && !quoted) { cols.Add(field.ToString()); field.Clear(); }
+                else field.Append(line[i]);
+            }
+            cols.Add(field.ToString());
+            return cols;
         }
 
         private string EscapeJson(string s)

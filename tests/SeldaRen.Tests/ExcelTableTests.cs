@@ -169,6 +169,45 @@ public class ExcelTableTests
         Assert.Equal("姓名,城市|张三,北京", ExcelTests.Read(Path.Combine(d, "g.xlsx")));
     }
 
+    // Standard CSV both ways: a field holding a comma, quote or line break is written in quotes with inner quotes
+    // doubled, and CSV → Excel splits only on commas outside quotes and undoes the quoting.
+    [Fact]
+    public void ExcelConvert_CsvQuotesFieldsWithCommasQuotesAndLineBreaks_AndReadsQuotedFields()
+    {
+        var d = H.Data();
+        string inp = ExcelTests.Book(Path.Combine(d, "表.xlsx"), ("甲", new[] { Row("a,b", "say \"hi\"", "l1\nl2", "x") }));
+        string csv = Path.Combine(d, "in.csv");
+        File.WriteAllText(csv, "\"a,b\",\"say \"\"hi\"\"\",\"l1\r\nl2\",x\r\np,,q\r\n", new UTF8Encoding(false));
+        Control tool = null;
+        Action run(string file, int mode) => () =>
+        {
+            H.Paths.Enqueue(file); H.Btn(tool, "选择文件").PerformClick();
+            H.Get<ComboBox>(tool, "cmbMode").SelectedIndex = mode; H.Btn(tool, "开始转换").PerformClick();
+        };
+        H.App(90000, (() => tool = H.Open("Excel格式互转"), () => tool != null), (run(inp, 0), () => true), (run(csv, 3), () => true));
+        Assert.Equal(new[] { "\"a,b\",\"say \"\"hi\"\"\",\"l1", "l2\",x" }, File.ReadAllLines(Path.Combine(d, "表_甲.csv"), Encoding.UTF8));
+        var sheet = ExcelTests.Open(Path.Combine(d, "in.xlsx")).GetSheetAt(0);
+        Assert.Equal("a,b;say \"hi\";l1\nl2;x|p;;q", string.Join("|", new[] { 0, 1 }.Select(r => string.Join(";", sheet.GetRow(r).Cells))));
+    }
+
+    [Fact]
+    public void ExcelConvert_WritesTheResultsOfFormulas_InEveryExportAndSplit()
+    {
+        var d = H.Data();
+        string inp = ExcelFaultTests.Book(d, "表.xlsx", new object[] { 3.0, "=A1*2" });
+        Control tool = null;
+        Action run(int mode) => () =>
+        {
+            H.Paths.Enqueue(inp); H.Btn(tool, "选择文件").PerformClick();
+            H.Get<ComboBox>(tool, "cmbMode").SelectedIndex = mode; H.Btn(tool, "开始转换").PerformClick();
+        };
+        H.App(90000, (() => tool = H.Open("Excel格式互转"), () => tool != null), (run(0), () => true), (run(1), () => true), (run(2), () => true), (run(4), () => true));
+        Assert.Equal(new[] { "3,6" }, File.ReadAllLines(Path.Combine(d, "表_Data.csv"), Encoding.UTF8));
+        Assert.Contains("[\"3\",\"6\"]", File.ReadAllText(Path.Combine(d, "表.json"), Encoding.UTF8));
+        Assert.Equal(new[] { "3\t6" }, File.ReadAllLines(Path.Combine(d, "表_Data.tsv"), Encoding.UTF8));
+        Assert.Equal("3,6", ExcelTests.Read(Path.Combine(d, "表_Data.xlsx")));
+    }
+
     [Fact]
     public void BatchReplace_WritesReplacedCopiesOfEachFile_InTheTickedColumnsOnly()
     {
