@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using NPOI.SS.UserModel;
@@ -235,11 +234,12 @@ namespace SeldaRen
             for (int r = 0, l = 0; l < lines.Length; r++, l++)
             {
                 IRow row = sheet.CreateRow(r);
-                // A quoted field may hold a line break, so while a line's quotes are unbalanced
-                // the next line belongs to it. An empty line gives a single empty cell.
+                // A quoted field may hold a line break, so while a quoted field is still open at
+                // the end of the line the next line belongs to it. An empty line gives a single
+                // empty cell.
                 string line = lines[l];
-                while (line.Count(ch => ch == '"') % 2 == 1 && l + 1 < lines.Length) line += "\n" + lines[++l];
-                List<string> cols = SplitCsvLine(line);
+                List<string> cols = SplitCsvLine(line, out bool open);
+                while (open && l + 1 < lines.Length) cols = SplitCsvLine(line += "\n" + lines[++l], out open);
                 for (int c = 0; c < cols.Count; c++) row.CreateCell(c).SetCellValue(cols[c]);
             }
             string outPath = Path.Combine(dir, name + ".xlsx");
@@ -294,19 +294,23 @@ namespace SeldaRen
         }
 
         // Splits a CSV record on commas outside double quotes and undoes the quoting CsvField adds.
-        private List<string> SplitCsvLine(string line)
+        // A quote opens a quoted field only at the field's start; elsewhere it is kept as text.
+        // open tells whether the record ends inside a quoted field.
+        private List<string> SplitCsvLine(string line, out bool open)
         {
             List<string> cols = new List<string>();
             StringBuilder field = new StringBuilder();
             bool quoted = false;
             for (int i = 0; i < line.Length; i++)
             {
-                if (line[i] == '"' && quoted && i + 1 < line.Length && line[i + 1] == '"') { field.Append('"'); i++; }
-                else if (line[i] == '"') quoted = !quoted;
-                else if (line[i] == ',' && !quoted) { cols.Add(field.ToString()); field.Clear(); }
+                if (quoted && line[i] == '"' && i + 1 < line.Length && line[i + 1] == '"') { field.Append('"'); i++; }
+                else if (quoted && line[i] == '"') quoted = false;
+                else if (!quoted && line[i] == '"' && field.Length == 0) quoted = true;
+                else if (!quoted && line[i] == ',') { cols.Add(field.ToString()); field.Clear(); }
                 else field.Append(line[i]);
             }
             cols.Add(field.ToString());
+            open = quoted;
             return cols;
         }
 
