@@ -356,9 +356,10 @@ namespace SeldaRen
         {
             if (!ValidateBeforeExport()) return;
 
-            // Checked items are copied to a plain list before the background work starts, because
-            // the list box must not be read from the worker thread.
+            // Checked items and the folder are copied before the background work starts, because
+            // controls must not be read from the worker thread.
             List<string> selected = chkSheets.CheckedItems.Cast<string>().ToList();
+            string folder = txtFolder.Text;
 
             // Disables every button while the export runs, so a second export or a file change
             // cannot start against the same state.
@@ -370,7 +371,7 @@ namespace SeldaRen
             {
                 // Exceptions from the worker surface here through await and are shown in a message
                 // box. Files written before the failure remain on disk.
-                int count = await Task.Run(() => DoExportExcel(selected));
+                int count = await Task.Run(() => DoExportExcel(selected, folder));
 
                 lblInfo.Text = string.Format("✅ 完成！已导出 {0} 个 Excel 文件 → {1}", count, txtFolder.Text);
                 lblInfo.ForeColor = Color.FromArgb(16, 124, 65);
@@ -395,7 +396,7 @@ namespace SeldaRen
         /// file holds exactly one sheet. Returns how many files were written; names missing from
         /// the source are skipped and not counted.
         /// </summary>
-        private int DoExportExcel(List<string> selectedSheets)
+        private int DoExportExcel(List<string> selectedSheets, string folder)
         {
             int exportCount = 0;
             string fileNameNoExt = Path.GetFileNameWithoutExtension(_sourceFilePath);
@@ -462,7 +463,7 @@ namespace SeldaRen
                     // name, with the source's own extension, which matches the format newWb was
                     // made in. For example sheet "Data" of "report.xls" gives "report_Data.xls".
                     // File.Create overwrites an existing file without asking.
-                    string outPath = Path.Combine(txtFolder.Text, fileNameNoExt + "_" + safeName + Path.GetExtension(_sourceFilePath));
+                    string outPath = Path.Combine(folder, fileNameNoExt + "_" + safeName + Path.GetExtension(_sourceFilePath));
 
                     using (FileStream outFs = File.Create(outPath))
                     {
@@ -525,6 +526,7 @@ namespace SeldaRen
             if (!ValidateBeforeExport()) return;
 
             List<string> selected = chkSheets.CheckedItems.Cast<string>().ToList();
+            string folder = txtFolder.Text;
 
             SetLoadingState(true);
             lblInfo.Text = "⏳ 正在导出 CSV 文件...";
@@ -532,7 +534,7 @@ namespace SeldaRen
 
             try
             {
-                int count = await Task.Run(() => DoExportCsv(selected));
+                int count = await Task.Run(() => DoExportCsv(selected, folder));
 
                 lblInfo.Text = string.Format("✅ 完成！已导出 {0} 个 CSV 文件 → {1}", count, txtFolder.Text);
                 lblInfo.ForeColor = Color.FromArgb(16, 124, 65);
@@ -556,7 +558,7 @@ namespace SeldaRen
         /// Writes each selected sheet as comma-separated text, one line per row from 0 to
         /// LastRowNum. Returns the number of files written.
         /// </summary>
-        private int DoExportCsv(List<string> selectedSheets)
+        private int DoExportCsv(List<string> selectedSheets, string folder)
         {
             int exportCount = 0;
             string fileNameNoExt = Path.GetFileNameWithoutExtension(_sourceFilePath);
@@ -578,7 +580,7 @@ namespace SeldaRen
                     if (sheet == null) continue;
 
                     string safeName = string.Join("_", sheetName.Split(Path.GetInvalidFileNameChars()));
-                    string outPath = Path.Combine(txtFolder.Text, fileNameNoExt + "_" + safeName + ".csv");
+                    string outPath = Path.Combine(folder, fileNameNoExt + "_" + safeName + ".csv");
 
                     using (StreamWriter writer = new StreamWriter(outPath, false, utf8Bom))
                     {
@@ -596,9 +598,10 @@ namespace SeldaRen
                             for (int c = 0; c < row.LastCellNum; c++)
                             {
                                 ICell cell = row.GetCell(c);
-                                // Values use the cell's ToString text, so numbers and dates follow
-                                // that rendering rather than the on-screen format.
-                                string val = cell != null ? cell.ToString() : "";
+                                // Values use the cell's ToString text, or a formula's stored result,
+                                // so numbers and dates follow that rendering rather than the
+                                // on-screen format.
+                                string val = cell != null ? CellText.Of(cell) : "";
                                 if (val == null) val = "";
                                 // Standard CSV quoting applies to any value containing a comma,
                                 // quote, CR or LF. The whole value is wrapped in quotes and each

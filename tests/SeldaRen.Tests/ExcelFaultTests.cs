@@ -65,6 +65,20 @@ public class ExcelFaultTests
     }
 
     [Fact]
+    public void ExportSheets_ToCsv_WritesFormulaResults()
+    {
+        var d = H.Data();
+        string xlsx = Book(d, "book.xlsx", new object[] { "name", "n", "double" }, new object[] { "a", 3.0, "=B2*2" });
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("批量导出工作表"), () => tool != null),
+            (() => { H.Paths.Enqueue(xlsx); ((Button)H.Get(tool, "btnSelect")).PerformClick(); }, () => ((Label)H.Get(tool, "lblInfo")).Text.Contains("已加载")),
+            (() => H.Btn(tool, "导出为 CSV").PerformClick(), () => H.Any("导出") && ((Button)H.Get(tool, "btnSelect")).Enabled));
+        Assert.True(H.Any("导出成功"), H.Messages);
+        Assert.Equal(new[] { "name,n,double", "a,3,6" }, File.ReadAllLines(Path.Combine(d, "book_Data.csv")));
+    }
+
+    [Fact]
     public void DataInspection_FlagsOnlyDigitsThatWereTextInTheFile()
     {
         var d = H.Data();
