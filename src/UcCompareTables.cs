@@ -625,9 +625,15 @@ namespace SeldaRen
                 {
                     for (int i = 0; i < headerRowData.LastCellNum; i++)
                     {
-                        // Same naming rule as ReadToDataTable, so the names offered here match the
-                        // DataTable columns used in the comparison.
-                        headers.Add(headerRowData.GetCell(i)?.ToString()?.Trim() ?? $"列{i + 1}");
+                        // ReadToDataTable names its columns from this list, so the names offered
+                        // here are the DataTable columns used in the comparison. An empty or absent
+                        // header is named after its place ("列3"); a repeated one gets a suffix
+                        // starting at 2 ("分数_2"), since DataTable column names must be unique.
+                        string baseName = CellText.Of(headerRowData.GetCell(i))?.Trim();
+                        if (string.IsNullOrEmpty(baseName)) baseName = $"列{i + 1}";
+                        string name = baseName;
+                        for (int dup = 2; headers.Contains(name); dup++) name = $"{baseName}_{dup}";
+                        headers.Add(name);
                     }
                 }
                 return headers;
@@ -728,6 +734,7 @@ namespace SeldaRen
         private DataTable ReadToDataTable(string filePath, int headerRow, string keyCol)
         {
             DataTable dt = new DataTable();
+            List<string> headers = GetHeaders(filePath, headerRow);
             using (FileStream fs = File.OpenRead(filePath))
             {
                 IWorkbook wb = Path.GetExtension(filePath).ToLower() != ".xlsx"
@@ -740,9 +747,9 @@ namespace SeldaRen
                 // LastCellNum is one past the last cell index, so it serves as the column count.
                 for (int i = 0; i < headerRowData.LastCellNum; i++)
                 {
-                    // Only absent cells get the "列n" placeholder. A present empty cell gives an
-                    // empty column name.
-                    dt.Columns.Add(headerRowData.GetCell(i)?.ToString()?.Trim() ?? $"列{i + 1}", typeof(string));
+                    // The names GetHeaders offered in the key and compare lists, unique and never
+                    // empty.
+                    dt.Columns.Add(headers[i], typeof(string));
                 }
 
                 // headerRow is 1-based while NPOI rows are 0-based, so this starts on the row just
@@ -758,7 +765,7 @@ namespace SeldaRen
                     // every row has exactly the header's column count.
                     for (int c = 0; c < headerRowData.LastCellNum; c++)
                     {
-                        newRow[c] = dataRow.GetCell(c)?.ToString()?.Trim() ?? "";
+                        newRow[c] = CellText.Of(dataRow.GetCell(c))?.Trim() ?? "";
                     }
                     dt.Rows.Add(newRow);
                 }

@@ -109,6 +109,26 @@ public class ExcelTableTests
         Assert.Equal("仅在A中=编号,姓名,备注 / 仅在B中=姓名,工号,备注 / 有差异=匹配键,A_姓名,B_姓名|2,乙,乙乙", Sheets(outp));
     }
 
+    // An empty header is named by its place and a repeated one gets a suffix, as the other Excel tools do; a
+    // formula is compared by its result.
+    [Fact]
+    public void CompareTables_NamesEmptyAndRepeatedHeaders_AndComparesFormulaResults()
+    {
+        var d = H.Data(); string outp = Path.Combine(d, "结果.xlsx");
+        var header = new object[] { "编号", "", "分数", "分数" };
+        string a = ExcelFaultTests.Book(d, "旧.xlsx", header, new object[] { "1", "甲", 90.0, "=C2" }, new object[] { "2", "乙", 80.0, 70.0 });
+        string b = ExcelFaultTests.Book(d, "新.xlsx", header, new object[] { "1", "甲", 90.0, 90.0 }, new object[] { "2", "乙", 80.0, 75.0 });
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("两个表对比"), () => tool != null),
+            (() => { H.Paths.Enqueue(a); H.Btn(tool, "选择文件A").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyA").SelectedIndex == 0),
+            (() => { H.Paths.Enqueue(b); H.Btn(tool, "选择文件B").PerformClick(); }, () => H.Get<ComboBox>(tool, "cmbKeyB").SelectedIndex == 0),
+            (() => H.Btn(tool, "开始对比").PerformClick(), () => H.Get<Button>(tool, "btnSave").Enabled || H.Any("对比失败")),
+            (() => { H.Paths.Enqueue(outp); H.Btn(tool, "保存结果").PerformClick(); }, () => true));
+        Assert.False(H.Any("对比失败"), H.Messages);
+        Assert.Equal("仅在A中=编号,列2,分数,分数_2 / 仅在B中=编号,列2,分数,分数_2 / 有差异=匹配键,A_编号,B_编号,A_列2,B_列2,A_分数,B_分数,A_分数_2,B_分数_2|2,2,2,乙,乙,80,80,70,75", Sheets(outp));
+    }
+
     [Fact]
     public void ExcelConvert_ToCsv_WritesOneFilePerSheet()
     {
