@@ -223,7 +223,7 @@ namespace SeldaRen
                 // it is -1 for a header row with no cells, which yields a table with no columns.
                 for (int j = 0; j < headerRow.LastCellNum; j++)
                 {
-                    string headerValue = headerRow.GetCell(j)?.ToString()?.Trim();
+                    string headerValue = CellText.Of(headerRow.GetCell(j))?.Trim();
                     // An empty header gets a 1-based positional name, so the third blank column is
                     // named "列3".
                     string columnName = string.IsNullOrEmpty(headerValue) ? $"列{j + 1}" : headerValue;
@@ -247,7 +247,7 @@ namespace SeldaRen
                     IRow row = sheet.GetRow(i);
                     DataRow dataRow = dt.NewRow();
                     for (int j = 0; j < headerRow.LastCellNum; j++)
-                        dataRow[j] = row?.GetCell(j)?.ToString() ?? "";
+                        dataRow[j] = CellText.Of(row?.GetCell(j)) ?? "";
                     dt.Rows.Add(dataRow);
                 }
             }
@@ -385,11 +385,11 @@ namespace SeldaRen
                     double num;
                     if (double.TryParse(val, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out num))
                     {
-                        // The cast to long drops nothing here because num % 1 == 0, so 12.0
-                        // becomes "12" rather than "12.0"; a fractional value such as 3.5 keeps
-                        // invariant formatting so the decimal point is always a dot, whatever the
-                        // user's locale.
-                        _dataTable.Rows[row][col] = num % 1 == 0 ? ((long)num).ToString() : num.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        // The cast to long drops nothing here because num % 1 == 0 and num is inside
+                        // the long range, so 12.0 becomes "12" rather than "12.0"; any other value,
+                        // such as 3.5 or 1e20, keeps invariant formatting so the decimal point is
+                        // always a dot, whatever the user's locale.
+                        _dataTable.Rows[row][col] = num % 1 == 0 && Math.Abs(num) < long.MaxValue ? ((long)num).ToString() : num.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         _numberCells.Add(cell);
                         _processedCount++;
                     }
@@ -400,8 +400,9 @@ namespace SeldaRen
                     if (double.TryParse(val, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out num))
                     {
                         // Written back as plain digits with a dot, never an exponent, so 0.000012
-                        // gives "0.000012" rather than "1.2E-05"; the cell is saved as text.
-                        _dataTable.Rows[row][col] = num % 1 == 0 ? ((long)num).ToString() : num.ToString("0.##############################", System.Globalization.CultureInfo.InvariantCulture);
+                        // gives "0.000012" rather than "1.2E-05"; the cell is saved as text. Only a
+                        // whole number inside the long range goes through the cast.
+                        _dataTable.Rows[row][col] = num % 1 == 0 && Math.Abs(num) < long.MaxValue ? ((long)num).ToString() : num.ToString("0.##############################", System.Globalization.CultureInfo.InvariantCulture);
                         _numberCells.Remove(cell);
                         _processedCount++;
                     }

@@ -73,6 +73,24 @@ public class FormatFaultTests
         Assert.Equal("0.000012", cells.GetCell(1).StringCellValue);
     }
 
+    // A whole number past the long range keeps its value, and a formula is converted by its result.
+    [Fact]
+    public void ConvertNumberText_TextToNumber_KeepsHugeWholeNumbersAndConvertsFormulaResults()
+    {
+        var d = H.Data(); string outp = Path.Combine(d, "out.xlsx");
+        string inp = ExcelFaultTests.Book(d, "in.xlsx", new object[] { "文本", "公式" }, new object[] { "1e20", "=3*4" });
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("数字与文本互转"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); },
+             () => H.Get(tool, "_dataTable") != null && ((Button)H.Get(tool, "btnSave")).Enabled),
+            (() => { H.Btn(tool, "查找").PerformClick(); H.Answers.Enqueue("Yes"); H.Btn(tool, "执行").PerformClick(); }, () => true),
+            (() => { H.Paths.Enqueue(outp); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
+        var cells = ExcelTests.Open(outp).GetSheetAt(0).GetRow(1);
+        Assert.Equal(1e20, cells.GetCell(0).NumericCellValue);
+        Assert.Equal(12, cells.GetCell(1).NumericCellValue);
+    }
+
     [Fact]
     public void BatchRename_UndoKeepsEveryFileInItsOrder()
     {
