@@ -87,8 +87,8 @@ namespace SeldaRen
         private void BtnSelect_Click(object sender, EventArgs e)
         {
             using (OpenFileDialog ofd = new OpenFileDialog()) { ofd.Filter = "Excel 文件|*.xlsx;*.xls"; ofd.Title = "选择要合并的 Excel 文件"; ofd.Multiselect = true;
-                // Choosing files here replaces the whole list and clears the confirmation, so a
-                // save must confirm again.
+                // Choosing files here replaces the whole list and clears the preview and the
+                // confirmation, so a save must preview and confirm again.
                 if (ofd.ShowDialog() != DialogResult.OK) return; _selectedFiles.Clear(); _selectedFiles.AddRange(ofd.FileNames); RefreshFileList(); _hasMerged = false;
                 lblStatus.Text = $"已选择 {_selectedFiles.Count} 个文件，请点击「预览合并」查看效果"; lblInfo.Text = "✅ 第 2 步：文件已加载　　请选择合并模式，点击「预览合并」"; lblInfo.ForeColor = Color.FromArgb(16, 124, 65); }
         }
@@ -101,8 +101,9 @@ namespace SeldaRen
         }
         private void BtnRemoveFile_Click(object sender, EventArgs e)
         { if (lstFiles.SelectedIndex >= 0) { _selectedFiles.RemoveAt(lstFiles.SelectedIndex); RefreshFileList(); _hasMerged = false; } }
+        // A changed list makes the preview stale, so the merge and the save ask for a new preview.
         private void RefreshFileList()
-        { lstFiles.Items.Clear(); foreach (string f in _selectedFiles) lstFiles.Items.Add("📄 " + Path.GetFileName(f) + "  (" + Path.GetDirectoryName(f) + ")"); lblStatus.Text = $"已选择 {_selectedFiles.Count} 个文件"; }
+        { _mergedTable = null; lstFiles.Items.Clear(); foreach (string f in _selectedFiles) lstFiles.Items.Add("📄 " + Path.GetFileName(f) + "  (" + Path.GetDirectoryName(f) + ")"); lblStatus.Text = $"已选择 {_selectedFiles.Count} 个文件"; }
 
         /// <summary>
         /// This handler is async void, so the try/catch below is the only place a merge error can
@@ -246,7 +247,7 @@ namespace SeldaRen
                 // gaps still get a column, so data stays aligned by position.
                 for (int j = 0; j < headerRow.LastCellNum; j++)
                 {
-                    string colName = headerRow.GetCell(j)?.ToString()?.Trim();
+                    string colName = CellText.Of(headerRow.GetCell(j))?.Trim();
                     // A blank header is named after its one-based position. For example, an empty
                     // cell at j = 2 becomes "列3".
                     string safeCol = string.IsNullOrEmpty(colName) ? $"列{j + 1}" : colName;
@@ -268,7 +269,7 @@ namespace SeldaRen
                     // Cells to the right of the last header column are not read, and every value
                     // is stored as trimmed text.
                     for (int j = 0; j < headerRow.LastCellNum; j++)
-                        newRow[j] = row?.GetCell(j)?.ToString()?.Trim() ?? "";
+                        newRow[j] = CellText.Of(row?.GetCell(j))?.Trim() ?? "";
                     dt.Rows.Add(newRow);
                 }
             }

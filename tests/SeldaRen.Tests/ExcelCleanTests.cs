@@ -137,6 +137,29 @@ public class ExcelCleanTests
         Assert.True(H.Any("c.xlsx」的列结构与第一个文件不一致"), H.Messages);
     }
 
+    // Files added after a preview make it stale: the merge asks for a new preview, which reads formula results.
+    [Fact]
+    public void MergeFiles_AfterTheFilesChange_AsksForANewPreview_AndMergesFormulaResults()
+    {
+        string data = H.Data();
+        string first = ExcelFaultTests.Book(data, "a.xlsx", new object[] { "name", "n" }, new object[] { "张三", "=2*10" });
+        string second = Xlsx(data, "b.xlsx", new[] { "name", "n" }, new[] { "李四", "30" });
+        string output = Path.Combine(data, "merged.xlsx");
+        Control tool = null;
+        Func<int> files = () => ((IList)H.Get(tool, "_selectedFiles")).Count;
+        H.App(90000,
+            (() => tool = H.Open("合并Excle表格"), () => tool != null),
+            (() => { H.Paths.Enqueue(first); H.Btn(tool, "选择文件").PerformClick(); }, () => files() == 1),
+            (() => H.Btn(tool, "预览合并").PerformClick(), () => H.Get(tool, "_mergedTable") != null),
+            (() => { H.Paths.Enqueue(second); H.Btn(tool, "添加").PerformClick(); }, () => files() == 2),
+            (() => H.Btn(tool, "执行合并").PerformClick(), () => true),
+            (() => H.Btn(tool, "预览合并").PerformClick(), () => H.Get(tool, "_mergedTable") != null),
+            (() => H.Btn(tool, "执行合并").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(output); H.Btn(tool, "另存为新文件").PerformClick(); }, () => H.Any("保存成功")));
+        Assert.True(H.Any("请先点击「预览合并」") && H.Log.Count(l => l.Contains("合并完成")) == 1, H.Messages);
+        Assert.Equal("name,n,_来源文件|张三,20,a.xlsx|李四,30,b.xlsx", Read(output));
+    }
+
     [Fact]
     public void SplitFile_WritesOneFilePerValue_IntoTheChosenFolder()
     {
