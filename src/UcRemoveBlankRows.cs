@@ -230,6 +230,10 @@ namespace SeldaRen
                     catch (Exception ex)
                     {
                         MessageBox.Show($"读取文件失败：{ex.Message}", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        // The path and count already name the failed file, so the old table is
+                        // dropped rather than removed from or saved under that name.
+                        _dataTable = null;
+                        dgv.DataSource = null;
                         lblInfo.Text = "❌ 读取失败，请重新选择文件";
                         lblInfo.ForeColor = Color.FromArgb(200, 0, 0);
                     }
@@ -268,7 +272,7 @@ namespace SeldaRen
                 // table width. Data cells to the right of the last header cell are never read.
                 for (int i = 0; i < headerRow.LastCellNum; i++)
                 {
-                    string colName = headerRow.GetCell(i)?.ToString()?.Trim();
+                    string colName = CellText.Of(headerRow.GetCell(i))?.Trim();
                     // Empty headers get a position name, for example column index 2 becomes 列3.
                     // Repeated names get a numeric suffix: three "Name" headers become Name,
                     // Name_2 and Name_3.
@@ -294,7 +298,7 @@ namespace SeldaRen
                     {
                         // Every value is kept as trimmed text, so cell types are lost. The saved
                         // file writes all cells back as strings.
-                        dr[j] = row?.GetCell(j)?.ToString()?.Trim() ?? "";
+                        dr[j] = CellText.Of(row?.GetCell(j))?.Trim() ?? "";
                     }
                     dt.Rows.Add(dr);
                 }

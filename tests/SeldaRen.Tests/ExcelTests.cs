@@ -48,4 +48,19 @@ public class ExcelTests
         Assert.True(H.Any("你还没有选择"), H.Messages);
         Assert.True(H.Any("共删除 2 行"), H.Messages);
     }
+
+    [Fact]
+    public void RemoveBlankRows_SavesFormulaResults()
+    {
+        var d = H.Data();
+        string inp = ExcelFaultTests.Book(d, "in.xlsx", new object[] { "name", "n" }, new object[] { "a", "=1+1" }, new object[] { "", "" }, new object[] { "b", 3.0 });
+        string outp = Path.Combine(d, "out.xlsx");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("一键去掉空白行"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
+            (() => H.Btn(tool, "去除").PerformClick(), () => true),
+            (() => { H.Paths.Enqueue(outp); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
+        Assert.Equal("name,n|a,2|b,3", Read(outp));
+    }
 }
