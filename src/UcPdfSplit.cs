@@ -157,15 +157,14 @@ namespace SeldaRen
             { MessageBox.Show("请先选择 PDF 文件！"); return; }
             if (string.IsNullOrEmpty(_outputFolder))
                 _outputFolder = Path.Combine(Path.GetDirectoryName(_inputFile), "拆分结果");
-            // Created before the background work starts, so every Save below can assume the folder
-            // exists.
-            if (!Directory.Exists(_outputFolder)) Directory.CreateDirectory(_outputFolder);
 
-            // Copies of the fields taken on the UI thread before the background work starts, so
-            // browsing for another file or folder mid-run does not change where this run reads or
-            // writes.
+            // Copies of the fields and settings taken on the UI thread before the background work
+            // starts, so browsing for another file or folder mid-run does not change where this run
+            // reads or writes, and the worker touches no control.
             string inputFile = _inputFile;
             string outputFolder = _outputFolder;
+            bool perPage = rbPerPage.Checked, byRange = rbByRange.Checked, byCount = rbByCount.Checked;
+            string rangeText = txtRange.Text.Trim(), countText = txtPagesPerFile.Text.Trim();
 
             progressBar.Visible = true;
             progressBar.MarqueeAnimationSpeed = 30;
@@ -175,6 +174,9 @@ namespace SeldaRen
 
             try
             {
+                // Created before the background work starts, so every Save below can assume the
+                // folder exists; a path that cannot be a folder lands in the catch below.
+                if (!Directory.Exists(outputFolder)) Directory.CreateDirectory(outputFolder);
                 await System.Threading.Tasks.Task.Run(() =>
                 {
                     // PdfSharp only lets pages be added to another document when the source was
@@ -183,7 +185,7 @@ namespace SeldaRen
                     {
                         int totalPages = inputDoc.PageCount;
 
-                        if (rbPerPage.Checked)
+                        if (perPage)
                         {
                             // 每页一个文件
                             for (int i = 0; i < totalPages; i++)
@@ -203,10 +205,9 @@ namespace SeldaRen
                                 }
                             }
                         }
-                        else if (rbByRange.Checked)
+                        else if (byRange)
                         {
                             // 按页码范围
-                            string rangeText = txtRange.Text.Trim();
                             // Exceptions thrown inside Task.Run come back through the await and
                             // land in the catch below, where their message is shown to the user.
                             if (string.IsNullOrEmpty(rangeText)) throw new Exception("请输入页码范围");
@@ -233,10 +234,9 @@ namespace SeldaRen
                                 seq++;
                             }
                         }
-                        else if (rbByCount.Checked)
+                        else if (byCount)
                         {
                             // 按每份页数
-                            string countText = txtPagesPerFile.Text.Trim();
                             // Zero or negative values are refused because the loop step below
                             // would never advance.
                             if (!int.TryParse(countText, out int pagesPerFile) || pagesPerFile <= 0)

@@ -71,6 +71,17 @@ public class PdfTests
     }
 
     [Fact]
+    public void Split_IntoADefaultFolderThatIsAFile_ShowsTheError()
+    {
+        var d = H.Data(); Control tool = null;
+        File.WriteAllText(Path.Combine(d, "doc_拆分"), "");
+        H.App(90000,
+            (() => { var pdf = Pdf(d, "doc.pdf", "P1"); tool = H.Open("拆分PDF"); H.Paths.Enqueue(pdf); H.Btn(tool, "选择文件...").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始拆分").PerformClick(), () => H.Any("[MessageBox") && ((Button)H.Get(tool, "btnStart")).Enabled));
+        Assert.True(H.Any("[MessageBox 错误]"), H.Messages);
+    }
+
+    [Fact]
     public void ExtractImages_SavesTheEmbeddedPicture_AndSkipsTheIcon()
     {
         var d = H.Data(); Control tool = null;
