@@ -257,11 +257,6 @@ namespace SeldaRen
             if (string.IsNullOrEmpty(_outputFolder))
                 _outputFolder = Path.Combine(Path.GetDirectoryName(_inputFile), "图片");
 
-            // CreateDirectory also creates any missing parent folders, so a chosen path that does
-            // not exist yet still works.
-            if (!Directory.Exists(_outputFolder))
-                Directory.CreateDirectory(_outputFolder);
-
             string imgExt = rbPng.Checked ? ".png" : ".jpg";
             int dpi;
             // If the DPI text does not parse, 150 is used, which matches the default selection.
@@ -281,6 +276,11 @@ namespace SeldaRen
 
             try
             {
+                // CreateDirectory also creates any missing parent folders, so a chosen path that
+                // does not exist yet still works; a path that cannot be a folder lands in the catch.
+                if (!Directory.Exists(output))
+                    Directory.CreateDirectory(output);
+
                 // Rendering runs off the UI thread so the form stays responsive. An exception
                 // thrown inside it, such as a load failure or a file that cannot be written, comes
                 // back through await into the catch below.

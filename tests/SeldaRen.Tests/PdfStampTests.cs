@@ -100,4 +100,18 @@ public class PdfStampTests
             }
         Assert.Equal(3, Directory.GetFiles(folder).Length);
     }
+
+    [Fact]
+    public void PdfToImage_IntoADefaultFolderThatIsAFile_ShowsTheError()
+    {
+        var d = H.Data();
+        string inp = Path.Combine(d, "in.pdf");
+        File.WriteAllText(Path.Combine(d, "in_图片"), "");
+        Control tool = null;
+        H.App(90000,
+            (() => { Pdf(inp, (612, 792)); tool = H.Open("PDF转图片"); }, () => tool != null),
+            (() => { H.Paths.Enqueue(inp); Press(tool, "btnBrowseInput"); }, () => true),
+            (() => Press(tool, "btnStart"), () => H.Any("[MessageBox") && ((Button)H.Get(tool, "btnStart")).Enabled));
+        Assert.True(H.Any("[MessageBox 错误]"), H.Messages);
+    }
 }
