@@ -111,7 +111,10 @@ namespace SeldaRen
             btnBrowseOutput.Click += (s, e) => PickOutput();
             btnStart.Click += (s, e) => Start();
             btnOcr.Click += (s, e) => ShowOcrTip();
-            txtInput.TextChanged += (s, e) => UpdatePreview();
+            // The boxes can be typed into as well as filled by the browse buttons, so each edit
+            // becomes the path that the preview and Start use.
+            txtInput.TextChanged += (s, e) => { _inputFile = txtInput.Text; UpdatePreview(); };
+            txtOutput.TextChanged += (s, e) => _outputFile = txtOutput.Text;
         }
 
         private Button MakeBtn(string text, int left, int top, int width)

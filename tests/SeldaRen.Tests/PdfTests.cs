@@ -155,6 +155,20 @@ public class PdfTests
     }
 
     [Fact]
+    public void PdfToTxt_UsesThePathsTypedIntoTheBoxes()
+    {
+        var d = H.Data(); Control tool = null; string src = null, typed = Path.Combine(d, "typed.txt");
+        H.App(90000,
+            (() => { src = Pdf(d, "doc.pdf", "Page1"); tool = H.Open("PDF转TXT"); ((TextBox)H.Get(tool, "txtInput")).Text = src; ((TextBox)H.Get(tool, "txtOutput")).Text = typed; }, () => true),
+            (() => H.Btn(tool, "开始提取").PerformClick(), () => H.Any("[MessageBox")),
+            (() => { H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); ((TextBox)H.Get(tool, "txtOutput")).Text = typed; File.Delete(typed); }, () => true),
+            (() => H.Btn(tool, "开始提取").PerformClick(), () => H.Log.Count(l => l.Contains("[MessageBox")) == 2));
+        Assert.Equal(2, H.Log.Count(l => l.Contains("提取完成")));
+        Assert.Contains("Page1", File.ReadAllText(typed));
+        Assert.False(File.Exists(Path.Combine(d, "doc_提取.txt")));
+    }
+
+    [Fact]
     public void SplitRanges_AreClampedIntoTheDocument_AndMalformedOnesRefused()
     {
         string Ranges(string text)
