@@ -342,7 +342,21 @@ namespace SeldaRen
 
         private static void DrawImageWatermark(XGraphics gfx, PdfPage page, string imagePath, int opacity, double angle, string position)
         {
-            using (XImage img = XImage.FromFile(imagePath))
+            // PDFsharp draws a picture with the alpha of its own pixels, so the opacity percent is
+            // applied to a PNG copy of it, as the text brush's alpha is: 30 keeps 30% of each alpha.
+            var faded = new MemoryStream();
+            using (var src = new Bitmap(imagePath))
+            using (var copy = new Bitmap(src.Width, src.Height))
+            using (var g = Graphics.FromImage(copy))
+            using (var attributes = new System.Drawing.Imaging.ImageAttributes())
+            {
+                attributes.SetColorMatrix(new System.Drawing.Imaging.ColorMatrix { Matrix33 = opacity / 100f });
+                g.DrawImage(src, new Rectangle(0, 0, src.Width, src.Height), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel, attributes);
+                copy.Save(faded, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            faded.Position = 0;
+            using (faded)
+            using (XImage img = XImage.FromStream(faded))
             {
                 double targetW = page.Width.Point * 0.4;
                 double targetH = page.Height.Point * 0.4;

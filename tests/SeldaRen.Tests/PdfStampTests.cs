@@ -43,6 +43,29 @@ public class PdfStampTests
     }
 
     [Fact]
+    public void Watermark_ImageIsDrawnAtTheChosenOpacity()
+    {
+        var d = H.Data();
+        string inp = Path.Combine(d, "in.pdf"), outp = Path.Combine(d, "in_水印.pdf"), png = Path.Combine(d, "mark.png");
+        using (var black = new Bitmap(100, 100)) { using (var g = Graphics.FromImage(black)) g.Clear(Color.Black); black.Save(png, System.Drawing.Imaging.ImageFormat.Png); }
+        Control tool = null;
+        H.App(90000,
+            (() => { Pdf(inp, (612, 792)); tool = H.Open("PDF加水印"); }, () => tool != null),
+            (() => { H.Paths.Enqueue(inp); Press(tool, "btnBrowseInput"); }, () => true),
+            (() => { H.Paths.Enqueue(png); Press(tool, "btnBrowseImage"); }, () => true),
+            (() =>
+            {
+                ((CheckBox)H.Get(tool, "chkTextMode")).Checked = false; ((CheckBox)H.Get(tool, "chkImageMode")).Checked = true;
+                ((NumericUpDown)H.Get(tool, "numOpacity")).Value = 30; ((NumericUpDown)H.Get(tool, "numAngle")).Value = 0;
+                Press(tool, "btnStart");
+            }, () => File.Exists(outp)));
+        Assert.True(H.Any("水印添加完成"), H.Messages);
+        using (var pdf = PdfiumViewer.PdfDocument.Load(outp))
+        using (var page = (Bitmap)pdf.Render(0, 72, 72, true))
+            Assert.InRange(page.GetPixel(306, 396).GetBrightness(), 0.65f, 0.75f);
+    }
+
+    [Fact]
     public void PageNumbers_EachPageShowsItsNumberAndTheTotal_WithTheFontSubsetted()
     {
         var d = H.Data();
