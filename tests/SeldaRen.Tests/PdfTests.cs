@@ -71,6 +71,17 @@ public class PdfTests
     }
 
     [Fact]
+    public void Split_IntoADefaultFolderThatIsAFile_ShowsTheError()
+    {
+        var d = H.Data(); Control tool = null;
+        File.WriteAllText(Path.Combine(d, "doc_拆分"), "");
+        H.App(90000,
+            (() => { var pdf = Pdf(d, "doc.pdf", "P1"); tool = H.Open("拆分PDF"); H.Paths.Enqueue(pdf); H.Btn(tool, "选择文件...").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始拆分").PerformClick(), () => H.Any("[MessageBox") && ((Button)H.Get(tool, "btnStart")).Enabled));
+        Assert.True(H.Any("[MessageBox 错误]"), H.Messages);
+    }
+
+    [Fact]
     public void ExtractImages_SavesTheEmbeddedPicture_AndSkipsTheIcon()
     {
         var d = H.Data(); Control tool = null;
@@ -141,6 +152,20 @@ public class PdfTests
         Assert.True(H.Any("提取完成"), H.Messages);
         Assert.Equal("--- 第 1 / 3 页 ---|你好Page1||--- 第 2 / 3 页 ---|Page2||⚠ 检测到扫描件 / 图片型 PDF，以下页面无文字层，无法提取：|  第 3 页||"
             + "💡 建议：扫描件请使用 OCR 工具（Tesseract / PaddleOCR）识别后再提取。", string.Join("|", File.ReadAllLines(Path.Combine(d, "doc_提取.txt"))));
+    }
+
+    [Fact]
+    public void PdfToTxt_UsesThePathsTypedIntoTheBoxes()
+    {
+        var d = H.Data(); Control tool = null; string src = null, typed = Path.Combine(d, "typed.txt");
+        H.App(90000,
+            (() => { src = Pdf(d, "doc.pdf", "Page1"); tool = H.Open("PDF转TXT"); ((TextBox)H.Get(tool, "txtInput")).Text = src; ((TextBox)H.Get(tool, "txtOutput")).Text = typed; }, () => true),
+            (() => H.Btn(tool, "开始提取").PerformClick(), () => H.Any("[MessageBox")),
+            (() => { H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); ((TextBox)H.Get(tool, "txtOutput")).Text = typed; File.Delete(typed); }, () => true),
+            (() => H.Btn(tool, "开始提取").PerformClick(), () => H.Log.Count(l => l.Contains("[MessageBox")) == 2));
+        Assert.Equal(2, H.Log.Count(l => l.Contains("提取完成")));
+        Assert.Contains("Page1", File.ReadAllText(typed));
+        Assert.False(File.Exists(Path.Combine(d, "doc_提取.txt")));
     }
 
     [Fact]
