@@ -276,12 +276,12 @@ namespace SeldaRen
                     }
                     if (_selectedFiles.Count > 0)
                     {
-                        // The output folder follows the last selected file after every add, even
-                        // when the text box already shows a folder the user picked.
-                        _outputFolder = Path.GetDirectoryName(_selectedFiles.Last());
+                        // The output folder follows the last selected file only while the text box
+                        // still shows the placeholder, so a folder the box already shows is kept.
                         // 输出框还是占位文字时，才填入最后一个文件所在的目录。
                         if (txtOutputPath.Text == "合并结果将保存为「合并结果.pdf」")
                         {
+                            _outputFolder = Path.GetDirectoryName(_selectedFiles.Last());
                             txtOutputPath.Text = _outputFolder;
                             txtOutputPath.ForeColor = Color.Black;
                         }
@@ -325,10 +325,12 @@ namespace SeldaRen
             else if (e.KeyCode == Keys.Up && lstFiles.SelectedIndex > 0)
             {
                 MoveItem(lstFiles.SelectedIndex, lstFiles.SelectedIndex - 1);
+                e.Handled = true;
             }
-            else if (e.KeyCode == Keys.Down && lstFiles.SelectedIndex < lstFiles.Items.Count - 1)
+            else if (e.KeyCode == Keys.Down && lstFiles.SelectedIndex >= 0 && lstFiles.SelectedIndex < lstFiles.Items.Count - 1)
             {
                 MoveItem(lstFiles.SelectedIndex, lstFiles.SelectedIndex + 1);
+                e.Handled = true;
             }
         }
 

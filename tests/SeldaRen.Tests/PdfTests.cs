@@ -45,6 +45,37 @@ public class PdfTests
     }
 
     [Fact]
+    public void Merge_SavesIntoThePickedFolder_WhenFilesAreAddedAfterPickingIt()
+    {
+        var d = H.Data(); string outDir = Path.Combine(d, "out"), a = null; Control tool = null;
+        Directory.CreateDirectory(outDir);
+        H.App(90000,
+            (() => { a = Pdf(d, "a.pdf", "A1"); tool = H.Open("合并PDF"); }, () => tool != null),
+            (() => { H.Folders.Enqueue(outDir); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
+            (() => { H.Paths.Enqueue(a); H.Btn(tool, "添加").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始合并").PerformClick(), () => H.Any("合并完成")));
+        Assert.True(H.Any("合并完成"), H.Messages);
+        Assert.Equal(outDir, ((TextBox)H.Get(tool, "txtOutputPath")).Text);
+        Assert.Equal("A1", Read(Path.Combine(outDir, "合并结果.pdf")));
+        Assert.False(File.Exists(Path.Combine(d, "合并结果.pdf")));
+    }
+
+    [Fact]
+    public void Merge_ArrowKeyMovesTheSelectedFileOneStepPerPress()
+    {
+        var d = H.Data(); Control tool = null; ListBox list = null;
+        void Press(Keys key) { var m = Message.Create(list.Handle, 0x100, (IntPtr)key, IntPtr.Zero); H.Call(list, "WndProc", m); }
+        H.App(90000,
+            (() => { foreach (var n in new[] { "a", "b", "c" }) H.Paths.Enqueue(Pdf(d, n + ".pdf", n)); tool = H.Open("合并PDF"); list = (ListBox)H.Get(tool, "lstFiles"); }, () => tool != null),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => { list.SelectedIndex = 2; Press(Keys.Up); Press(Keys.Up); }, () => true));
+        Assert.Equal("1. c.pdf|2. a.pdf|3. b.pdf", string.Join("|", list.Items.Cast<string>()));
+        Assert.Equal(0, list.SelectedIndex);
+    }
+
+    [Fact]
     public void Split_PerPage_ByRange_AndByCount()
     {
         var d = H.Data(); Control tool = null;
