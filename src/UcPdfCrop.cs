@@ -117,20 +117,21 @@ namespace SeldaRen
         {
             if (!File.Exists(txtInput.Text)) { MessageBox.Show("请选择 PDF 文件"); return; }
             if (string.IsNullOrEmpty(txtOutput.Text)) { MessageBox.Show("请选择输出文件夹"); return; }
-            // Creating the folder before the background task means a bad path fails here on the UI
-            // thread, not inside CropPdf.
-            Directory.CreateDirectory(txtOutput.Text);
             btnStart.Enabled = false;
             progressBar.Visible = true;
             progressBar.MarqueeAnimationSpeed = 30;
-            // CropPdf reads text boxes, numeric boxes and the check box from the worker thread, so
-            // those controls must not change while the task runs; the Start button is disabled for
-            // that time.
+            // The text boxes, numeric boxes and the check box are read here on the UI thread, so
+            // edits made while the task runs do not reach this crop.
+            string src = txtInput.Text, dstDir = txtOutput.Text, pagesText = txtPages.Text;
+            bool allPages = chkAllPages.Checked;
+            double l = (double)numLeft.Value, r = (double)numRight.Value, t = (double)numTop.Value, b = (double)numBottom.Value;
             Task.Run(() =>
             {
                 try
                 {
-                    CropPdf(txtInput.Text, txtOutput.Text);
+                    // A bad folder path fails here, before CropPdf, and shows in the status label.
+                    Directory.CreateDirectory(dstDir);
+                    CropPdf(src, dstDir, pagesText, allPages, l, r, t, b);
                     this.Invoke(new Action(() => { lblStatus.Text = "✅ 裁剪完成"; MessageBox.Show("裁剪完成！", "完成", MessageBoxButtons.OK, MessageBoxIcon.Information); }));
                 }
                 catch (Exception ex)
@@ -147,34 +148,31 @@ namespace SeldaRen
             });
         }
 
-        private void CropPdf(string src, string dstDir)
+        private void CropPdf(string src, string dstDir, string pagesText, bool allPages, double l, double r, double t, double b)
         {
             using var doc = PdfReader.Open(src, PdfDocumentOpenMode.Modify);
             // Parsed even when all pages are chosen; the set is then ignored by the check below.
-            var pageSet = ParsePages(txtPages.Text, doc.PageCount);
+            var pageSet = ParsePages(pagesText, doc.PageCount);
             for (int i = 0; i < doc.PageCount; i++)
             {
                 int pageIndex = i + 1;
                 // Page numbers in the set are 1-based while the loop index is 0-based.
-                if (!chkAllPages.Checked && !pageSet.Contains(pageIndex))
+                if (!allPages && !pageSet.Contains(pageIndex))
                     continue;
 
                 PdfPage page = doc.Pages[i];
                 double w = page.Width.Point;
                 double h = page.Height.Point;
+                double x0 = page.MediaBox.X1;
+                double y0 = page.MediaBox.Y1;
 
-                double l  = (double)numLeft.Value;
-                double r  = (double)numRight.Value;
-                double t  = (double)numTop.Value;
-                double b  = (double)numBottom.Value;
-
-                // Edges are measured from the page origin, so positive values shrink the page and
-                // negative ones grow it. Example: a 595×842 page with l=r=10, t=b=20 gives the box
-                // (10,20)-(585,822), 575×802.
-                double newLeft   = l;
-                double newBottom = b;
-                double newRight  = w - r;
-                double newTop    = h - t;
+                // Edges are measured from the media box's own corner, so positive values shrink the
+                // page and negative ones grow it. Example: a 595×842 page at the origin with l=r=10,
+                // t=b=20 gives the box (10,20)-(585,822), 575×802.
+                double newLeft   = x0 + l;
+                double newBottom = y0 + b;
+                double newRight  = x0 + w - r;
+                double newTop    = y0 + h - t;
 
                 // A box with zero or negative width or height stops the whole run; nothing is
                 // saved, even for pages already changed.

@@ -141,6 +141,7 @@ public class PdfTests
         Assert.Equal("P1|P2|P4", Read(Path.Combine(d, "doc_提取.pdf")));
     }
 
+
     [Fact]
     public void Crop_MovesTheFourEdgesOfTheChosenPage()
     {
@@ -160,6 +161,55 @@ public class PdfTests
         using var doc = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
         Assert.Equal("0,0,200,300 0,0,200,300|10,40,180,270 10,40,180,270", string.Join("|", doc.GetPages().Select(p =>
             $"{p.MediaBox.Bounds.Left},{p.MediaBox.Bounds.Bottom},{p.MediaBox.Bounds.Right},{p.MediaBox.Bounds.Top} {p.CropBox.Bounds.Left},{p.CropBox.Bounds.Bottom},{p.CropBox.Bounds.Right},{p.CropBox.Bounds.Top}")));
+    }
+
+    [Fact]
+    public void Crop_MovesTheEdgesWithinEachPagesOwnBox_WhenMovedFromTheOriginOrTurned()
+    {
+        var d = H.Data(); Control tool = null; string outDir = Path.Combine(d, "out"), src = Path.Combine(d, "doc.pdf");
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+            doc.AddPage().MediaBox = new PdfSharp.Pdf.PdfRectangle(new XPoint(100, 50), new XPoint(300, 350));
+            var turned = doc.AddPage(); turned.MediaBox = new PdfSharp.Pdf.PdfRectangle(new XPoint(0, 0), new XPoint(200, 300)); turned.Rotate = 90;
+            doc.Save(src);
+        }
+        H.App(90000,
+            (() => { tool = H.Open("PDF裁剪切边"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { H.Folders.Enqueue(outDir); ((Button)H.Get(tool, "btnBrowseOutput")).PerformClick(); }, () => true),
+            (() =>
+            {
+                ((NumericUpDown)H.Get(tool, "numLeft")).Value = 10; ((NumericUpDown)H.Get(tool, "numRight")).Value = 20;
+                ((NumericUpDown)H.Get(tool, "numTop")).Value = 30; ((NumericUpDown)H.Get(tool, "numBottom")).Value = 40;
+                H.Btn(tool, "开始裁剪").PerformClick();
+            }, () => H.Any("裁剪完成")));
+        Assert.True(H.Any("裁剪完成"), H.Messages);
+        using var result = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
+        Assert.Equal("110,90,280,320|10,40,180,270", string.Join("|", result.GetPages().Select(p =>
+            $"{p.MediaBox.Bounds.Left},{p.MediaBox.Bounds.Bottom},{p.MediaBox.Bounds.Right},{p.MediaBox.Bounds.Top}")));
+    }
+
+    [Fact]
+    public void Crop_UsesTheMarginsSetWhenStartIsPressed_AndReportsAnOutputPathThatIsAFile()
+    {
+        var d = H.Data(); Control tool = null; string outDir = Path.Combine(d, "out"), plain = Path.Combine(d, "plain.txt"), failed = null;
+        File.WriteAllText(plain, "x");
+        NumericUpDown Num(string n) => (NumericUpDown)H.Get(tool, n);
+        H.App(90000,
+            (() => { var src = Pdf(d, "doc.pdf", "P1"); tool = H.Open("PDF裁剪切边"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { ((TextBox)H.Get(tool, "txtOutput")).Text = plain; H.Btn(tool, "开始裁剪").PerformClick(); }, () => ((Button)H.Get(tool, "btnStart")).Enabled),
+            (() =>
+            {
+                failed = ((Label)H.Get(tool, "lblStatus")).Text; ((TextBox)H.Get(tool, "txtOutput")).Text = outDir;
+                Num("numLeft").Value = 10; Num("numRight").Value = 20; Num("numTop").Value = 30; Num("numBottom").Value = 40;
+                H.Btn(tool, "开始裁剪").PerformClick();
+                Num("numLeft").Value = 50; Num("numRight").Value = 50; Num("numTop").Value = 50; Num("numBottom").Value = 50;
+            }, () => H.Any("裁剪完成")));
+        Assert.False(H.Any("[step threw]"), H.Messages);
+        Assert.StartsWith("❌", failed);
+        Assert.True(H.Any("裁剪完成"), H.Messages);
+        using var result = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
+        var box = result.GetPage(1).MediaBox.Bounds;
+        Assert.Equal("10,40,180,270", $"{box.Left},{box.Bottom},{box.Right},{box.Top}");
     }
 
     [Fact]
