@@ -45,7 +45,7 @@ namespace SeldaRen
 
             y += 42;
             Controls.Add(new Label { Text = "页码范围：", Location = new Point(gapX, y + 5), AutoSize = true });
-            txtPages = new TextBox { Location = new Point(boxW, y), Width = 220, Text = "" };
+            txtPages = new TextBox { Location = new Point(boxW, y), Width = 220, Text = "", Enabled = false };
             chkAllPages = new CheckBox { Text = "所有页（空即全选）", Location = new Point(boxW + 230, y + 3), AutoSize = true, Checked = true };
             // While "all pages" is ticked the range box is disabled. ExtractPages ignores its text
             // in that case.

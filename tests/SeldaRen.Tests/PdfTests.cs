@@ -141,6 +141,18 @@ public class PdfTests
         Assert.Equal("P1|P2|P4", Read(Path.Combine(d, "doc_提取.pdf")));
     }
 
+    [Fact]
+    public void ExtractPages_RangeBoxIsDisabledUntilAllPagesIsUnticked()
+    {
+        Control tool = null; bool atOpen = true, unticked = false;
+        H.App(90000, (() =>
+        {
+            tool = H.Open("PDF指定页提取"); var box = (TextBox)H.Get(tool, "txtPages"); atOpen = box.Enabled;
+            ((CheckBox)H.Get(tool, "chkAllPages")).Checked = false; unticked = box.Enabled;
+        }, () => true));
+        Assert.False(atOpen);
+        Assert.True(unticked);
+    }
 
     [Fact]
     public void Crop_MovesTheFourEdgesOfTheChosenPage()
