@@ -191,10 +191,11 @@ namespace SeldaRen
             // front.
             if (!chkPng.Checked && !chkJpg.Checked) { MessageBox.Show("至少勾选一种格式"); return; }
 
-            // CreateDirectory does nothing if the folder already exists, so running again into the
-            // same folder works.
-            Directory.CreateDirectory(txtOutput.Text);
             btnStart.Enabled = false; progressBar.Visible = true; progressBar.MarqueeAnimationSpeed = 30;
+            // The text boxes and check boxes are read here on the UI thread, so edits made while
+            // extracting do not reach this run.
+            string pdf = txtInput.Text, outDir = txtOutput.Text;
+            bool png = chkPng.Checked, jpg = chkJpg.Checked, skip = chkSkip.Checked, overwrite = chkOverwrite.Checked;
 
             // Extraction runs off the UI thread so the window stays responsive. Every control
             // update after this point goes through Invoke.
@@ -202,7 +203,10 @@ namespace SeldaRen
             {
                 try
                 {
-                    int n = Extract(txtInput.Text, txtOutput.Text);
+                    // CreateDirectory does nothing if the folder already exists, so running again
+                    // into the same folder works; a bad path fails here and is reported below.
+                    Directory.CreateDirectory(outDir);
+                    int n = Extract(pdf, outDir, png, jpg, skip, overwrite);
                     this.Invoke(new Action(() =>
                     {
                         lblStatus.Text = "✅ 完成，共提取 " + n + " 张图片";
@@ -232,7 +236,7 @@ namespace SeldaRen
         /// Returns the number of files written. Images that are skipped, filtered out or already
         /// present are not counted.
         /// </summary>
-        private int Extract(string pdf, string outDir)
+        private int Extract(string pdf, string outDir, bool png, bool jpg, bool skip, bool overwrite)
         {
             int count = 0;
 
@@ -253,13 +257,13 @@ namespace SeldaRen
                         string ext = null;
 
                         // 优先尝试 PNG（无损）
-                        if (chkPng.Checked && img.TryGetPng(out byte[] pngData) && pngData != null && pngData.Length > 0)
+                        if (png && img.TryGetPng(out byte[] pngData) && pngData != null && pngData.Length > 0)
                         {
                             data = pngData;
                             ext = "png";
                         }
                         // 回退 JPEG：DCTDecode 过滤器的图片，RawBytes 就是原始 .jpg
-                        else if (chkJpg.Checked)
+                        else if (jpg)
                         {
                             var raw = img.RawBytes;
                             // Only raw streams that start with the JPEG start-of-image marker FF
@@ -275,13 +279,13 @@ namespace SeldaRen
                         if (data == null || data.Length == 0) continue;
                         // 4096 bytes matches the "<4KB" label on the checkbox. The size is
                         // measured on the encoded bytes, not on the pixel dimensions.
-                        if (chkSkip.Checked && data.Length < 4096) continue;
+                        if (skip && data.Length < 4096) continue;
 
                         string outPath = Path.Combine(outDir,
                             string.Format("page{0:D3}_img{1:D3}.{2}", p, imgIdx, ext));
                         // An existing file is left untouched unless overwrite is ticked, and it is
                         // not counted.
-                        if (File.Exists(outPath) && !chkOverwrite.Checked) continue;
+                        if (File.Exists(outPath) && !overwrite) continue;
 
                         File.WriteAllBytes(outPath, data);
                         count++;
@@ -306,7 +310,9 @@ namespace SeldaRen
                     // Disposes the previous preview before replacing it, so repeated runs do not
                     // pile up image handles.
                     picPreview.Image?.Dispose();
-                    picPreview.Image = Image.FromFile(first);
+                    // Read through memory so the preview holds no lock on the file, which a later
+                    // run with overwrite ticked writes again.
+                    picPreview.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(first)));
                     // A second copy is opened only to read the size for the label, and it is
                     // disposed right away.
                     using (Image img = Image.FromFile(first))

@@ -131,6 +131,31 @@ public class PdfTests
     }
 
     [Fact]
+    public void ExtractImages_ReportsAnOutputPathThatIsAFile_AndUsesTheBoxesSetWhenStartIsPressed()
+    {
+        var d = H.Data(); Control tool = null; string src = Path.Combine(d, "doc.pdf"), icon = Path.Combine(d, "icon.png"), plain = Path.Combine(d, "plain.txt");
+        File.WriteAllText(plain, "x");
+        using (var bitmap = new Bitmap(8, 8)) bitmap.Save(icon, ImageFormat.Png);
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+            using (var g = XGraphics.FromPdfPage(doc.AddPage())) g.DrawImage(XImage.FromFile(icon), 20, 20, 16, 16);
+            doc.Save(src);
+        }
+        H.App(90000,
+            (() => { tool = H.Open("PDF提取图片"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { ((TextBox)H.Get(tool, "txtOutput")).Text = plain; H.Btn(tool, "开始提取").PerformClick(); }, () => ((Button)H.Get(tool, "btnStart")).Enabled),
+            (() =>
+            {
+                ((TextBox)H.Get(tool, "txtOutput")).Text = Path.Combine(d, "out");
+                H.Btn(tool, "开始提取").PerformClick(); ((CheckBox)H.Get(tool, "chkSkip")).Checked = false;
+            }, () => H.Any("提取完成")));
+        Assert.False(H.Any("[step threw]"), H.Messages);
+        Assert.True(H.Any("[MessageBox 错误]"), H.Messages);
+        Assert.True(H.Any("提取完成！共 0 张"), H.Messages);
+        Assert.Empty(Directory.GetFiles(Path.Combine(d, "out")));
+    }
+
+    [Fact]
     public void ExtractPages_SavesTheTypedPagesInDocumentOrder()
     {
         var d = H.Data(); Control tool = null;
