@@ -45,6 +45,37 @@ public class PdfTests
     }
 
     [Fact]
+    public void Merge_SavesIntoThePickedFolder_WhenFilesAreAddedAfterPickingIt()
+    {
+        var d = H.Data(); string outDir = Path.Combine(d, "out"), a = null; Control tool = null;
+        Directory.CreateDirectory(outDir);
+        H.App(90000,
+            (() => { a = Pdf(d, "a.pdf", "A1"); tool = H.Open("合并PDF"); }, () => tool != null),
+            (() => { H.Folders.Enqueue(outDir); H.Btn(tool, "选择文件夹").PerformClick(); }, () => true),
+            (() => { H.Paths.Enqueue(a); H.Btn(tool, "添加").PerformClick(); }, () => true),
+            (() => H.Btn(tool, "开始合并").PerformClick(), () => H.Any("合并完成")));
+        Assert.True(H.Any("合并完成"), H.Messages);
+        Assert.Equal(outDir, ((TextBox)H.Get(tool, "txtOutputPath")).Text);
+        Assert.Equal("A1", Read(Path.Combine(outDir, "合并结果.pdf")));
+        Assert.False(File.Exists(Path.Combine(d, "合并结果.pdf")));
+    }
+
+    [Fact]
+    public void Merge_ArrowKeyMovesTheSelectedFileOneStepPerPress()
+    {
+        var d = H.Data(); Control tool = null; ListBox list = null;
+        void Press(Keys key) { var m = Message.Create(list.Handle, 0x100, (IntPtr)key, IntPtr.Zero); H.Call(list, "WndProc", m); }
+        H.App(90000,
+            (() => { foreach (var n in new[] { "a", "b", "c" }) H.Paths.Enqueue(Pdf(d, n + ".pdf", n)); tool = H.Open("合并PDF"); list = (ListBox)H.Get(tool, "lstFiles"); }, () => tool != null),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => H.Btn(tool, "添加").PerformClick(), () => true),
+            (() => { list.SelectedIndex = 2; Press(Keys.Up); Press(Keys.Up); }, () => true));
+        Assert.Equal("1. c.pdf|2. a.pdf|3. b.pdf", string.Join("|", list.Items.Cast<string>()));
+        Assert.Equal(0, list.SelectedIndex);
+    }
+
+    [Fact]
     public void Split_PerPage_ByRange_AndByCount()
     {
         var d = H.Data(); Control tool = null;
@@ -111,6 +142,31 @@ public class PdfTests
     }
 
     [Fact]
+    public void ExtractImages_ReportsAnOutputPathThatIsAFile_AndUsesTheBoxesSetWhenStartIsPressed()
+    {
+        var d = H.Data(); Control tool = null; string src = Path.Combine(d, "doc.pdf"), icon = Path.Combine(d, "icon.png"), plain = Path.Combine(d, "plain.txt");
+        File.WriteAllText(plain, "x");
+        using (var bitmap = new Bitmap(8, 8)) bitmap.Save(icon, ImageFormat.Png);
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+            using (var g = XGraphics.FromPdfPage(doc.AddPage())) g.DrawImage(XImage.FromFile(icon), 20, 20, 16, 16);
+            doc.Save(src);
+        }
+        H.App(90000,
+            (() => { tool = H.Open("PDF提取图片"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { ((TextBox)H.Get(tool, "txtOutput")).Text = plain; H.Btn(tool, "开始提取").PerformClick(); }, () => ((Button)H.Get(tool, "btnStart")).Enabled),
+            (() =>
+            {
+                ((TextBox)H.Get(tool, "txtOutput")).Text = Path.Combine(d, "out");
+                H.Btn(tool, "开始提取").PerformClick(); ((CheckBox)H.Get(tool, "chkSkip")).Checked = false;
+            }, () => H.Any("提取完成")));
+        Assert.False(H.Any("[step threw]"), H.Messages);
+        Assert.True(H.Any("[MessageBox 错误]"), H.Messages);
+        Assert.True(H.Any("提取完成！共 0 张"), H.Messages);
+        Assert.Empty(Directory.GetFiles(Path.Combine(d, "out")));
+    }
+
+    [Fact]
     public void ExtractPages_SavesTheTypedPagesInDocumentOrder()
     {
         var d = H.Data(); Control tool = null;
@@ -119,6 +175,19 @@ public class PdfTests
             (() => { ((CheckBox)H.Get(tool, "chkAllPages")).Checked = false; ((TextBox)H.Get(tool, "txtPages")).Text = "4, 1-2"; H.Btn(tool, "开始提取").PerformClick(); }, () => H.Any("提取完成")));
         Assert.True(H.Any("提取完成"), H.Messages);
         Assert.Equal("P1|P2|P4", Read(Path.Combine(d, "doc_提取.pdf")));
+    }
+
+    [Fact]
+    public void ExtractPages_RangeBoxIsDisabledUntilAllPagesIsUnticked()
+    {
+        Control tool = null; bool atOpen = true, unticked = false;
+        H.App(90000, (() =>
+        {
+            tool = H.Open("PDF指定页提取"); var box = (TextBox)H.Get(tool, "txtPages"); atOpen = box.Enabled;
+            ((CheckBox)H.Get(tool, "chkAllPages")).Checked = false; unticked = box.Enabled;
+        }, () => true));
+        Assert.False(atOpen);
+        Assert.True(unticked);
     }
 
     [Fact]
@@ -140,6 +209,55 @@ public class PdfTests
         using var doc = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
         Assert.Equal("0,0,200,300 0,0,200,300|10,40,180,270 10,40,180,270", string.Join("|", doc.GetPages().Select(p =>
             $"{p.MediaBox.Bounds.Left},{p.MediaBox.Bounds.Bottom},{p.MediaBox.Bounds.Right},{p.MediaBox.Bounds.Top} {p.CropBox.Bounds.Left},{p.CropBox.Bounds.Bottom},{p.CropBox.Bounds.Right},{p.CropBox.Bounds.Top}")));
+    }
+
+    [Fact]
+    public void Crop_MovesTheEdgesWithinEachPagesOwnBox_WhenMovedFromTheOriginOrTurned()
+    {
+        var d = H.Data(); Control tool = null; string outDir = Path.Combine(d, "out"), src = Path.Combine(d, "doc.pdf");
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+            doc.AddPage().MediaBox = new PdfSharp.Pdf.PdfRectangle(new XPoint(100, 50), new XPoint(300, 350));
+            var turned = doc.AddPage(); turned.MediaBox = new PdfSharp.Pdf.PdfRectangle(new XPoint(0, 0), new XPoint(200, 300)); turned.Rotate = 90;
+            doc.Save(src);
+        }
+        H.App(90000,
+            (() => { tool = H.Open("PDF裁剪切边"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { H.Folders.Enqueue(outDir); ((Button)H.Get(tool, "btnBrowseOutput")).PerformClick(); }, () => true),
+            (() =>
+            {
+                ((NumericUpDown)H.Get(tool, "numLeft")).Value = 10; ((NumericUpDown)H.Get(tool, "numRight")).Value = 20;
+                ((NumericUpDown)H.Get(tool, "numTop")).Value = 30; ((NumericUpDown)H.Get(tool, "numBottom")).Value = 40;
+                H.Btn(tool, "开始裁剪").PerformClick();
+            }, () => H.Any("裁剪完成")));
+        Assert.True(H.Any("裁剪完成"), H.Messages);
+        using var result = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
+        Assert.Equal("110,90,280,320|10,40,180,270", string.Join("|", result.GetPages().Select(p =>
+            $"{p.MediaBox.Bounds.Left},{p.MediaBox.Bounds.Bottom},{p.MediaBox.Bounds.Right},{p.MediaBox.Bounds.Top}")));
+    }
+
+    [Fact]
+    public void Crop_UsesTheMarginsSetWhenStartIsPressed_AndReportsAnOutputPathThatIsAFile()
+    {
+        var d = H.Data(); Control tool = null; string outDir = Path.Combine(d, "out"), plain = Path.Combine(d, "plain.txt"), failed = null;
+        File.WriteAllText(plain, "x");
+        NumericUpDown Num(string n) => (NumericUpDown)H.Get(tool, n);
+        H.App(90000,
+            (() => { var src = Pdf(d, "doc.pdf", "P1"); tool = H.Open("PDF裁剪切边"); H.Paths.Enqueue(src); H.Btn(tool, "浏览").PerformClick(); }, () => true),
+            (() => { ((TextBox)H.Get(tool, "txtOutput")).Text = plain; H.Btn(tool, "开始裁剪").PerformClick(); }, () => ((Button)H.Get(tool, "btnStart")).Enabled),
+            (() =>
+            {
+                failed = ((Label)H.Get(tool, "lblStatus")).Text; ((TextBox)H.Get(tool, "txtOutput")).Text = outDir;
+                Num("numLeft").Value = 10; Num("numRight").Value = 20; Num("numTop").Value = 30; Num("numBottom").Value = 40;
+                H.Btn(tool, "开始裁剪").PerformClick();
+                Num("numLeft").Value = 50; Num("numRight").Value = 50; Num("numTop").Value = 50; Num("numBottom").Value = 50;
+            }, () => H.Any("裁剪完成")));
+        Assert.False(H.Any("[step threw]"), H.Messages);
+        Assert.StartsWith("❌", failed);
+        Assert.True(H.Any("裁剪完成"), H.Messages);
+        using var result = PdfDocument.Open(Path.Combine(outDir, "doc.pdf"));
+        var box = result.GetPage(1).MediaBox.Bounds;
+        Assert.Equal("10,40,180,270", $"{box.Left},{box.Bottom},{box.Right},{box.Top}");
     }
 
     [Fact]
