@@ -156,7 +156,15 @@ namespace SeldaRen
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-                string[] files = Directory.GetFiles(folder, "*.*", option);
+                string[] files;
+                try { files = Directory.GetFiles(folder, "*.*", option); }
+                catch (Exception ex)
+                {
+                    // A folder that cannot be listed ends the run here, on the UI thread, with the
+                    // button back.
+                    this.Invoke(new Action(() => { lblStatus.Text = "失败：" + ex.Message; btnStart.Enabled = true; }));
+                    return;
+                }
                 int ok = 0, skip = 0, reach = 0, fail = 0;
 
                 foreach (string path in files)
@@ -216,8 +224,10 @@ namespace SeldaRen
                                 }
 
                                 // Works on a Bitmap copy, which is disposed straight after
-                                // encoding.
-                                Bitmap compressed = new Bitmap(img);
+                                // encoding. The copy is drawn on white, so transparent pixels
+                                // come out white in the JPEG, which has no alpha channel.
+                                Bitmap compressed = new Bitmap(img.Width, img.Height);
+                                using (var g = Graphics.FromImage(compressed)) { g.Clear(Color.White); g.DrawImage(img, 0, 0, img.Width, img.Height); }
                                 byte[] result = CompressToTargetSize(compressed, targetKB);
                                 compressed.Dispose();
 
@@ -273,6 +283,8 @@ namespace SeldaRen
                                         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                                         g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                                         g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+                                        // White under the image, as JPEG keeps no transparency.
+                                        g.Clear(Color.White);
                                         g.DrawImage(img, 0, 0, newW, newH);
                                         ImageCodecInfo jpegCodec = GetEncoder(ImageFormat.Jpeg);
                                         EncoderParameters encoderParams = new EncoderParameters(1);
@@ -315,9 +327,10 @@ namespace SeldaRen
                                     {
                                         // JPEG has no alpha channel, so the canvas is filled with
                                         // white first and transparent pixels end up white instead
-                                        // of black.
+                                        // of black. The size is given in pixels, so the image's
+                                        // own DPI does not scale it.
                                         g.Clear(Color.White);
-                                        g.DrawImage(img, 0, 0);
+                                        g.DrawImage(img, 0, 0, img.Width, img.Height);
                                         ImageCodecInfo jpegCodec = GetEncoder(ImageFormat.Jpeg);
                                         EncoderParameters encoderParams = new EncoderParameters(1);
                                         // Mode 2 always encodes at a fixed quality of 85,
@@ -496,7 +509,7 @@ namespace SeldaRen
         /// </summary>
         private ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageDecoders())
+            foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
             {
                 if (codec.FormatID == format.Guid)
                     return codec;
