@@ -33,6 +33,13 @@ namespace SeldaRen
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         private static extern int ExtractIconEx(string szFileName, int nIconIndex, IntPtr[] phiconLarge, IntPtr[] phiconSmall, int nIcons);
         
+        /// <summary>
+        /// Extracts the icon at one index with the image nearest the given size (low word, large
+        /// icon) scaled to it, as ExtractIconEx gives only the system's large size. S_OK is 0.
+        /// </summary>
+        [DllImport("shell32.dll", CharSet = CharSet.Auto)]
+        private static extern int SHDefExtractIcon(string pszIconFile, int iIndex, uint uFlags, out IntPtr phiconLarge, IntPtr phiconSmall, uint nIconSize);
+
         [DllImport("user32.dll")]
         private static extern bool DestroyIcon(IntPtr hIcon);
 
@@ -217,6 +224,7 @@ namespace SeldaRen
         {
             // Until a file or folder has been chosen, changing the size does nothing.
             if (string.IsNullOrEmpty(_currentPath)) return;
+            foreach (var icon in _icons) icon.Dispose();
             _icons.Clear();
             imgList.Images.Clear();
             lvIcons.Items.Clear();
@@ -229,8 +237,9 @@ namespace SeldaRen
             }
 
             // The same stored path is reread under the current size filter, which is why a size
-            // change triggers a full reload.
-            if (chkBatch.Checked)
+            // change triggers a full reload. A file stays in single mode even if the batch box was
+            // ticked after choosing it.
+            if (chkBatch.Checked && Directory.Exists(_currentPath))
                 LoadBatch(_currentPath);
             else
                 LoadSingle(_currentPath);
@@ -284,12 +293,14 @@ namespace SeldaRen
             }
 
             IntPtr[] buf = new IntPtr[count];
-            // Only the large-icon array is requested, with the small one null. Every returned
-            // handle must be released with DestroyIcon, which the loop does on every path.
-            ExtractIconEx(file, 0, buf, null, count);
             // Item 0 is the "all" entry and maps to 0, meaning no filter. Every other item is
             // numeric text such as "48", so it parses to the pixel width to match.
             int targetSize = cboSize.SelectedIndex == 0 ? 0 : int.Parse(cboSize.SelectedItem.ToString());
+            // Only the large-icon array is requested, with the small one null; a size filter takes
+            // each icon at that size instead. Every returned handle must be released with
+            // DestroyIcon, which the loop does on every path.
+            if (targetSize == 0) ExtractIconEx(file, 0, buf, null, count);
+            else for (int i = 0; i < count; i++) SHDefExtractIcon(file, i, 0, out buf[i], IntPtr.Zero, (uint)targetSize);
 
             for (int i = 0; i < count; i++)
             {
@@ -380,7 +391,8 @@ namespace SeldaRen
             if (count <= 0) return 0;
             
             IntPtr[] buf = new IntPtr[count];
-            ExtractIconEx(file, 0, buf, null, count);
+            if (sizeFilter == 0) ExtractIconEx(file, 0, buf, null, count);
+            else for (int i = 0; i < count; i++) SHDefExtractIcon(file, i, 0, out buf[i], IntPtr.Zero, (uint)sizeFilter);
             int added = 0;
             
             for (int i = 0; i < count; i++)

@@ -1,8 +1,9 @@
 /* Stand-in for Windows' shell32.dll, built into libshell32.so where Mono looks for shell32.dll.
- * Only ExtractIconEx, as UcIconExtractor calls it (CharSet.Auto: Mono looks up this plain name and passes the path
+ * Only ExtractIconEx and SHDefExtractIcon, as UcIconExtractor calls them (CharSet.Auto: Mono looks up this plain name and passes the path
  * in UTF-8). It counts and returns the icons of an .ico file (one) or of an .exe/.dll (one per icon group in its PE
  * resources), large icons only: of each icon directory the image nearest 32 pixels wide, decoded from its DIB
  * (PNG images give no icon) into a libgdiplus GpBitmap, which is what an HICON is to Mono's System.Drawing.
+ * SHDefExtractIcon takes one icon's image nearest the size asked for, not scaled.
  * The user32 stand-in's DestroyIcon frees them. */
 #include <dlfcn.h>
 #include <stdint.h>
@@ -13,6 +14,7 @@
 
 static unsigned char *buf;
 static uint32_t len, secs, nsecs, root;
+static int want = 32; /* the width an icon directory's image is picked nearest to */
 
 static unsigned char *at(uint32_t off, uint32_t n) { return off <= len && n <= len - off ? buf + off : NULL; }
 static unsigned u8(uint32_t off) { unsigned char *p = at(off, 1); return p ? p[0] : 0; }
@@ -51,13 +53,13 @@ static uint32_t data(uint32_t langs)
     return langs == NONE ? NONE : off_of(u32(root + entry(langs, 0)));
 }
 
-/* Of n icon directory entries of `step` bytes from `first`, the one nearest 32 wide, then of most bits per pixel. */
+/* Of n icon directory entries of `step` bytes from `first`, the one nearest `want` wide, then of most bits per pixel. */
 static uint32_t pick(uint32_t first, unsigned n, unsigned step)
 {
     uint32_t best = first;
     for (unsigned k = 1; k < n; k++) {
         uint32_t e = first + step * k;
-        int d = abs((u8(e) ? (int)u8(e) : 256) - 32), db = abs((u8(best) ? (int)u8(best) : 256) - 32);
+        int d = abs((u8(e) ? (int)u8(e) : 256) - want), db = abs((u8(best) ? (int)u8(best) : 256) - want);
         if (d < db || (d == db && u16(e + 6) > u16(best + 6))) best = e;
     }
     return best;
@@ -131,4 +133,14 @@ int ExtractIconEx(const char *file, int index, void **large, void **small, unsig
     buf = NULL;
     len = 0;
     return index == -1 && !large && !small ? (int)total : (int)done;
+}
+
+/* The icon at index with the image nearest the low word of size wide: S_OK (0), or S_FALSE (1) with none. */
+int SHDefExtractIcon(const char *file, int index, unsigned flags, void **large, void **small, unsigned size)
+{
+    int done;
+    want = size & 0xffff;
+    done = ExtractIconEx(file, index, large, NULL, 1);
+    want = 32;
+    return done == 1 ? 0 : 1;
 }
