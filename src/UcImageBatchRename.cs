@@ -143,7 +143,9 @@ namespace SeldaRen
 
             _listView.Items.Clear();
             var option = chkRecursive.Checked ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-            var files = Directory.GetFiles(txtInput.Text, "*.*", option);
+            string[] files;
+            try { files = Directory.GetFiles(txtInput.Text, "*.*", option); }
+            catch (Exception ex) { lblStatus.Text = "失败：" + ex.Message; return; }
 
             bool isPrefix = cmbMode.SelectedIndex == 0;
             string prefix = txtPrefix.Text.Trim();
@@ -223,7 +225,15 @@ namespace SeldaRen
                 // The folder is listed again here, so files added or removed since the preview
                 // change the numbering.
                 var option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-                var files = Directory.GetFiles(folder, "*.*", option);
+                string[] files;
+                try { files = Directory.GetFiles(folder, "*.*", option); }
+                catch (Exception ex)
+                {
+                    // A folder that cannot be listed ends the run here, on the UI thread, with the
+                    // button back.
+                    this.Invoke(new Action(() => { lblStatus.Text = "失败：" + ex.Message; btnStart.Enabled = true; }));
+                    return;
+                }
                 int ok = 0, skip = 0, fail = 0;
                 // Numbering advances per image in GetFiles order, the same order the preview used.
                 int idx = start;
