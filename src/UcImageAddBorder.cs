@@ -296,7 +296,15 @@ namespace SeldaRen
                     : SearchOption.TopDirectoryOnly;
                 // Snapshot of the folder taken before any output is written, so copies saved
                 // during this run are not picked up again by the same loop.
-                string[] files = Directory.GetFiles(folder, "*.*", searchOption);
+                string[] files;
+                try { files = Directory.GetFiles(folder, "*.*", searchOption); }
+                catch (Exception ex)
+                {
+                    // A folder that cannot be listed ends the run here, on the UI thread, with the
+                    // button back.
+                    this.Invoke(new Action(() => { lblStatus.Text = "失败：" + ex.Message; btnStart.Enabled = true; }));
+                    return;
+                }
                 int ok = 0, skip = 0, fail = 0;
 
                 foreach (string file in files)
@@ -482,7 +490,7 @@ namespace SeldaRen
 
         private ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            var codecs = ImageCodecInfo.GetImageDecoders();
+            var codecs = ImageCodecInfo.GetImageEncoders();
             foreach (var codec in codecs)
                 if (codec.FormatID == format.Guid)
                     return codec;
