@@ -87,7 +87,9 @@ namespace SeldaRen
             var searchOpt = chkRecursive.Checked ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
             // The file list is captured once, so files created during the run, including new
             // outputs, are not picked up.
-            var files = Directory.GetFiles(txtInput.Text, "*.*", searchOpt);
+            string[] files;
+            try { files = Directory.GetFiles(txtInput.Text, "*.*", searchOpt); }
+            catch (Exception ex) { lblStatus.Text = "失败：" + ex.Message; btnStart.Enabled = true; return; }
             var exts = new[] { ".png", ".jpg", ".jpeg", ".webp", ".bmp" };
             // The threshold is read here on the UI thread, because the worker below must not touch
             // controls except through Invoke.
@@ -217,7 +219,7 @@ namespace SeldaRen
 
         private ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            foreach (var codec in ImageCodecInfo.GetImageDecoders()) if (codec.FormatID == format.Guid) return codec;
+            foreach (var codec in ImageCodecInfo.GetImageEncoders()) if (codec.FormatID == format.Guid) return codec;
             return null;
         }
     }
