@@ -312,7 +312,13 @@ namespace SeldaRen
                     // The checkbox only affects the next folder added; changing it does not rescan
                     // folders already in the list.
                     SearchOption option = chkIncludeSub.Checked ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-                    var files = Directory.GetFiles(fbd.SelectedPath, "*.*", option);
+                    string[] files;
+                    try { files = Directory.GetFiles(fbd.SelectedPath, "*.*", option); }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("添加文件夹失败：" + ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
                     foreach (string file in files)
                     {
                         if (!_files.Contains(file))
