@@ -32,6 +32,8 @@ namespace SeldaRen
         private Color _currentColor;
         private bool _isPicking = false;
         private List<Color> _history = new List<Color>();
+        // One tooltip serves every history swatch.
+        private readonly ToolTip _historyTip = new ToolTip();
         private System.ComponentModel.IContainer components = null;
 
         public UcColorPicker()
@@ -330,8 +332,12 @@ namespace SeldaRen
 
         private void RefreshHistoryPanel()
         {
-            // All swatches are rebuilt from _history on every change.
+            // All swatches are rebuilt from _history on every change; the old ones and their tips
+            // are released.
+            var old = pnlHistory.Controls.Cast<Control>().ToList();
             pnlHistory.Controls.Clear();
+            old.ForEach(c => c.Dispose());
+            _historyTip.RemoveAll();
             foreach (var color in _history)
             {
                 var panel = new Panel();
@@ -350,8 +356,7 @@ namespace SeldaRen
                 };
 
                 // 添加tooltip
-                var tt = new ToolTip();
-                tt.SetToolTip(panel, "点击复制 " + hex);
+                _historyTip.SetToolTip(panel, "点击复制 " + hex);
 
                 pnlHistory.Controls.Add(panel);
             }
@@ -415,6 +420,7 @@ namespace SeldaRen
             {
                 components.Dispose();
             }
+            if (disposing) _historyTip.Dispose();
             base.Dispose(disposing);
         }
 
