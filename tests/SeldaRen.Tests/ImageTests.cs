@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -108,6 +109,25 @@ public class ImageTests
     }
 
     [Fact]
+    public void BatchRename_AFolderRemovedAfterTheConfirmation_EndsTheRunWithAFailure()
+    {
+        var d = H.Data();
+        Picture(d, "a.png", 30, 20, g => g.Clear(Color.Green));
+        Control page = null;
+        H.App(90000,
+            (() => page = H.Open("图片批量重命名"), () => page != null),
+            ChooseFolder(() => page, d),
+            (() =>
+            {
+                // The folder goes once the run is confirmed, before the worker lists it.
+                var status = (Label)H.Get(page, "lblStatus");
+                status.TextChanged += (s, e) => { if (status.Text == "处理中...") Directory.Delete(d, true); };
+                H.Answers.Enqueue("Yes"); H.Btn(page, "开始重命名").PerformClick();
+            }, () => H.Btn(page, "开始重命名").Enabled));
+        Assert.StartsWith("失败", Status(page));
+    }
+
+    [Fact]
     public void Compress_BringsALargeImageNearTheTargetSize_AndLeavesOneAlreadyUnderIt()
     {
         var d = H.Data();
@@ -162,6 +182,37 @@ public class ImageTests
             Assert.True(Near(clear.GetPixel(32, 32), Color.Red, 20), "centre " + clear.GetPixel(32, 32));
         }
         Assert.False(File.Exists(Path.Combine(convert, "压缩_small.jpg")));
+    }
+
+    [Fact]
+    public void Compress_TurnsTransparencyWhiteInTheTargetSizeAndLongEdgeModes()
+    {
+        var target = H.Data(); var edge = H.Data();
+        var random = new Random(1);
+        // Noise on the left half keeps the PNG over the target size; the right half stays transparent.
+        Picture(target, "clear.png", 1200, 900, g =>
+        {
+            for (int i = 0; i < 20000; i++)
+                using (var brush = new SolidBrush(Color.FromArgb(random.Next(256), random.Next(256), random.Next(256))))
+                    g.FillRectangle(brush, random.Next(594), random.Next(900), 6, 6);
+        });
+        Picture(edge, "clear.png", 800, 400, g => g.FillRectangle(Brushes.Red, 0, 0, 400, 400));
+        Control page = null;
+        H.App(120000,
+            (() => page = H.Open("图片批量压缩"), () => page != null),
+            ChooseFolder(() => page, target),
+            Run(() => page, "开始压缩"),
+            (() => { ((ComboBox)H.Get(page, "cmbMode")).SelectedIndex = 1; ((NumericUpDown)H.Get(page, "numMaxDim")).Value = 400; }, () => true),
+            ChooseFolder(() => page, edge),
+            Run(() => page, "开始压缩"));
+        using (var bmp = Load(Path.Combine(target, "压缩_clear.jpg")))
+            Assert.True(Near(bmp.GetPixel(900, 450), Color.White, 8), "target size, transparent became " + bmp.GetPixel(900, 450));
+        using (var bmp = Load(Path.Combine(edge, "压缩_clear.jpg")))
+        {
+            Assert.Equal(new Size(400, 200), bmp.Size);
+            Assert.True(Near(bmp.GetPixel(300, 100), Color.White, 8), "long edge, transparent became " + bmp.GetPixel(300, 100));
+            Assert.True(Near(bmp.GetPixel(100, 100), Color.Red, 20), "long edge, red became " + bmp.GetPixel(100, 100));
+        }
     }
 
     [Fact]
@@ -261,5 +312,41 @@ public class ImageTests
             Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(4, 16).ToArgb());
             Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(28, 16).ToArgb());
         }
+    }
+
+    [Fact]
+    public void IconExtractor_ASizeFilterListsTheIconAtThatSize_AlsoWithBatchTickedAfterAFile()
+    {
+        var d = H.Data(); var ico = Path.Combine(d, "sizes.ico");
+        // One icon of 16, 32 and 48 pixel images: each saved alone, then joined under one directory.
+        var parts = new[] { 16, 32, 48 }.Select(size =>
+        {
+            using (var bmp = new Bitmap(size, size)) using (var ms = new MemoryStream())
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
+                using (var icon = Icon.FromHandle(bmp.GetHicon())) icon.Save(ms);
+                return ms.ToArray();
+            }
+        }).ToList();
+        using (var w = new BinaryWriter(File.Create(ico)))
+        {
+            w.Write((short)0); w.Write((short)1); w.Write((short)parts.Count);
+            int offset = 6 + 16 * parts.Count;
+            foreach (var p in parts) { w.Write(p, 6, 12); w.Write(offset); offset += p.Length - 22; }
+            foreach (var p in parts) w.Write(p, 22, p.Length - 22);
+        }
+        Control page = null; var listed = new List<string>();
+        H.App(90000,
+            (() => page = H.Open("图标提取"), () => page != null),
+            (() =>
+            {
+                var list = (ListView)H.Get(page, "lvIcons"); var filter = (ComboBox)H.Get(page, "cboSize");
+                Action show = () => listed.Add(string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text)));
+                H.Paths.Enqueue(ico); H.Btn(page, "选择文件").PerformClick(); show();
+                filter.SelectedItem = "16"; show();
+                filter.SelectedItem = "48"; show();
+                ((CheckBox)H.Get(page, "chkBatch")).Checked = true; filter.SelectedItem = "32"; show();
+            }, () => true));
+        Assert.Equal(new[] { "32×32", "16×16", "48×48", "32×32" }, listed);
     }
 }
