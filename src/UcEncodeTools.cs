@@ -248,12 +248,13 @@ namespace SeldaRen
             var list = new System.Collections.Generic.List<byte>();
             for (int i = 0; i < s.Length; i++)
             {
-                // A '%' consumes the two characters after it as one hex byte. Any other character
-                // is added as a single byte by casting, and the bytes are only turned back into
-                // text at the end with the chosen encoding.
+                // A '%' consumes the two characters after it as one hex byte; a '%' too near the end
+                // for that is kept as itself. Any other character (a surrogate pair as one) is added
+                // as its bytes in the chosen encoding, and the bytes are only turned back into text
+                // at the end with that encoding.
                 if (s[i] == '%' && i + 2 < s.Length) { list.Add(Convert.ToByte(s.Substring(i + 1, 2), 16)); i += 2; }
-                else if (s[i] == '%' && s[i + 1] == '2' && s[i + 2] == 'B') { list.Add(43); i += 2; }
-                else list.Add((byte)s[i]);
+                else if (s[i] == '%' && i + 2 < s.Length && s[i + 1] == '2' && s[i + 2] == 'B') { list.Add(43); i += 2; }
+                else { int n = char.IsSurrogatePair(s, i) ? 2 : 1; list.AddRange(enc.GetBytes(s.Substring(i, n))); i += n - 1; }
             }
             return enc.GetString(list.ToArray());
         }

@@ -33,6 +33,14 @@ public class TextToolTests
     }
 
     [Fact]
+    public void EncodeTools_UrlDecode_KeepsRawNonAsciiTextBesideEscapes()
+    {
+        string output = null;
+        H.App(60000, (() => output = ConvertOnPage(H.Open("编码 & 时间戳"), Url, "中文%61😀", true), () => true));
+        Assert.Equal("中文a😀", output);
+    }
+
+    [Fact]
     public void EncodeTools_TimestampUnitFollowsItsLength_AndTextGivesTheTimeNow()
     {
         var outputs = new List<string>(); long before = 0, after = 0;
