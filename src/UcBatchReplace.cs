@@ -41,6 +41,7 @@ namespace SeldaRen
         private string _selectedSheet = "";
         private List<string> _selectedColumns = new List<string>();
         private bool _useRegex = false;
+        private bool _regexChecked = false;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -166,14 +167,11 @@ namespace SeldaRen
             pathPanel.Controls.Add(btnSelectPath);
             pathPanel.Controls.Add(lblPath);
 
+            // Left-docked controls added later sit further left, so they are added right to left.
             Panel findPanel = new Panel { Dock = DockStyle.Top, Height = 32, BackColor = Color.Transparent };
-            findPanel.Controls.Add(new Label
-            {
-                Text = "查找内容：", Dock = DockStyle.Left, Width = 70,
-                Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold),
-                ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft
-            });
             txtFind = new TextBox { Dock = DockStyle.Left, Width = 180, Height = 24, Font = new Font("Microsoft YaHei", 9f) };
+            txtReplace = new TextBox { Dock = DockStyle.Left, Width = 180, Height = 24, Font = new Font("Microsoft YaHei", 9f) };
+            findPanel.Controls.Add(txtReplace);
             findPanel.Controls.Add(new Label
             {
                 Text = "替换为：", Dock = DockStyle.Left, Width = 70,
@@ -181,9 +179,13 @@ namespace SeldaRen
                 ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft,
                 Padding = new Padding(10, 0, 0, 0)
             });
-            txtReplace = new TextBox { Dock = DockStyle.Left, Width = 180, Height = 24, Font = new Font("Microsoft YaHei", 9f) };
-            findPanel.Controls.Add(txtReplace);
             findPanel.Controls.Add(txtFind);
+            findPanel.Controls.Add(new Label
+            {
+                Text = "查找内容：", Dock = DockStyle.Left, Width = 70,
+                Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold),
+                ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft
+            });
 
             Panel sheetPanel = new Panel { Dock = DockStyle.Top, Height = 32, BackColor = Color.Transparent };
             sheetPanel.Controls.Add(new Label
@@ -204,7 +206,7 @@ namespace SeldaRen
                 Font = new Font("Microsoft YaHei", 9f), ForeColor = Color.FromArgb(80, 80, 80),
                 TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(20, 0, 0, 0)
             };
-            chkRegex.CheckedChanged += (s, e) => _useRegex = chkRegex.Checked;
+            chkRegex.CheckedChanged += (s, e) => _regexChecked = chkRegex.Checked;
             sheetPanel.Controls.Add(chkRegex);
             sheetPanel.Controls.Add(cmbSheet);
 
@@ -429,9 +431,8 @@ namespace SeldaRen
             try
             {
                 // The UI values are copied into fields here so the worker thread in DoPreview and
-                // DoReplace never reads controls. The regex flag is the exception: it is read live
-                // from _useRegex.
-                _findText = txtFind.Text; _replaceText = txtReplace.Text;
+                // DoReplace never reads controls, and replace uses the settings of this preview.
+                _findText = txtFind.Text; _replaceText = txtReplace.Text; _useRegex = _regexChecked;
                 _selectedSheet = cmbSheet.SelectedItem.ToString();
                 _selectedColumns = new List<string>();
                 for (int i = 0; i < clbColumns.Items.Count; i++)
@@ -535,10 +536,10 @@ namespace SeldaRen
                     var colIndexes = new List<int>();
                     // Columns are matched by trimmed header text, not position, so the same header
                     // may sit in different columns in different files. Duplicate header names all
-                    // match.
+                    // match, and a missing header cell matches its "列N" placeholder from the list.
                     if (headerRow != null)
                         for (int c = 0; c < headerRow.LastCellNum; c++)
-                            if (_selectedColumns.Contains(headerRow.GetCell(c)?.ToString()?.Trim() ?? "")) colIndexes.Add(c);
+                            if (_selectedColumns.Contains(headerRow.GetCell(c)?.ToString()?.Trim() ?? $"列{c + 1}")) colIndexes.Add(c);
 
                     // Row 0 is the header and is never changed. LastRowNum is inclusive, so the
                     // loop ends on the last row.
@@ -551,7 +552,7 @@ namespace SeldaRen
                             // A missing cell is previewed as "". DoReplace skips missing cells, so
                             // a regex that matches the empty string can give more preview rows
                             // than actual replacements.
-                            string original = row.GetCell(c)?.ToString() ?? "";
+                            string original = CellText.Of(row.GetCell(c)) ?? "";
                             // Plain mode is a case-sensitive ordinal Contains. In regex mode an
                             // invalid pattern throws here, which is reported through the "预览失败"
                             // message.
@@ -598,7 +599,7 @@ namespace SeldaRen
                     var colIndexes = new List<int>();
                     if (headerRow != null)
                         for (int c = 0; c < headerRow.LastCellNum; c++)
-                            if (_selectedColumns.Contains(headerRow.GetCell(c)?.ToString()?.Trim() ?? "")) colIndexes.Add(c);
+                            if (_selectedColumns.Contains(headerRow.GetCell(c)?.ToString()?.Trim() ?? $"列{c + 1}")) colIndexes.Add(c);
 
                     for (int r = 1; r <= sheet.LastRowNum; r++)
                     {
@@ -608,15 +609,17 @@ namespace SeldaRen
                         {
                             var cell = row.GetCell(c);
                             if (cell == null) continue;
-                            // The text being matched is what ICell.ToString renders. For numbers
-                            // and dates that is a formatted string, not the raw value.
-                            string original = cell.ToString();
+                            // The text being matched is what ICell.ToString renders, or a formula's
+                            // stored result. For numbers and dates that is a formatted string, not
+                            // the raw value.
+                            string original = CellText.Of(cell);
                             bool shouldReplace = _useRegex ? Regex.IsMatch(original, _findText) : original.Contains(_findText);
                             if (shouldReplace)
                             {
                                 string newValue = _useRegex ? Regex.Replace(original, _findText, _replaceText) : original.Replace(_findText, _replaceText);
                                 // Writing a string turns the cell into a text cell, so a numeric
-                                // cell that matched becomes text in the output.
+                                // or formula cell that matched becomes text in the output.
+                                cell.SetCellType(CellType.String);
                                 cell.SetCellValue(newValue);
                                 count++;
                             }
