@@ -116,24 +116,25 @@ namespace SeldaRen
 
             // URL列选择 + 位置
             Panel panelRow1 = new Panel { Dock = DockStyle.Top, Height = 32, BackColor = Color.Transparent };
-            panelRow1.Controls.Add(new Label { Text = "URL 列：", Dock = DockStyle.Left, Width = 70, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft });
             cmbUrlColumn = new ComboBox { Dock = DockStyle.Left, Width = 150, Font = new Font("Microsoft YaHei", 9f), DropDownStyle = ComboBoxStyle.DropDownList };
-            panelRow1.Controls.Add(new Label { Text = "图片位置：", Dock = DockStyle.Left, Width = 80, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(10, 0, 0, 0) });
             cmbPosition = new ComboBox { Dock = DockStyle.Left, Width = 140, Font = new Font("Microsoft YaHei", 9f), DropDownStyle = ComboBoxStyle.DropDownList };
             cmbPosition.Items.AddRange(new object[] { "替换原列", "插入到右侧" });
             cmbPosition.SelectedIndex = 0;
+            // Left-docked controls added later sit further left, so each row is added right to left.
             panelRow1.Controls.Add(cmbPosition);
+            panelRow1.Controls.Add(new Label { Text = "图片位置：", Dock = DockStyle.Left, Width = 80, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(10, 0, 0, 0) });
             panelRow1.Controls.Add(cmbUrlColumn);
+            panelRow1.Controls.Add(new Label { Text = "URL 列：", Dock = DockStyle.Left, Width = 70, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft });
 
             // 显示模式
             Panel panelRow2 = new Panel { Dock = DockStyle.Top, Height = 36, BackColor = Color.Transparent };
-            panelRow2.Controls.Add(new Label { Text = "显示模式：", Dock = DockStyle.Left, Width = 70, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft });
             cmbMode = new ComboBox { Dock = DockStyle.Left, Width = 150, Font = new Font("Microsoft YaHei", 9f), DropDownStyle = ComboBoxStyle.DropDownList };
             cmbMode.Items.AddRange(new object[] { "适应单元格", "填充单元格", "原始大小", "拉伸" });
             cmbMode.SelectedIndex = 0;
             chkSkipErrors = new CheckBox { Text = "跳过错误 URL（不中断）", Dock = DockStyle.Left, AutoSize = true, Font = new Font("Microsoft YaHei", 9f), ForeColor = Color.FromArgb(80, 80, 80), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(20, 0, 0, 0), Checked = true };
             panelRow2.Controls.Add(chkSkipErrors);
             panelRow2.Controls.Add(cmbMode);
+            panelRow2.Controls.Add(new Label { Text = "显示模式：", Dock = DockStyle.Left, Width = 70, Font = new Font("Microsoft YaHei", 9f, FontStyle.Bold), ForeColor = Color.FromArgb(60, 60, 60), TextAlign = ContentAlignment.MiddleLeft });
 
             panelConfig.Controls.Add(panelRow2);
             // The same docking order applies here: lblF, added last, sits at the top, and
@@ -212,6 +213,8 @@ namespace SeldaRen
                 if (ofd.ShowDialog() != DialogResult.OK) return;
 
                 _sourceFilePath = ofd.FileName;
+                // The last conversion belongs to the previous file, so it can no longer be saved.
+                _resultWorkbook = null; btnSave.Enabled = false;
                 lblFile.Text = Path.GetFileName(_sourceFilePath);
                 lblInfo.Text = "⏳ 正在读取...";
                 lblInfo.ForeColor = Color.FromArgb(220, 80, 60);
@@ -333,7 +336,8 @@ namespace SeldaRen
 
             using (SaveFileDialog sfd = new SaveFileDialog())
             {
-                sfd.Filter = "Excel 文件 (*.xlsx)|*.xlsx";
+                // The result keeps the source's format, so the offered extension follows it.
+                sfd.Filter = _resultWorkbook is XSSFWorkbook ? "Excel 文件 (*.xlsx)|*.xlsx" : "Excel 97-2003 文件 (*.xls)|*.xls";
                 // The suggested name keeps the source file name with a prefix, so the source file
                 // is not overwritten by default.
                 sfd.FileName = "图片已嵌入_" + Path.GetFileName(_sourceFilePath);
@@ -373,7 +377,7 @@ namespace SeldaRen
             // two columns share a name, the leftmost one is always used.
             for (int i = 0; i < headerRow.LastCellNum; i++)
             {
-                string h = headerRow.GetCell(i)?.ToString()?.Trim() ?? "";
+                string h = headerRow.GetCell(i)?.ToString()?.Trim() ?? $"列{i + 1}";
                 if (h == urlColName)
                 {
                     urlColIdx = i;
@@ -422,7 +426,7 @@ namespace SeldaRen
                     // Rows that don't exist are created so the loop can read them the same way.
                     // Their URL reads as empty, so they are skipped.
                     IRow r = sheet.GetRow(row) ?? sheet.CreateRow(row);
-                    string url = r.GetCell(urlColIdx)?.ToString()?.Trim() ?? "";
+                    string url = CellText.Of(r.GetCell(urlColIdx))?.Trim() ?? "";
 
                     // The prefix check is case-sensitive and also accepts "https". Empty or
                     // non-http cells are logged as skipped and are counted neither as successes
@@ -473,15 +477,16 @@ namespace SeldaRen
                             // Row height is set in twips (1/20 pt). Multiplying pixels by 15
                             // assumes 96 dpi, where one pixel is 0.75 pt and 0.75 × 20 = 15. For
                             // example, a 100 px tall image in any mode but "原始大小" gives 80 × 15 =
-                            // 1200, which is 60 pt. Only the row height changes; the column width
-                            // is untouched.
+                            // 1200, which is 60 pt. A taller image is held to 409 pt (8180), the
+                            // highest row Excel allows. Only the row height changes; the column
+                            // width is untouched.
                             int h = modeIdx == 2 ? img.Height : (int)(img.Height * 0.8);
-                            r.Height = (short)(h * 15);
+                            r.Height = (short)Math.Min(h * 15, 409 * 20);
                         }
 
-                        // 只替换时清空原列
+                        // 只替换时清空原列 (a formula URL becomes text first, or it would come back)
                         if (positionIdx == 0)
-                            r.GetCell(urlColIdx).SetCellValue("");
+                        { r.GetCell(urlColIdx).SetCellType(CellType.String); r.GetCell(urlColIdx).SetCellValue(""); }
 
                         _logTable.Rows.Add(row + 1, url, "成功", "");
                         _successCount++;

@@ -84,10 +84,9 @@ public class ExcelFaultTests
         Assert.True(H.Any("文本型数字：1 个"), H.Messages);
     }
 
-    [Fact]
-    public void UrlToImages_EmbedsThePictures_InAColumnInsertedRightOfTheUrls()
+    // Serves a red PNG at any path from a local listener: 40x30 pixels, or 40x1000 for a path with "tall" in it.
+    static HttpListener ServeImages(out string url)
     {
-        var d = H.Data();
         int port; var probe = new TcpListener(IPAddress.Loopback, 0); probe.Start(); port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
         var server = new HttpListener(); server.Prefixes.Add($"http://127.0.0.1:{port}/"); server.Start();
         Task.Run(() =>
@@ -95,7 +94,7 @@ public class ExcelFaultTests
             while (server.IsListening)
             {
                 HttpListenerContext ctx; try { ctx = server.GetContext(); } catch { return; }
-                using (var bmp = new Bitmap(40, 30)) using (var ms = new MemoryStream())
+                using (var bmp = new Bitmap(40, ctx.Request.Url.AbsolutePath.Contains("tall") ? 1000 : 30)) using (var ms = new MemoryStream())
                 {
                     using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
                     bmp.Save(ms, ImageFormat.Png);
@@ -105,7 +104,15 @@ public class ExcelFaultTests
                 }
             }
         });
-        string url = $"http://127.0.0.1:{port}/";
+        url = $"http://127.0.0.1:{port}/";
+        return server;
+    }
+
+    [Fact]
+    public void UrlToImages_EmbedsThePictures_InAColumnInsertedRightOfTheUrls()
+    {
+        var d = H.Data();
+        var server = ServeImages(out string url);
         string inp = ExcelTests.Xlsx(d, "in.xlsx", new[] { "url", "note" }, new[] { url + "a.png", "first" }, new[] { url + "b.png", "second" });
         string outp = Path.Combine(d, "out.xlsx");
         Control tool = null;
@@ -128,6 +135,44 @@ public class ExcelFaultTests
         // The note column moved right, past the inserted column B that holds the pictures.
         Assert.Equal(new[] { "url,,note", url + "a.png,,first", url + "b.png,,second" },
             Enumerable.Range(0, 3).Select(i => string.Join(",", Enumerable.Range(0, 3).Select(j => sheet.GetRow(i).GetCell(j)?.ToString()))));
+    }
+
+    // An .xls keeps its format when saved under a typed name with no extension; a URL made by a formula is fetched and cleared;
+    // a tall picture gives a row height Excel accepts; the labels stand left of their boxes; and choosing another
+    // file leaves nothing of the last conversion to save under the new file's name.
+    [Fact]
+    public void UrlToImages_OldXls_SavesAsXls_WithFormulaUrlsAndRowHeightsExcelAccepts_AndANewFileMustBeConvertedBeforeSaving()
+    {
+        var d = H.Data();
+        var server = ServeImages(out string url);
+        string xls = Book(d, "old.xls", new object[] { "url" }, new object[] { "=\"" + url + "tall.png\"" });
+        string xlsx = ExcelTests.Xlsx(d, "new.xlsx", new[] { "url" }, new[] { url + "a.png" });
+        Control tool = null; var left = new int[4];
+        Func<Control, bool> ready = t => ((Button)H.Get(t, "btnConvert")).Enabled;
+        try
+        {
+            H.App(90000,
+                (() => tool = H.Open("URL转图片"), () => tool != null),
+                (() =>
+                {
+                    var labels = H.All(tool).OfType<Label>().ToList();
+                    left = new[] { labels.First(l => l.Text == "URL 列：").Left, ((Control)H.Get(tool, "cmbUrlColumn")).Left, labels.First(l => l.Text == "图片位置：").Left, ((Control)H.Get(tool, "cmbPosition")).Left };
+                    H.Paths.Enqueue(xls); H.Btn(tool, "选择 Excel").PerformClick();
+                }, () => ready(tool) && ((ComboBox)H.Get(tool, "cmbUrlColumn")).Items.Count == 1),
+                (() => H.Btn(tool, "开始转换").PerformClick(), () => ready(tool)),
+                (() => { H.Paths.Enqueue(Path.Combine(d, "saved")); H.Btn(tool, "保存为新文件").PerformClick(); }, () => H.Any("保存成功") || H.Any("保存失败") || H.Any("没有可保存")),
+                (() => { H.Paths.Enqueue(xlsx); H.Btn(tool, "选择 Excel").PerformClick(); }, () => ready(tool)),
+                (() => { H.Paths.Enqueue(Path.Combine(d, "second.xlsx")); H.Btn(tool, "保存为新文件").PerformClick(); }, () => true));
+        }
+        finally { server.Close(); }
+
+        Assert.Equal(left.OrderBy(x => x), left);
+        Assert.True(File.Exists(Path.Combine(d, "saved.xls")), H.Messages);
+        var sheet = (HSSFSheet)ExcelTests.Open(Path.Combine(d, "saved.xls")).GetSheetAt(0);
+        Assert.Single(((HSSFPatriarch)sheet.DrawingPatriarch).Children.OfType<HSSFPicture>());
+        Assert.InRange(sheet.GetRow(1).Height, (short)1, (short)(409 * 20));
+        Assert.Equal("", sheet.GetRow(1).GetCell(0).ToString());
+        Assert.False(File.Exists(Path.Combine(d, "second.xlsx")), H.Messages);
     }
 
     [Fact]
