@@ -276,6 +276,8 @@ namespace SeldaRen
                 // Takes the first letter of the selected entry, e.g. "Q (25%)" gives "Q", which
                 // GenerateQR maps to a QRCoder level.
                 string eccLevel = cmbErrorCorrection.Text.Substring(0, 1);
+                // Names given so far in this run: a row whose name is taken gets its row number added.
+                var used = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 // Row 0 is the header, so data starts at index 1. The preview shows r + 1 so the
                 // row number matches the 1-based numbering Excel displays.
@@ -284,7 +286,7 @@ namespace SeldaRen
                     IRow? row = sheet.GetRow(r);
                     // The combo index is used directly as the cell index. LoadColumns adds one
                     // entry per header cell from index 0, so the two stay aligned.
-                    string content = row?.GetCell(cmbCol.SelectedIndex)?.ToString()?.Trim() ?? string.Empty;
+                    string content = CellText.Of(row?.GetCell(cmbCol.SelectedIndex))?.Trim() ?? string.Empty;
                     if (string.IsNullOrEmpty(content))
                     {
                         _previewTable.Rows.Add(r + 1, "(空)", "", "⚠ 跳过（空值）");
@@ -302,6 +304,7 @@ namespace SeldaRen
                             fileName = $"{r:D4}.png";
                         else
                             fileName = SanitizeFileName(content) + ".png";
+                        for (int k = r; !used.Add(fileName); k++) fileName = SanitizeFileName(content) + $"_{k}.png";
 
                         string filePath = Path.Combine(outputDir, fileName);
 
@@ -458,6 +461,7 @@ namespace SeldaRen
                 sheet.GetRow(0).CreateCell(lastCol).SetCellValue("二维码文件");
 
                 int totalRows = sheet.LastRowNum + 1;
+                var used = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 for (int r = 1; r < totalRows; r++)
                 {
                     IRow? row = sheet.GetRow(r);
@@ -465,16 +469,18 @@ namespace SeldaRen
                     // no image exists for them.
                     if (row == null) continue;
 
-                    string content = row.GetCell(cmbCol.SelectedIndex)?.ToString()?.Trim() ?? string.Empty;
+                    string content = CellText.Of(row.GetCell(cmbCol.SelectedIndex))?.Trim() ?? string.Empty;
                     if (string.IsNullOrEmpty(content)) continue;
 
-                    // Rebuilds the file name with the same rule as generation. The sequence name
-                    // depends on r, so it must match the loop in the start handler.
+                    // Rebuilds the file name with the same rule as generation. The sequence name and
+                    // the suffix of a name already taken depend on r, so it must match the loop in
+                    // the start handler.
                     string fileName;
                     if (chkUseSeqName.Checked)
                         fileName = $"{r:D4}.png";
                     else
                         fileName = SanitizeFileName(content) + ".png";
+                    for (int k = r; !used.Add(fileName); k++) fileName = SanitizeFileName(content) + $"_{k}.png";
 
                     string imagePath = Path.Combine(imageDir, fileName);
                     // A name is written only where the image exists, so rows that failed or were
@@ -491,9 +497,11 @@ namespace SeldaRen
                 }
                 workbook.Close();
             }
-            catch
+            catch (Exception ex)
             {
-                // 插回失败不中断主流程
+                // 插回失败不中断主流程. The failure is still shown, so a missing copy is not taken
+                // for success.
+                MessageBox.Show($"插回Excel失败：{ex.Message}", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         #endregion

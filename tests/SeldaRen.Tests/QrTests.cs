@@ -45,4 +45,34 @@ public class QrTests
         Assert.Equal("ABC-001", decoded["ABC-001.png"]);
         Assert.Equal("你好，世界", decoded["你好，世界.png"]);
     }
+
+    // Contents that give the same file name (equal, or equal in their first 50 characters) each keep their own image,
+    // also in the copy written back, and a formula cell is encoded by its result.
+    [Fact]
+    public void BatchQr_RowsWhoseNamesClash_EachKeepTheirOwnImage_AndFormulasGiveTheirResult()
+    {
+        var d = H.Data();
+        string prefix = "https://example.com/" + new string('x', 40);
+        string[] cells = { prefix + "/1", prefix + "/2", prefix + "/1", "F1" };
+        string inp = ExcelFaultTests.Book(d, "codes.xlsx", new object[] { "内容" }, new object[] { cells[0] }, new object[] { cells[1] }, new object[] { cells[2] }, new object[] { "=\"F\"&\"1\"" });
+        string outputFolder = Path.Combine(d, "二维码");
+        Control tool = null;
+        H.App(90000,
+            (() => tool = H.Open("批量生成二维码/条形码"), () => tool != null),
+            (() => { H.Paths.Enqueue(inp); ((Button)H.Get(tool, "btnBrowseFile")).PerformClick(); }, () => true),
+            (() =>
+            {
+                ((ComboBox)H.Get(tool, "cmbCol")).SelectedIndex = 0;
+                ((TextBox)H.Get(tool, "txtOutputDir")).Text = outputFolder;
+                ((CheckBox)H.Get(tool, "chkInsertBack")).Checked = true;
+                H.Answers.Enqueue("No");
+                ((Button)H.Get(tool, "btnStart")).PerformClick();
+            }, () => H.Any("生成完成")));
+        var reader = new ZXing.BarcodeReader();
+        var decoded = Directory.GetFiles(outputFolder).Select(file => { using (var image = new Bitmap(file)) return reader.Decode(image)?.Text; });
+        Assert.Equal(cells.OrderBy(c => c), decoded.OrderBy(c => c));
+        // The copy written back names each row's own image.
+        var copy = ExcelTests.Open(Path.Combine(d, "带二维码_codes.xlsx")).GetSheetAt(0);
+        Assert.Equal(Directory.GetFiles(outputFolder).Select(Path.GetFileName).OrderBy(f => f), Enumerable.Range(1, 4).Select(i => copy.GetRow(i).GetCell(1).ToString()).OrderBy(f => f));
+    }
 }
