@@ -165,10 +165,6 @@ namespace SeldaRen
             // loading failed after the path was set. The default sits next to the workbook and is
             // named after it.
             if (string.IsNullOrEmpty(_outputFolder)) _outputFolder = Path.Combine(Path.GetDirectoryName(_sourceFilePath), "提取图片_" + Path.GetFileNameWithoutExtension(_sourceFilePath));
-            // CreateDirectory also creates missing parent directories, and the Exists test is only
-            // a shortcut.
-            if (!Directory.Exists(_outputFolder)) Directory.CreateDirectory(_outputFolder);
-
             // The header text is captured on the UI thread before Task.Run, because the ComboBox
             // must not be read from the worker.
             string nameCol = cmbNameColumn.SelectedIndex > 0 ? cmbNameColumn.SelectedItem.ToString() : null;
@@ -179,6 +175,9 @@ namespace SeldaRen
             try
             {
                 _list.Clear();
+                // CreateDirectory also creates missing parent directories, and the Exists test is
+                // only a shortcut. A folder that can't be created is reported like any other failure.
+                if (!Directory.Exists(_outputFolder)) Directory.CreateDirectory(_outputFolder);
                 var result = await Task.Run(() => DoExtract(_sourceFilePath, _outputFolder, nameCol));
 
                 DataTable dt = new DataTable();
@@ -207,7 +206,8 @@ namespace SeldaRen
         private List<ExtractedImageInfo> DoExtract(string filePath, string outDir, string nameCol)
         {
             var list = new List<ExtractedImageInfo>();
-            var nameMap = new Dictionary<string, int>();
+            // Names are compared ignoring case, as the Windows file system does.
+            var nameMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
             // Find the index of the column used for naming
             int nameColIdx = -1;
@@ -223,7 +223,7 @@ namespace SeldaRen
                     IRow hr = wb.GetSheetAt(0).GetRow(0);
                     if (hr != null)
                         for (int c = 0; c < hr.LastCellNum; c++)
-                            if ((hr.GetCell(c)?.ToString()?.Trim() ?? "") == nameCol) { nameColIdx = c; break; }
+                            if ((hr.GetCell(c)?.ToString()?.Trim() ?? $"列{c + 1}") == nameCol) { nameColIdx = c; break; }
                 }
 
                 for (int si = 0; si < wb.NumberOfSheets; si++)
@@ -238,7 +238,7 @@ namespace SeldaRen
                     // number.
                     if (nameColIdx >= 0)
                         for (int r = 0; r <= sheet.LastRowNum; r++)
-                            namesList.Add(r == 0 ? "" : sheet.GetRow(r)?.GetCell(nameColIdx)?.ToString()?.Trim() ?? "");
+                            namesList.Add(r == 0 ? "" : CellText.Of(sheet.GetRow(r)?.GetCell(nameColIdx))?.Trim() ?? "");
 
                     if (wb is XSSFWorkbook)
                     {
@@ -281,11 +281,11 @@ namespace SeldaRen
                                 string fileName = baseName + ext;
                                 // Duplicates are tracked by full file name across all sheets. The
                                 // second "Tom.png" becomes "Tom_2.png" and the third "Tom_3.png".
-                                // The suffixed name itself is not recorded, so a cell that is
-                                // literally "Tom_2" could collide with it and overwrite the
-                                // earlier file.
-                                if (nameMap.ContainsKey(fileName)) { nameMap[fileName]++; fileName = baseName + $"_{nameMap[fileName]}" + ext; }
-                                else nameMap[fileName] = 1;
+                                // The suffixed name is recorded too, so a cell that is literally
+                                // "Tom_2" gets a further suffix instead of overwriting that file.
+                                string key = fileName;
+                                while (nameMap.ContainsKey(fileName)) { nameMap[key]++; fileName = baseName + $"_{nameMap[key]}" + ext; }
+                                nameMap[fileName] = 1;
 
                                 string fp = Path.Combine(outDir, fileName);
                                 // WriteAllBytes overwrites any existing file with the same name,
@@ -320,9 +320,9 @@ namespace SeldaRen
                                     baseName = $"Row{anchor.Row1 + 1}_Col{anchor.Col1 + 1}";
 
                                 baseName = string.Join("_", baseName.Split(Path.GetInvalidFileNameChars()));
-                                string fileName = baseName + ext;
-                                if (nameMap.ContainsKey(fileName)) { nameMap[fileName]++; fileName = baseName + $"_{nameMap[fileName]}" + ext; }
-                                else nameMap[fileName] = 1;
+                                string fileName = baseName + ext, key = fileName;
+                                while (nameMap.ContainsKey(fileName)) { nameMap[key]++; fileName = baseName + $"_{nameMap[key]}" + ext; }
+                                nameMap[fileName] = 1;
 
                                 string fp = Path.Combine(outDir, fileName);
                                 File.WriteAllBytes(fp, pic.PictureData.Data);
