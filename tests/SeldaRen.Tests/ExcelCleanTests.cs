@@ -172,19 +172,8 @@ public class ExcelCleanTests
     [Fact]
     public void RemoveInvisibleChars_MarksTheDirtyCell_AfterTheUserSortedTheGrid()
     {
-        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name", "n" }, new[] { "张\u200B三", "1" }, new[] { "李四", "2" }, new[] { "王五", "3" });
-        Control tool = null; string[] marked = null;
-        H.App(90000,
-            (() => tool = H.Open("删除不可见字符"), () => tool != null),
-            (() => { H.Paths.Enqueue(input); H.Btn(tool, "选择 Excel 文件").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
-            (() =>
-            {
-                var dgv = H.Get<DataGridView>(tool, "dgv");
-                dgv.Sort(dgv.Columns[1], System.ComponentModel.ListSortDirection.Descending);
-                H.Btn(tool, "查找不可见字符").PerformClick();
-                marked = dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Where(c => !c.Style.BackColor.IsEmpty).Select(c => c.Value.ToString()).ToArray();
-            }, () => true));
-        Assert.Equal(new[] { "张\u200B三" }, marked);
+        string input = Xlsx(H.Data(), "in.xlsx", new[] { "name" }, new[] { "a\u200Bx" }, new[] { "b" }, new[] { "c" });
+        Assert.Equal("a\u200Bx", Marked("删除不可见字符", input, "选择 Excel 文件", "查找不可见字符"));
     }
 
     [Fact]
