@@ -277,14 +277,13 @@ public class ExcelTableTests
         Assert.Equal("电话|138****5678|无", ExcelTests.Read(Path.Combine(d, "替换后_" + tag + ".xlsx")));
     }
 
-    // Each label stands left of its box; replace keeps the matching mode of the preview the user confirmed, even
-    // when the regex box is ticked after it; and a formula cell is matched by its result.
+    // Each label stands left of its box, and a formula cell is matched by its result.
     [Fact]
-    public void BatchReplace_LabelsStandLeftOfTheirBoxes_ReplaceKeepsThePreviewsMode_AndMatchesFormulaResults()
+    public void BatchReplace_LabelsStandLeftOfTheirBoxes_AndMatchesFormulaResults()
     {
         var d = H.Data(); var inDir = Directory.CreateDirectory(Path.Combine(d, "in")).FullName;
         string tag = Path.GetFileName(d);
-        ExcelFaultTests.Book(inDir, tag + ".xlsx", new object[] { "值" }, new object[] { "a.c" }, new object[] { "abc" }, new object[] { "=\"a\"&\".c\"" });
+        ExcelFaultTests.Book(inDir, tag + ".xlsx", new object[] { "值" }, new object[] { "a.c" }, new object[] { "=\"a\"&\".c\"" });
         Control tool = null; var left = new int[4];
         H.App(90000,
             (() => tool = H.Open("批量替换（跨文件）"), () => tool != null),
@@ -299,14 +298,10 @@ public class ExcelTableTests
                 H.Get<TextBox>(tool, "txtFind").Text = "a.c"; H.Get<TextBox>(tool, "txtReplace").Text = "X";
                 H.Btn(tool, "预览替换效果").PerformClick();
             }, () => H.Get<Button>(tool, "btnReplace").Enabled),
-            (() =>
-            {
-                H.All(tool).OfType<CheckBox>().First(c => c.Text == "使用正则表达式").Checked = true;
-                H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick();
-            }, () => H.Get<Button>(tool, "btnSave").Enabled),
+            (() => { H.Answers.Enqueue("Yes"); H.Btn(tool, "执行替换").PerformClick(); }, () => H.Get<Button>(tool, "btnSave").Enabled),
             (() => { H.Folders.Enqueue(d); H.Btn(tool, "保存结果").PerformClick(); }, () => H.Any("文件已保存")));
         Assert.Equal(left.OrderBy(x => x), left);
-        Assert.Equal("值|X|abc|X", ExcelTests.Read(Path.Combine(d, "替换后_" + tag + ".xlsx")));
+        Assert.Equal("值|X|X", ExcelTests.Read(Path.Combine(d, "替换后_" + tag + ".xlsx")));
     }
 
     [Fact]

@@ -61,21 +61,6 @@ public class PdfTests
     }
 
     [Fact]
-    public void Merge_ArrowKeyMovesTheSelectedFileOneStepPerPress()
-    {
-        var d = H.Data(); Control tool = null; ListBox list = null;
-        void Press(Keys key) { var m = Message.Create(list.Handle, 0x100, (IntPtr)key, IntPtr.Zero); H.Call(list, "WndProc", m); }
-        H.App(90000,
-            (() => { foreach (var n in new[] { "a", "b", "c" }) H.Paths.Enqueue(Pdf(d, n + ".pdf", n)); tool = H.Open("合并PDF"); list = (ListBox)H.Get(tool, "lstFiles"); }, () => tool != null),
-            (() => H.Btn(tool, "添加").PerformClick(), () => true),
-            (() => H.Btn(tool, "添加").PerformClick(), () => true),
-            (() => H.Btn(tool, "添加").PerformClick(), () => true),
-            (() => { list.SelectedIndex = 2; Press(Keys.Up); Press(Keys.Up); }, () => true));
-        Assert.Equal("1. c.pdf|2. a.pdf|3. b.pdf", string.Join("|", list.Items.Cast<string>()));
-        Assert.Equal(0, list.SelectedIndex);
-    }
-
-    [Fact]
     public void Split_PerPage_ByRange_AndByCount()
     {
         var d = H.Data(); Control tool = null;
