@@ -82,7 +82,7 @@ public class ExcelFaultTests
     public void DataInspection_FlagsOnlyDigitsThatWereTextInTheFile()
     {
         var d = H.Data();
-        string inp = Book(d, "in.xlsx", new object[] { "code", "qty" }, new object[] { "123", 100.0 }, new object[] { "x", 7.0 });
+        string inp = Book(d, "in.xlsx", new object[] { "code", "qty", "double" }, new object[] { "123", 100.0, "=B2*2" }, new object[] { "x", 7.0, "=B3*2" });
         string outp = Path.Combine(d, "out.xlsx");
         Control tool = null;
         H.App(90000,
@@ -96,22 +96,14 @@ public class ExcelFaultTests
             .Where(c => c.CellStyle.FillForegroundColor == IndexedColors.LightYellow.Index).Select(c => c.Address.ToString());
         Assert.Equal(new[] { "A2" }, yellow);
         Assert.True(H.Any("文本型数字：1 个"), H.Messages);
+        // A formula cell is read, and saved, as its result.
+        Assert.Equal("code,qty,double|123,100,200|x,7,14", ExcelTests.Read(outp));
     }
 
     [Fact]
-    public void DataInspection_MarksTheIssuesOfASortedGrid_AndReadsTheResultsOfFormulaCells()
+    public void DataInspection_MarksTheIssuesOfASortedGrid()
     {
-        var d = H.Data();
-        Assert.Equal("1", ExcelCleanTests.Marked("数据巡检", ExcelTests.Xlsx(d, "in.xlsx", new[] { "code" }, new[] { "1" }, new[] { "x" }, new[] { "y" }), "选择", "开始巡检"));
-        string inp = Book(d, "f.xlsx", new object[] { "n", "double" }, new object[] { 3.0, "=A2*2" });
-        string outp = Path.Combine(d, "out.xlsx");
-        Control tool = null;
-        H.App(90000,
-            (() => tool = H.Open("数据巡检"), () => tool != null),
-            (() => { H.Paths.Enqueue(inp); H.Btn(tool, "选择").PerformClick(); }, () => H.Get(tool, "_dataTable") != null),
-            (() => H.Btn(tool, "开始巡检").PerformClick(), () => true),
-            (() => { H.Paths.Enqueue(outp); H.Answers.Enqueue("Yes"); H.Btn(tool, "另存").PerformClick(); }, () => File.Exists(outp)));
-        Assert.Equal("n,double|3,6", ExcelTests.Read(outp));
+        Assert.Equal("1", ExcelCleanTests.Marked("数据巡检", ExcelTests.Xlsx(H.Data(), "in.xlsx", new[] { "code" }, new[] { "1" }, new[] { "x" }, new[] { "y" }), "选择", "开始巡检"));
     }
 
     // Serves a red PNG at any path from a local listener: 40x30 pixels, or 40x1000 for a path with "tall" in it.
