@@ -349,11 +349,11 @@ namespace SeldaRen
             foreach (DataGridViewRow dr in dgv.Rows)
                 dr.DefaultCellStyle.BackColor = _duplicateRowIndices.Contains(dr.Index) ? Color.FromArgb(255, 240, 210) : Color.White;
 
-            int d = _duplicateRowIndices.Count;
-            lblDuplicateCount.Text = d > 0 ? $"⚠ 检测到 {d} 行重复数据（已标橙）" : "✓ 未发现重复行";
-            lblDuplicateCount.ForeColor = d > 0 ? Color.FromArgb(200, 100, 0) : Color.FromArgb(16, 124, 65);
-            if (d > 0)
-                lblInfo.Text = $"✅ 第 3 步：找到 {d} 行重复　　请点击「执行去重」";
+            int count = _duplicateRowIndices.Count;
+            lblDuplicateCount.Text = count > 0 ? $"⚠ 检测到 {count} 行重复数据（已标橙）" : "✓ 未发现重复行";
+            lblDuplicateCount.ForeColor = count > 0 ? Color.FromArgb(200, 100, 0) : Color.FromArgb(16, 124, 65);
+            if (count > 0)
+                lblInfo.Text = $"✅ 第 3 步：找到 {count} 行重复　　请点击「执行去重」";
         }
 
         /// <summary>
@@ -389,15 +389,15 @@ namespace SeldaRen
             else
             {
                 // 保留末次：记录每个 key 最后出现的行，其余行标记删除
-                Dictionary<string, int> firstPass = new Dictionary<string, int>();
+                Dictionary<string, int> lastRowByKey = new Dictionary<string, int>();
                 for (int i = 0; i < _dataTable.Rows.Count; i++)
                 {
                     string key = string.Join("||", checkedCols.Select(c => _dataTable.Rows[i][c]?.ToString()?.Trim() ?? ""));
-                    firstPass[key] = i;
+                    lastRowByKey[key] = i;
                 }
-                // Later rows overwrite earlier ones in firstPass, so each key maps to its last
+                // Later rows overwrite earlier ones in lastRowByKey, so each key maps to its last
                 // row. If rows 0, 3 and 5 share a key, only 5 is kept and 0 and 3 are removed.
-                HashSet<int> toKeep = new HashSet<int>(firstPass.Values);
+                HashSet<int> toKeep = new HashSet<int>(lastRowByKey.Values);
                 for (int i = 0; i < _dataTable.Rows.Count; i++)
                     if (!toKeep.Contains(i)) toRemove.Add(i);
             }
