@@ -378,10 +378,10 @@ namespace SeldaRen
                     // A blank header cell is named by its 1-based position, so the third empty
                     // header becomes 列3.
                     string colName = string.IsNullOrEmpty(name) ? $"列{i + 1}" : name;
-                    int suffix = 1; string base2 = colName;
+                    int suffix = 1; string baseName = colName;
                     // Duplicate names get a numeric suffix starting at 2. For headers A, A, A the
                     // columns become A, A_2, A_3.
-                    while (dt.Columns.Contains(colName)) { suffix++; colName = $"{base2}_{suffix}"; }
+                    while (dt.Columns.Contains(colName)) { suffix++; colName = $"{baseName}_{suffix}"; }
                     dt.Columns.Add(colName);
                 }
 
