@@ -168,8 +168,7 @@ namespace SeldaRen
 
             try
             {
-                var dt = ProcessFile(_sourceFilePath, cmbCol.SelectedIndex);
-                _previewTable = dt;
+                _previewTable = ProcessFile(_sourceFilePath, cmbCol.SelectedIndex);
                 dgvPreview.DataSource = _previewTable;
 
                 int total = _previewTable.Rows.Count;
