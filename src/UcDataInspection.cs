@@ -152,7 +152,7 @@ namespace SeldaRen {
                 // Only a ".xlsx" extension (any case) is opened as XSSF. Every other extension,
                 // including ".xls", goes to HSSF, so the file's contents must match the format its
                 // name implies.
-                IWorkbook workbook = Path.GetExtension(filePath).ToLower() == ".xlsx" ? (IWorkbook)new XSSFWorkbook(fs) : (IWorkbook)new HSSFWorkbook(fs);
+                IWorkbook workbook = Path.GetExtension(filePath).ToLower() == ".xlsx" ? (IWorkbook)new XSSFWorkbook(fs) : new HSSFWorkbook(fs);
                 ISheet sheet = workbook.GetSheetAt(0);
                 if (sheet == null) throw new Exception("没有工作表！");
 
@@ -356,7 +356,7 @@ namespace SeldaRen {
             // The format follows the extension the user chose to save with, not the source file.
             // The output holds one sheet named "Sheet1", so other sheets and the original
             // formatting are not carried over.
-            IWorkbook workbook = Path.GetExtension(filePath).ToLower() == ".xlsx" ? (IWorkbook)new XSSFWorkbook() : (IWorkbook)new HSSFWorkbook();
+            IWorkbook workbook = Path.GetExtension(filePath).ToLower() == ".xlsx" ? (IWorkbook)new XSSFWorkbook() : new HSSFWorkbook();
             ISheet sheet = workbook.CreateSheet("Sheet1");
 
             // The four fill styles are created once per workbook and shared by cells. Creating a
