@@ -31,17 +31,17 @@ namespace SeldaRen
             pnlTitle.Controls.Add(lblTitle);
 
             pnlParams = new Panel { Dock = DockStyle.Top, Height = 75, BackColor = Color.FromArgb(245, 250, 245), BorderStyle = BorderStyle.None };
-            // labelH is used as the width of the function label, and the combo box starts right
+            // labelW is used as the width of the function label, and the combo box starts right
             // after it.
-            int startX = 20, row1Y = 25, labelH = 60;
-            Label lblFunc = new Label { Text = "功能：", Left = startX, Top = row1Y + 4, Width = labelH, Height = 26, TextAlign = ContentAlignment.MiddleLeft, AutoSize = false };
-            cmbFunc = new ComboBox { Left = startX + labelH, Top = row1Y, Width = 180, DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font("Microsoft YaHei", 9F) };
+            int startX = 20, row1Y = 25, labelW = 60;
+            Label lblFunc = new Label { Text = "功能：", Left = startX, Top = row1Y + 4, Width = labelW, Height = 26, TextAlign = ContentAlignment.MiddleLeft, AutoSize = false };
+            cmbFunc = new ComboBox { Left = startX + labelW, Top = row1Y, Width = 180, DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font("Microsoft YaHei", 9F) };
             cmbFunc.Items.AddRange(new string[] { "URL 编码/解码", "Base64 编码/解码", "Unicode 编码/解码", "Hex 编码/解码", "HTML 编码/解码", "时间戳 ↔ 日期" });
             cmbFunc.SelectedIndex = 0;
             pnlParams.Controls.Add(lblFunc);
             pnlParams.Controls.Add(cmbFunc);
 
-            Panel paramsPanel = new Panel { Left = startX + labelH + 190, Top = row1Y, Height = 30, Width = 600, BackColor = Color.Transparent };
+            Panel paramsPanel = new Panel { Left = startX + labelW + 190, Top = row1Y, Height = 30, Width = 600, BackColor = Color.Transparent };
             pnlParams.Controls.Add(paramsPanel);
             // ShowParams finds the inner panel through this Tag.
             pnlParams.Tag = paramsPanel;
