@@ -240,28 +240,28 @@ namespace SeldaRen
             var doc = PdfReader.Open(_inputFile, PdfDocumentOpenMode.Import);
             // Only pages are carried over; document-level data outside the pages is not copied to
             // the output.
-            var doc2 = new PdfDocument();
+            var outputDoc = new PdfDocument();
 
             for (int i = 0; i < doc.PageCount; i++)
-                doc2.AddPage(doc.Pages[i]);
+                outputDoc.AddPage(doc.Pages[i]);
 
             // Uses 128-bit encryption.
-            doc2.SecurityHandler.SetEncryption(PdfDefaultEncryption.V2With128Bits);
+            outputDoc.SecurityHandler.SetEncryption(PdfDefaultEncryption.V2With128Bits);
 
             string openPwd  = txtOpenPwd.Text;
             string ownerPwd = txtOwnerPwd.Text;
 
-            doc2.SecuritySettings.UserPassword  = openPwd;
+            outputDoc.SecuritySettings.UserPassword  = openPwd;
             // An empty owner password takes the open password, so the permission limits cannot be
             // lifted with a separate owner password.
-            doc2.SecuritySettings.OwnerPassword = string.IsNullOrEmpty(ownerPwd) ? openPwd : ownerPwd;
+            outputDoc.SecuritySettings.OwnerPassword = string.IsNullOrEmpty(ownerPwd) ? openPwd : ownerPwd;
 
             // Each check box names a ban, so a checked box turns the matching permission off.
-            doc2.SecuritySettings.PermitPrint           = !chkNoPrint.Checked;
-            doc2.SecuritySettings.PermitExtractContent  = !chkNoCopy.Checked;
-            doc2.SecuritySettings.PermitModifyDocument  = !chkNoEdit.Checked;
+            outputDoc.SecuritySettings.PermitPrint           = !chkNoPrint.Checked;
+            outputDoc.SecuritySettings.PermitExtractContent  = !chkNoCopy.Checked;
+            outputDoc.SecuritySettings.PermitModifyDocument  = !chkNoEdit.Checked;
 
-            doc2.Save(_outputFile);
+            outputDoc.Save(_outputFile);
         }
 
         private void DoDecrypt()
