@@ -32,37 +32,37 @@ namespace SeldaRen
 
         private void InitUI()
         {
-            int y = 30, gapX = 20, boxW = 140;
+            int y = 30, gapX = 20, boxX = 140;
 
             Controls.Add(new Label { Text = "PDF 指定页提取", Font = new Font("Microsoft YaHei", 14, FontStyle.Bold), Location = new Point(gapX, y), AutoSize = true });
 
             y += 50;
             Controls.Add(new Label { Text = "PDF 文件：", Location = new Point(gapX, y + 5), AutoSize = true });
-            txtInput = new TextBox { Location = new Point(boxW, y), Width = 280, ReadOnly = true };
-            btnSelectInput = new Button { Text = "选择...", Location = new Point(boxW + 290, y), Width = 75 };
+            txtInput = new TextBox { Location = new Point(boxX, y), Width = 280, ReadOnly = true };
+            btnSelectInput = new Button { Text = "选择...", Location = new Point(boxX + 290, y), Width = 75 };
             btnSelectInput.Click += BtnSelectInput_Click;
             Controls.Add(txtInput); Controls.Add(btnSelectInput);
 
             y += 42;
             Controls.Add(new Label { Text = "页码范围：", Location = new Point(gapX, y + 5), AutoSize = true });
-            txtPages = new TextBox { Location = new Point(boxW, y), Width = 220, Text = "", Enabled = false };
-            chkAllPages = new CheckBox { Text = "所有页（空即全选）", Location = new Point(boxW + 230, y + 3), AutoSize = true, Checked = true };
+            txtPages = new TextBox { Location = new Point(boxX, y), Width = 220, Text = "", Enabled = false };
+            chkAllPages = new CheckBox { Text = "所有页（空即全选）", Location = new Point(boxX + 230, y + 3), AutoSize = true, Checked = true };
             // While "all pages" is ticked the range box is disabled. ExtractPages ignores its text
             // in that case.
             chkAllPages.CheckedChanged += (s, e) => txtPages.Enabled = !chkAllPages.Checked;
             Controls.Add(txtPages); Controls.Add(chkAllPages);
 
             y += 22;
-            Controls.Add(new Label { Text = "示例：3, 5-8, 12", Location = new Point(boxW, y), AutoSize = true, ForeColor = Color.Gray, Font = new Font("Microsoft YaHei", 8) });
+            Controls.Add(new Label { Text = "示例：3, 5-8, 12", Location = new Point(boxX, y), AutoSize = true, ForeColor = Color.Gray, Font = new Font("Microsoft YaHei", 8) });
 
             y += 50;
-            btnStart = new Button { Text = "开始提取", Location = new Point(boxW, y), Width = 160, Height = 36, BackColor = Color.FromArgb(0, 122, 204), ForeColor = Color.White, FlatStyle = FlatStyle.Flat };
+            btnStart = new Button { Text = "开始提取", Location = new Point(boxX, y), Width = 160, Height = 36, BackColor = Color.FromArgb(0, 122, 204), ForeColor = Color.White, FlatStyle = FlatStyle.Flat };
             btnStart.Click += BtnStart_Click;
             Controls.Add(btnStart);
 
             y += 55;
             lblStatus = new Label { Location = new Point(gapX, y), AutoSize = true, Text = "就绪" };
-            progressBar = new ProgressBar { Location = new Point(boxW, y), Width = 300, Visible = false, Style = ProgressBarStyle.Marquee };
+            progressBar = new ProgressBar { Location = new Point(boxX, y), Width = 300, Visible = false, Style = ProgressBarStyle.Marquee };
             Controls.Add(lblStatus); Controls.Add(progressBar);
         }
 
