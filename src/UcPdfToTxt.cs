@@ -131,12 +131,12 @@ namespace SeldaRen
 
         private void PickInput()
         {
-            using (OpenFileDialog sfd = new OpenFileDialog())
+            using (OpenFileDialog ofd = new OpenFileDialog())
             {
-                sfd.Filter = "PDF 文件|*.pdf";
-                if (sfd.ShowDialog() == DialogResult.OK)
+                ofd.Filter = "PDF 文件|*.pdf";
+                if (ofd.ShowDialog() == DialogResult.OK)
                 {
-                    _inputFile = sfd.FileName;
+                    _inputFile = ofd.FileName;
                     txtInput.Text = _inputFile;
                     // The output path is reset on every input pick, which overwrites any earlier
                     // choice of the user.
