@@ -473,11 +473,11 @@ namespace SeldaRen
                     // half of the shorter side, so the four corner arcs cannot overlap. For
                     // example, radius 20 on 840×640 gives 40×40 corner boxes, while radius 100 on
                     // a 150 px tall image is cut down to 75.
-                    int diameter = Math.Min(radius, Math.Min(src.Width, src.Height) / 2);
-                    path.AddArc(0, 0, diameter * 2, diameter * 2, 180, 90);
-                    path.AddArc(src.Width - diameter * 2, 0, diameter * 2, diameter * 2, 270, 90);
-                    path.AddArc(src.Width - diameter * 2, src.Height - diameter * 2, diameter * 2, diameter * 2, 0, 90);
-                    path.AddArc(0, src.Height - diameter * 2, diameter * 2, diameter * 2, 90, 90);
+                    int clampedRadius = Math.Min(radius, Math.Min(src.Width, src.Height) / 2);
+                    path.AddArc(0, 0, clampedRadius * 2, clampedRadius * 2, 180, 90);
+                    path.AddArc(src.Width - clampedRadius * 2, 0, clampedRadius * 2, clampedRadius * 2, 270, 90);
+                    path.AddArc(src.Width - clampedRadius * 2, src.Height - clampedRadius * 2, clampedRadius * 2, clampedRadius * 2, 0, 90);
+                    path.AddArc(0, src.Height - clampedRadius * 2, clampedRadius * 2, clampedRadius * 2, 90, 90);
                     path.CloseFigure();
                     // Only pixels inside the rounded path are copied. Outside the corners the
                     // result keeps the bgColor fill from the Clear call above.
