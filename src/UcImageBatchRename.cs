@@ -43,15 +43,15 @@ namespace SeldaRen
             });
 
             var panelOpt = new Panel { Dock = DockStyle.Top, Height = 230, Padding = new Padding(10) };
-            int y = 12, gap = 46, row2 = 80, row3 = 114, row4 = 148;
+            int y = 12, row1 = 46, row2 = 80, row3 = 114, row4 = 148;
 
             txtInput = new TextBox { Left = 10, Top = y, Width = 380, ReadOnly = true, Text = "选择图片文件夹..." };
             btnSelectFolder = new Button { Left = 400, Top = y - 2, Width = 100, Text = "选择文件夹" };
             btnSelectFolder.Click += BtnSelectFolder_Click;
             chkRecursive = new CheckBox { Left = 510, Top = y, AutoSize = true, Text = "包含子文件夹" };
 
-            var lbMode = new Label { Left = 10, Top = gap, AutoSize = true, Text = "命名模式：" };
-            cmbMode = new ComboBox { Left = 80, Top = gap - 2, Width = 160, DropDownStyle = ComboBoxStyle.DropDownList };
+            var lbMode = new Label { Left = 10, Top = row1, AutoSize = true, Text = "命名模式：" };
+            cmbMode = new ComboBox { Left = 80, Top = row1 - 2, Width = 160, DropDownStyle = ComboBoxStyle.DropDownList };
             cmbMode.Items.AddRange(new object[] { "前缀 + 序号（推荐）", "原图名 + 序号" });
             cmbMode.SelectedIndex = 0;
             cmbMode.SelectedIndexChanged += (s, e) => UpdateUI();
