@@ -226,10 +226,10 @@ namespace SeldaRen
                                 // Works on a Bitmap copy, which is disposed straight after
                                 // encoding. The copy is drawn on white, so transparent pixels
                                 // come out white in the JPEG, which has no alpha channel.
-                                Bitmap compressed = new Bitmap(img.Width, img.Height);
-                                using (var g = Graphics.FromImage(compressed)) { g.Clear(Color.White); g.DrawImage(img, 0, 0, img.Width, img.Height); }
-                                byte[] result = CompressToTargetSize(compressed, targetKB);
-                                compressed.Dispose();
+                                Bitmap whiteBacked = new Bitmap(img.Width, img.Height);
+                                using (var g = Graphics.FromImage(whiteBacked)) { g.Clear(Color.White); g.DrawImage(img, 0, 0, img.Width, img.Height); }
+                                byte[] result = CompressToTargetSize(whiteBacked, targetKB);
+                                whiteBacked.Dispose();
 
                                 File.WriteAllBytes(outPath, result);
                                 long newSize = result.Length;
