@@ -449,17 +449,17 @@ namespace SeldaRen
                     // Missing lets Word use its default save behaviour here, after the explicit
                     // Save above on the success path.
                     object saveChanges = missingObj;
-                    object exportFormat = missingObj;
                     object originalFormat = missingObj;
-                    ((Microsoft.Office.Interop.Word._Document)doc).Close(ref saveChanges, ref exportFormat, ref originalFormat);
+                    object routeDocument = missingObj;
+                    ((Microsoft.Office.Interop.Word._Document)doc).Close(ref saveChanges, ref originalFormat, ref routeDocument);
                     Marshal.ReleaseComObject(doc);
                 }
                 if (app != null)
                 {
                     object saveChanges = missingObj;
-                    object exportFormat = missingObj;
                     object originalFormat = missingObj;
-                    ((Microsoft.Office.Interop.Word._Application)app).Quit(ref saveChanges, ref exportFormat, ref originalFormat);
+                    object routeDocument = missingObj;
+                    ((Microsoft.Office.Interop.Word._Application)app).Quit(ref saveChanges, ref originalFormat, ref routeDocument);
                     Marshal.ReleaseComObject(app);
                 }
             }
